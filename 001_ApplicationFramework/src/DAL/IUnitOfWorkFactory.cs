@@ -1,0 +1,16 @@
+namespace ApplicationFramework.DAL
+{
+    /// <summary>
+    /// Read asks for a read-only unit; ReadWrite allows changes.
+    /// </summary>
+    public enum WorkMode
+    {
+        Read,
+        ReadWrite
+    }
+    
+    public interface IUnitOfWorkFactory
+    {
+        IUnitOfWork Create(WorkMode mode);
+    }
+}

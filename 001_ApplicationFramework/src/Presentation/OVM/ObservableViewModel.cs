@@ -1,0 +1,51 @@
+using System;
+using System.Reactive;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using velneNex.Umbrella.Extensions;
+
+namespace ApplicationFramework.Presentation.OVM
+{
+    internal class ObservableViewModel<TValue> : IObservableViewModel<TValue>
+    {
+        private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
+        private readonly ReplaySubject<IValueContext<TValue>> _value;
+        private readonly IObservableViewModelCreationParameters<TValue> _parameters;
+
+        public ObservableViewModel(IObservableViewModelCreationParameters<TValue> parameters)
+        {
+            _parameters = parameters;
+            // Replays only the latest value, so a late subscriber sees the current value at once.
+            // Replay runs on the thread-pool scheduler.
+            _value = new ReplaySubject<IValueContext<TValue>>(1, _parameters.Schedulers.ThreadPool);
+
+            Subscribe();
+        }
+
+        private void Subscribe()
+        {
+            // Only OnNext notifications pass, so an error or completion from the source never
+            // reaches _value. Subscribers simply stop receiving values rather than failing.
+            Observable.Create<IValueContext<TValue>>(observer => _parameters.SubscribeBehavior(_parameters.SourceSelector, observer))
+                                .Materialize()
+                                .Where(n => n.Kind == NotificationKind.OnNext)
+                                .Select(value => Notification.CreateOnNext(new { State = _parameters.StateSelector(value), Notification = value }))
+                                .Do(_ => {  })
+                                .Select(n => n.Value.Notification.Value)
+                                .Subscribe(_value)
+                                .DisposeWith(_subscriptions); 
+        }
+
+        public void Dispose()
+        {
+            _subscriptions.Dispose();
+        }
+
+        public IDisposable Subscribe(IObserver<TValue> observer)
+        {
+            // Subscribers get the raw values, with the value context stripped off.
+            return _value.Select(v => v.Value).Subscribe(observer);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace velneNex.Umbrella.Business
+{
+    public enum LoadStrategy
+    {
+       /// <summary>
+       /// Eager is the default value.
+       /// </summary>
+       Eager,
+       Lazy
+    }
+}

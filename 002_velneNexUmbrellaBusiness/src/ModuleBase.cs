@@ -1,0 +1,14 @@
+using Microsoft.Practices.Unity;
+
+namespace velneNex.Umbrella.Business
+{
+    public class ModuleBase : velneNex.Umbrella.Composite.ModuleBase
+    {
+        public override void Initialize()
+        {
+            base.Initialize();
+            // Same open-generic mapping as Module, for modules built on this base.
+            RegisterTypes( typeof(Business<>), typeof(IBusiness<>), () => new HierarchicalLifetimeManager() );
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace velneNex.Umbrella.Presentation.Light.Extensions
+{
+    /// <summary>
+    /// Values are grouped: 0s are setup, 100s are loading, 200s are outcomes.
+    /// </summary>
+    public enum AsyncValueDataState : byte
+    {
+        NotInitialized = 0,
+        Initialized = 1,
+
+        Waiting = 100,
+        Refreshing = 101,
+
+        ValuePresent = 200,
+        Empty = 201,
+
+        /// <summary>
+        /// In the same 200 range as the other outcomes.
+        /// </summary>
+        Error = 210
+    }
+}

@@ -1,0 +1,25 @@
+using velneNex.Umbrella.Patterns.Light.Result;
+
+namespace velneNex.Umbrella.Presentation.Navigation
+{
+    /// <summary>
+    /// Used to control back behavior (undesirable routing and double back)
+    /// </summary>
+    public enum BackStrategy : byte
+    {
+        /// <summary>
+        /// Zero, so an unset BackStrategy value means Standard.
+        /// </summary>
+        Standard = 0,
+
+        /// <summary>
+        /// No parameters allowed to pass back
+        /// </summary>
+        NoParameters = 1,
+
+        /// <summary>
+        /// No back allowed - Replaces
+        /// </summary>
+        NoBack = 2
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Reactive.Linq;
+using System.Reactive.Concurrency;
+using velneNex.Umbrella.Web.Query.Headers;
+using velneNex.Umbrella.Web.Services.Query;
+using velneNex.Umbrella.Extensions;
+using velneNex.Umbrella.Concurrency;
+using velneNex.Umbrella.Reactive;
+using System.Reactive.Threading.Tasks;
+using Microsoft.Practices.ServiceLocation;
+using Umbrella.Services.Contract.Query.Web;
+using System.Reactive.Subjects;
+using velneNex.Umbrella.Diagnostics;
+using System.Net.Cache;
+using System.Diagnostics.CodeAnalysis;
+using velneNex.Umbrella.Web.Cache;
+
+namespace velneNex.Umbrella.Web.Query
+{
+	public static class QueryCacheExtensions
+	{
+		/// <summary>
+		/// Wraps the query so that subscribing goes through the cache; timeToLive limits the age of
+		/// cached responses served.
+		/// </summary>
+		public static ICachedQuery Cache( this IQuery query, TimeSpan timeToLive )
+		{
+			return new global::velneNex.Umbrella.Web.Query.Cache.QueryCache( query, timeToLive );
+		}
+	}
+}

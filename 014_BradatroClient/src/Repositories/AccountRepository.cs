@@ -1,0 +1,18 @@
+using System;
+using Microsoft.Practices.ServiceLocation;
+
+namespace Bradatro.Client.Repositories
+{
+    public class AccountRepository : Repository
+    {
+        public AccountRepository(IServiceLocator serviceLocator)
+            : base(serviceLocator)
+        {
+        }
+
+        public override Uri BaseUri
+        {
+            get { return new Uri("http://api.mediahost.example/login"); }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using velneNex.Umbrella.Web.Query;
+using Microsoft.Practices.ServiceLocation;
+
+namespace Bradatro.Client.Repositories
+{
+    public class SiteLoginRepository : Repository
+    {
+        public SiteLoginRepository(IServiceLocator serviceLocator) : base(serviceLocator) { }
+
+        /// <summary>
+        /// All site login requests are built from this fixed base address.
+        /// </summary>
+        public override Uri BaseUri
+        {
+            get { return new Uri("http://api.media.example/sitelogin"); }
+        }
+    }
+}

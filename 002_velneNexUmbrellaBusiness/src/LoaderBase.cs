@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.DAL;
 using velneNex.Umbrella.Entities;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ namespace velneNex.Umbrella.Business
     /// </summary>
     public abstract class LoaderBase : Injectable
     {
-        [Microsoft.Practices.Unity.Dependency]
+        [global::Unity.Dependency]
         public IUnitOfWorkFactory UnitOfWorkFactory
         {
             get; set;

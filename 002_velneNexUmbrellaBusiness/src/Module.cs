@@ -1,5 +1,5 @@
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Business.Rules;
 
 namespace velneNex.Umbrella.Business

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace velneNex.Umbrella.Business
 {

@@ -1,6 +1,6 @@
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client;
 using velneNex.Umbrella.Client.Commands;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using velneNex.Umbrella.Collections;
-using Iesi.Collections.Generic;
 using velneNex.Umbrella.Binding;
 using velneNex.Umbrella.Extensions;
 
@@ -19,9 +18,9 @@ namespace velneNex.Umbrella.Entities
         {
             if (items == null)
             {
-                // A null field gets a new hashed set wrapped in place, so later calls find the
+                // A null field gets a new hash set wrapped in place, so later calls find the
                 // wrapper and reuse it.
-                items = new HashedSet<T>();
+                items = new HashSet<T>();
                 items = new EntityCollection<T>(items, onAdded);
             }
             else if ((items as EntityCollection<T>) == null)

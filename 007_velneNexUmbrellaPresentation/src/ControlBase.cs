@@ -2,7 +2,7 @@ using System;
 using System.Reactive;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.Client.Commands;
 
 namespace velneNex.Umbrella.Presentation
@@ -22,7 +22,7 @@ namespace velneNex.Umbrella.Presentation
 		public IServiceLocator ServiceLocator
 		{
 			// Read from ServiceLocator.Current on every get, never cached.
-			get { return Microsoft.Practices.ServiceLocation.ServiceLocator.Current; }
+			get { return global::CommonServiceLocator.ServiceLocator.Current; }
 		}
 	}
 }

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Dependencies;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Base;

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 using velneNex.Umbrella.Client.Data.Mapping;
 using velneNex.Umbrella.Dependencies;
@@ -236,7 +236,7 @@ namespace velneNex.Umbrella.Presentation
         #region " Service Locator/Depenedency Injection "
 
         [Dependency]
-        public override Microsoft.Practices.ServiceLocation.IServiceLocator ServiceLocator
+        public override global::CommonServiceLocator.IServiceLocator ServiceLocator
         {
             // Reads resolve through the unit of work, while writes go to the base; the injected
             // locator is not what the getter returns.

@@ -1,7 +1,7 @@
 using System.Windows;
 
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 using velneNex.Umbrella.Dependencies;
 using velneNex.Umbrella.Presentation.Resources;

@@ -8,7 +8,7 @@ namespace velneNex.Umbrella.Presentation
 	using Entities;
 	using Extensions;
 	using Microsoft.Practices.Composite.Events;
-	using Microsoft.Practices.Unity;
+	using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 	using Services.Contract.EntityServices;
 
 	/// <summary>

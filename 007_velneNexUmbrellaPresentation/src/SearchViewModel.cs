@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Client;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Client.Data.Mapping;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq.Expressions;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Binding;
 using velneNex.Umbrella.Client.Binding;
 using velneNex.Umbrella.Client.Commands;

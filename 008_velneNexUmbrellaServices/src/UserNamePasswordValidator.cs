@@ -6,7 +6,7 @@ namespace velneNex.Umbrella.Services
     using System.ServiceModel;
     using Business;
     using DAL;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     public class UserNamePasswordValidator : System.IdentityModel.Selectors.UserNamePasswordValidator
     {

@@ -6,7 +6,7 @@ using velneNex.Umbrella.Composite.Views;
 using System.Collections.Concurrent;
 using velneNex.Umbrella.Composite;
 using velneNex.Umbrella.Presentation.Localization;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Presentation.Resources;
 
 namespace velneNex.Umbrella.Views

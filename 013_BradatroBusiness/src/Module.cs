@@ -7,7 +7,7 @@ using ApplicationFramework.Services.BackgroundTransfer.PersistentService;
 using ApplicationFramework.Services.BackgroundTransfer.PersistentService.Configurations;
 using ApplicationFramework.Services.BackgroundTransfer.WebRequestService;
 using ApplicationFramework.Services.Core;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Unity;
 using Bradatro.Business.Contracts;

@@ -1,5 +1,5 @@
 using ApplicationFramework.Serialization;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using Bradatro.Client.Contracts;
 using Bradatro.Client.Repositories;
 using Bradatro.Client.Serialization.Static;

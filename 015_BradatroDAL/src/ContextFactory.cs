@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using ApplicationFramework.DAL;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Linq;
 using System.Data.Entity;
 

@@ -35,7 +35,7 @@ namespace Bradatro.DAL
         {
             using ( Performance.Measure( "Repository.Update" ) )
             {
-                System.Data.Objects.ObjectStateEntry entry;
+                System.Data.Entity.Core.Objects.ObjectStateEntry entry;
 
                 // An entity already tracked must not be attached again; that throws.
                 if ( _context.ObjectContext.ObjectStateManager.TryGetObjectStateEntry( entity, out entry ) )
@@ -47,7 +47,7 @@ namespace Bradatro.DAL
                     // A detached entity is attached first; its key must match an existing row or
                     // the save fails.
                     _context.Set<T>().Attach( entity );
-                    _context.Entry( entity ).State = System.Data.EntityState.Modified;
+                    _context.Entry( entity ).State = System.Data.Entity.EntityState.Modified;
                 }
             }
         }
@@ -60,7 +60,7 @@ namespace Bradatro.DAL
         {
             using ( Performance.Measure( "Repository.Delete" ) )
             {
-                System.Data.Objects.ObjectStateEntry entry;
+                System.Data.Entity.Core.Objects.ObjectStateEntry entry;
 
                 if ( _context.ObjectContext.ObjectStateManager.TryGetObjectStateEntry( entity, out entry ) )
                 {

@@ -1,5 +1,5 @@
 using ApplicationFramework.DAL;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Bradatro.DAL
 {

@@ -6,7 +6,7 @@ using Bradatro.Entities;
 using Bradatro.Presentation.Main;
 using Bradatro.Presentation.Menu;
 using Bradatro.Presentation.TitleBar;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace Bradatro.Presentation
 {

@@ -1,5 +1,5 @@
 using System.Data.Common;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 
 namespace ApplicationFramework.DAL
 {

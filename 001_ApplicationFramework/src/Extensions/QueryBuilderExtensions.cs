@@ -8,7 +8,7 @@ using ApplicationFramework.Query;
 using ApplicationFramework.Utils.SteamProviders;
 using System.IO;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using velneNex.Umbrella;
@@ -20,7 +20,6 @@ using velneNex.Umbrella.Web.Http;
 using velneNex.Umbrella.Web.Http.Rest;
 using velneNex.Umbrella.Web.Http.Serialization;
 using velneNex.Umbrella.Web.Query;
-using Windows.Foundation;
 using ApplicationFramework.Services.Context;
 using ApplicationFramework.Storage;
 

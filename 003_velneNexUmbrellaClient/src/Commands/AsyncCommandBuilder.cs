@@ -1,7 +1,7 @@
 using System;
 using velneNex.Umbrella.Async;
 using velneNex.Umbrella.Dependencies;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace velneNex.Umbrella.Client.Commands
 {

@@ -7,7 +7,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using velneNex.Umbrella.Client.Security;
 using velneNex.Umbrella.Extensions;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace velneNex.Umbrella.Client.Services
 {

@@ -1,4 +1,3 @@
-using Iesi.Collections.Generic;
 using velneNex.Umbrella.Validation.Validators;
 
 namespace velneNex.Umbrella.Entities.Security

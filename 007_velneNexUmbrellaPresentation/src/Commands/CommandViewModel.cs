@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace velneNex.Umbrella.Presentation.Commands
 {

@@ -15,7 +15,7 @@ using velneNex.Umbrella.Services.Contract;
 using velneNex.Umbrella.Client.Light;
 using velneNex.Umbrella.Framework.Catalog;
 using velneNex.Umbrella.Patterns;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.Logging;
 using System.Reflection;
 using velneNex.Umbrella.Presentation.Light.Extensions;
@@ -233,7 +233,7 @@ namespace velneNex.Umbrella.Presentation.Light
 			{
 				if (IsInDesignMode)
 				{
-					return Microsoft.Practices.ServiceLocation.ServiceLocator.Current;
+					return global::CommonServiceLocator.ServiceLocator.Current;
 				}
 
 				return base.ServiceLocator;

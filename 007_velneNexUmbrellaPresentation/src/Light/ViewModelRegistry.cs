@@ -12,8 +12,8 @@ using velneNex.Umbrella.Presentation.Base;
 using velneNex.Umbrella.Presentation.Navigation;
 using velneNex.Umbrella.Services.Diagnostics;
 using System.Text;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Composite.Unity;
 using Microsoft.Practices.Composite.Presentation.Commands;
 

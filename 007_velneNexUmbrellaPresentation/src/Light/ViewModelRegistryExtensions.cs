@@ -1,5 +1,5 @@
 using System.Linq.Expressions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.Core;
 using velneNex.Umbrella.Presentation.Base;
 

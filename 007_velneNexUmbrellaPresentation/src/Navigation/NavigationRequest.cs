@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Composite.Navigation;
 
 namespace velneNex.Umbrella.Presentation.Navigation

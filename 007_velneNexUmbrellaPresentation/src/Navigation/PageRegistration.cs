@@ -1,6 +1,6 @@
 using System;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Composite.Navigation;
 
 namespace velneNex.Umbrella.Presentation.Navigation

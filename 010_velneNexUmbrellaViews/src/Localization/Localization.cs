@@ -14,7 +14,7 @@ using System.Windows;
 using velneNex.Umbrella.Async;
 using velneNex.Umbrella.Async.Reactive;
 using System.Windows.Markup;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Presentation.Localization;
@@ -90,7 +90,7 @@ namespace velneNex.Umbrella.Views.Localization
 
 			if (ServiceLocator == null)
 			{
-				ServiceLocator = Microsoft.Practices.ServiceLocation.ServiceLocator.Current;
+				ServiceLocator = global::CommonServiceLocator.ServiceLocator.Current;
 			}
 
 			// The live subscription is made before the queue subscription is disposed, so a key

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ApplicationFramework.Storage;
 using Bradatro.Business.Contracts;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.Extensions;
 using Bradatro.Entities;
 

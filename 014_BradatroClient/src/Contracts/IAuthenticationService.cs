@@ -5,7 +5,7 @@ using Bradatro.Entities;
 using System.Reactive.Concurrency;
 using velneNex.Umbrella.Web.Query;
 using velneNex.Umbrella.Extensions.Client;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace Bradatro.Client.Contracts
 {

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Web.Query;
 

@@ -1,6 +1,6 @@
 using System;
 using velneNex.Umbrella.Web.Query;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Bradatro.Client.Repositories
 {

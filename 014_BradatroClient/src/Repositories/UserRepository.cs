@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Bradatro.Client.Contracts;
 
 namespace Bradatro.Client.Repositories

@@ -1,5 +1,5 @@
 using ApplicationFramework.Contracts.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Presentation.Light;
 using velneNex.Umbrella.Services.Contract;

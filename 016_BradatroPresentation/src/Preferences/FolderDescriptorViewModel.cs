@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.Presentation.Light;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Services;

@@ -4,7 +4,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;

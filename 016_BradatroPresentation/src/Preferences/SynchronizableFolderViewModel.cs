@@ -18,7 +18,7 @@ namespace Bradatro.Presentation.Preferences
     using ApplicationFramework.Storage;
     using ApplicationFramework.Utils;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
 
     using Bradatro.Business.Contracts;
     using Bradatro.Business.Extensions;

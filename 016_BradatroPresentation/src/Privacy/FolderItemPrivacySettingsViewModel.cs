@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using ApplicationFramework.Services.Messaging;
 using ApplicationFramework.Services.Messaging.PasswordPrompt;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Extensions.Analytics;
 using Bradatro.Entities;

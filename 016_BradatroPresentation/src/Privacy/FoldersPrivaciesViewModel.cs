@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ApplicationFramework.Extensions;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Services;
 using velneNex.Umbrella;

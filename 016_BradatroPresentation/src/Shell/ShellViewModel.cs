@@ -9,7 +9,7 @@ using System.Reactive.Subjects;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;

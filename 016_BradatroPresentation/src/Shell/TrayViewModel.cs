@@ -15,7 +15,7 @@ using ApplicationFramework.Extensions;
 using ApplicationFramework.Services.Messaging;
 using ApplicationFramework.Services.Messaging.StoragePopup;
 using ApplicationFramework.Utils;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;

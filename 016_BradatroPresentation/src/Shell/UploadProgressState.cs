@@ -8,7 +8,7 @@ using System.Reflection;
 using ApplicationFramework.Common;
 using ApplicationFramework.Contracts.BackgroundTransfer;
 using ApplicationFramework.DiagnosticsTracing;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Binding;
 using velneNex.Umbrella.Extensions;

@@ -6,7 +6,6 @@ using velneNex.Umbrella;
 using velneNex.Umbrella.Concurrency;
 using System.Windows.Forms;
 using velneNex.Umbrella.Services.Diagnostics;
-using Windows.Foundation;
 
 namespace ApplicationFramework.Presentation.FileSelection
 {

@@ -11,7 +11,7 @@ using ApplicationFramework.Extensions;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using ApplicationFramework.Storage;
 using velneNex.Umbrella.Services.Diagnostics;
 

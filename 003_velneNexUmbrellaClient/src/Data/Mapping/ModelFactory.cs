@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Entities;
 
 namespace velneNex.Umbrella.Client.Data.Mapping

@@ -1,6 +1,6 @@
 using Microsoft.Practices.Composite.Modularity;
 using velneNex.Umbrella.Data.Mapping;
-using Microsoft.Practices.Unity;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace velneNex.Umbrella.Client.Data.Mapping
 {

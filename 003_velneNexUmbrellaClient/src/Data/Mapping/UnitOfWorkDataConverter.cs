@@ -6,7 +6,7 @@ namespace velneNex.Umbrella.Client.Data.Mapping
     using System;
     using System.Collections.Generic;
     using velneNex.Umbrella.Data.Contract;
-    using Microsoft.Practices.Unity;
+    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
     using velneNex.Umbrella.Loading;
     using System.Reflection;
 

@@ -5,7 +5,7 @@ namespace velneNex.Umbrella.Client.Data.Mapping
     using Loading;
     using velneNex.Umbrella.Data.Mapping;
     using velneNex.Umbrella.Data.Contract;
-    using Microsoft.Practices.Unity;
+    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
     public class UnitOfWorkEntityDataConverter : EntityDataConverter
     {

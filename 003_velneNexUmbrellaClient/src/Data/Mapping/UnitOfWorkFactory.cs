@@ -1,6 +1,6 @@
 namespace velneNex.Umbrella.Client.Data.Mapping
 {
-    using Microsoft.Practices.Unity;
+    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
     using velneNex.Umbrella.Client.Data.Mapping;
     using velneNex.Umbrella.Data.Mapping;
     using velneNex.Umbrella.Data.Mapping.Loading;

@@ -2,7 +2,7 @@ namespace velneNex.Umbrella.Client.Data.Mapping
 {
     using System;
     using velneNex.Umbrella.Data.Contract;
-    using Microsoft.Practices.Unity;
+    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
     using velneNex.Umbrella.Data.Mapping;
 
     public class UnitOfWorkStatus

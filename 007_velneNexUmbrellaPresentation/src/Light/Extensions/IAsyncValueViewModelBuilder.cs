@@ -5,7 +5,7 @@ using velneNex.Umbrella.Presentation.Light.AsyncMachines;
 using velneNex.Umbrella.Web;
 using velneNex.Umbrella.Web.Query;
 using velneNex.Umbrella.Web.Query.Cache;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Collections.Generic;
 using System.Reactive;
 using Microsoft.Practices.Composite.Presentation.Commands;

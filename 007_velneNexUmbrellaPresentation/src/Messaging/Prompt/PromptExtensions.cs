@@ -1,8 +1,8 @@
 using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Data;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Messaging.Confirmation;

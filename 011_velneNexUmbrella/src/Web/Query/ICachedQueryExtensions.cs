@@ -7,7 +7,7 @@ using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Reactive;
 using System.Reactive.Threading.Tasks;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Umbrella.Services.Contract.Query.Web;
 using System.Reactive.Subjects;
 using velneNex.Umbrella.Diagnostics;

@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using System.Reflection;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace velneNex.Umbrella.Web.Query
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Reactive.Linq;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Patterns.Serialization;
 using velneNex.Umbrella.Services.Diagnostics;

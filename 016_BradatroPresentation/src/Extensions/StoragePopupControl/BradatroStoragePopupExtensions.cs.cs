@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows.Media.Imaging;
 using ApplicationFramework.Contracts.Messaging;
 using ApplicationFramework.Services.Messaging.StoragePopup;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Concurrency;
 

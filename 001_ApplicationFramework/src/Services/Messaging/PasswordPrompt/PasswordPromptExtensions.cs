@@ -1,7 +1,7 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using ApplicationFramework.Contracts.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Concurrency;

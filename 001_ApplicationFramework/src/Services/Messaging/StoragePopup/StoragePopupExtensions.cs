@@ -5,7 +5,7 @@ using System.Reactive.Concurrency;
 using System.Windows;
 using ApplicationFramework.Contracts.Messaging;
 using velneNex.Umbrella;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Presentation;
 using Unit = System.Reactive.Unit;

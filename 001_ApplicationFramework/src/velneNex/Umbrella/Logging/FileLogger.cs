@@ -7,7 +7,6 @@ using System.Threading;
 using log4net;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Extensions;
-using Windows.Foundation;
 using velneNex.Umbrella.Storage;
 #if NETFX_CORE
 using Windows.Storage;

@@ -8,7 +8,7 @@ using velneNex.Umbrella.Diagnostics;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Web.Services.Query;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Threading;
 using velneNex.Umbrella.Web.Cache;
 using System.IO;

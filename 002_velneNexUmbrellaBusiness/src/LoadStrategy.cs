@@ -6,6 +6,9 @@ namespace velneNex.Umbrella.Business
        /// Eager is the default value.
        /// </summary>
        Eager,
-       Lazy
+       Lazy,
+       EnsureFull,
+       EnsureStub,
+       DatabaseOnly
     }
 }

@@ -6,6 +6,9 @@ namespace velneNex.Umbrella.DAL
 	public enum WorkMode
 	{
 		Read,
-		ReadWrite
+		ReadWrite,
+		ReadOnly,
+		Local,
+		AutoFlush
 	}
 }

@@ -12,6 +12,19 @@ namespace velneNex.Umbrella.Data.Contract
             // that member works, not only ComponentData<TData>.
             return componentData.Reflection().Get<TData>("Value");
         }
+
+        public TData GetValue<TData>()
+        {
+            return GetValue<TData>(this);
+        }
+
+        /// <summary>
+        /// The key of entity data; a plain component has none to give.
+        /// </summary>
+        public EntityKeyData GetKey()
+        {
+            return EntityData.GetKey(this);
+        }
         
         [DataMember(EmitDefaultValue = false)]
         public DataStatus Status { get; set; }

@@ -81,7 +81,11 @@ namespace velneNex.Umbrella.Entities
 
         void System.Collections.ICollection.CopyTo(Array array, int index)
         {
-            ((System.Collections.ICollection)this.Target).CopyTo(array, index);
+            // The target is usually a HashSet<T>, which is no non-generic ICollection.
+            foreach (var item in this.Target)
+            {
+                array.SetValue(item, index++);
+            }
         }
 
         bool System.Collections.ICollection.IsSynchronized
@@ -96,5 +100,22 @@ namespace velneNex.Umbrella.Entities
         }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
+
+        /// <summary>
+        /// The position the target's enumeration gives the item, or -1 when it is not there.
+        /// </summary>
+        private int IndexOf(T item)
+        {
+            var index = 0;
+            foreach (var current in this.Target)
+            {
+                if (EqualityComparer<T>.Default.Equals(current, item))
+                {
+                    return index;
+                }
+                index++;
+            }
+            return -1;
+        }
     }
 }

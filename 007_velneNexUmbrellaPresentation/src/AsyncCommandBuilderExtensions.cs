@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using velneNex.Umbrella.Client.Commands;
-using velneNex.Umbrella.Client.Commands.Aspects;
 
 namespace velneNex.Umbrella.Presentation
 {

@@ -6,7 +6,7 @@ namespace velneNex.Umbrella.Presentation
 	/// <summary>
 	/// A manually driven gate; once destroyed, Open and Close throw.
 	/// </summary>
-	public class BasicInitializationGate : IInitializationGate
+	public class BasicInitializationGate : IInitializationGate, IDisposable
 	{
 		private GateStatus _status;
 

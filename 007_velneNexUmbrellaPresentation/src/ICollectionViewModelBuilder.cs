@@ -5,6 +5,13 @@ using velneNex.Umbrella.Dependencies;
 namespace velneNex.Umbrella.Presentation
 {
     /// <summary>
+    /// A collection builder resolves what it builds through its service locator.
+    /// </summary>
+    public interface ICollectionViewModelBuilder : IServiceLocatorProvider
+    {
+    }
+
+    /// <summary>
     /// Fluent setup of a collection: each call returns the builder so that calls can be chained.
     /// </summary>
     public interface ICollectionViewModelBuilder<TFrom, TTo> : ICollectionViewModelBuilder

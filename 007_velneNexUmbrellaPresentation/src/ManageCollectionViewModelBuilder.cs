@@ -2,7 +2,6 @@ using System;
 using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Dependencies;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Presentation.Base;
 
 namespace velneNex.Umbrella.Presentation
 {

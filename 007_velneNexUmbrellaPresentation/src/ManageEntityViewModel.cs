@@ -5,7 +5,6 @@ using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection
 
 using velneNex.Umbrella.Client.Data.Mapping;
 using velneNex.Umbrella.Dependencies;
-using velneNex.Umbrella.Linq;
 using velneNex.Umbrella.Presentation.Resources;
 
 namespace velneNex.Umbrella.Presentation
@@ -171,6 +170,14 @@ namespace velneNex.Umbrella.Presentation
         protected virtual bool IsDirty
         {
             get { return ChangeTracker.IsDirty; }
+        }
+
+        /// <summary>
+        /// Saving is allowed while there are unsaved changes.
+        /// </summary>
+        protected virtual bool EvaluateCanSave()
+        {
+            return IsDirty;
         }
 
         public virtual Client.Commands.IAsyncCommand Save

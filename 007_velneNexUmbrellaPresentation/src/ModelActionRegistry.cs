@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Linq;
 
 namespace velneNex.Umbrella.Presentation
 {

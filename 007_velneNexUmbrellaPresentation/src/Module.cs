@@ -6,7 +6,6 @@ using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection
 using velneNex.Umbrella.Dependencies;
 using velneNex.Umbrella.Presentation.Resources;
 
-using velneNex.Umbrella.Resources;
 
 namespace velneNex.Umbrella.Presentation
 {

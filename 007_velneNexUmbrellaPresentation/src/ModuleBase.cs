@@ -4,12 +4,12 @@ namespace velneNex.Umbrella.Presentation
 	using System.Linq;
 	using System.Reflection;
 	using Client.Services;
+	using Composite;
 	using Composite.Navigation;
 	using Entities;
 	using Extensions;
 	using Microsoft.Practices.Composite.Events;
 	using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
-	using Services.Contract.EntityServices;
 
 	/// <summary>
 	/// Module base that registers the service contracts of the matching contract assembly.

@@ -7,7 +7,7 @@ namespace velneNex.Umbrella.Presentation
 	/// Follows a bool stream: true opens and false closes; an error or completion destroys the
 	/// gate.
 	/// </summary>
-	public class ObservableInitializationGate : IInitializationGate
+	public class ObservableInitializationGate : IInitializationGate, IDisposable
 	{
 		private IDisposable subscription;
 

@@ -7,7 +7,6 @@ using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Composite.Views;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Linq;
 
 namespace velneNex.Umbrella.Presentation
 {

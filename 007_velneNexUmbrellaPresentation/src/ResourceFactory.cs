@@ -27,7 +27,7 @@ namespace velneNex.Umbrella.Presentation
             return GetImage(info);
         }
 
-        public static BitmapImage GetImage(StreamResourceInfo info)
+        public static BitmapImage GetImage(this StreamResourceInfo info)
         {
             // Returns null when the resource lookup gave no result.
             if (info == null)

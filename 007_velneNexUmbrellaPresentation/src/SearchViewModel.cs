@@ -24,6 +24,17 @@ namespace velneNex.Umbrella.Presentation
     {
         [Dependency]
         public IUnitOfWorkFactory UnitOfWorkFactory { get; set; }
+
+        private IUnitOfWork unitOfWork;
+
+        /// <summary>
+        /// Created from UnitOfWorkFactory on first use; the entities of every search are converted
+        /// in it.
+        /// </summary>
+        public IUnitOfWork UnitOfWork
+        {
+            get { return Lazy.Get(ref unitOfWork, () => UnitOfWorkFactory.Create()); }
+        }
         /// <summary>
         /// Backing store for Items. It is replaced in place by Load so the collection view keeps
         /// the same instance.

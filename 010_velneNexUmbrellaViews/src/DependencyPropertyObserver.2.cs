@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Data;
-using velneNex.Umbrella.Commands;
 using velneNex.Umbrella.Extensions;
 
 namespace velneNex.Umbrella.Views
@@ -27,7 +26,7 @@ namespace velneNex.Umbrella.Views
         		info = _buildPropertyObserver(propertyName);
 				// Binds the hidden property to the instance's own property by name, so each change
 				// of that property raises a change on the hidden one.
-				instance.SetBinding(info.T, new Binding(propertyName) { Source = instance, });
+				instance.SetBinding(info.T, new System.Windows.Data.Binding(propertyName) { Source = instance, });
 				return info.U;
         	}
         }

@@ -7,11 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Composite.Regions;
-using Microsoft.Practices.Composite.Unity;
 using velneNex.Umbrella.Presentation.Localization;
-using velneNex.Umbrella.Resources;
 using velneNex.Umbrella.Views.Localization;
-using velneNex.Umbrella.Messaging.Messenger;
 
 namespace velneNex.Umbrella.Views
 {

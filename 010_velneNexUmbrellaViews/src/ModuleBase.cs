@@ -1,6 +1,4 @@
 using velneNex.Umbrella.Views.Localization;
-using velneNex.Umbrella.Reactive;
-using velneNex.Umbrella.Async.Reactive;
 using velneNex.Umbrella.Views.Messaging.Prompt;
 using velneNex.Umbrella.Composite.Views;
 using System.Collections.Concurrent;

@@ -6,7 +6,8 @@ namespace ApplicationFramework.DAL
     public enum WorkMode
     {
         Read,
-        ReadWrite
+        ReadWrite,
+        ReadOnly = Read
     }
     
     public interface IUnitOfWorkFactory

@@ -28,7 +28,7 @@ namespace ApplicationFramework.Extensions
         /// the first IObservable&lt;X&gt; the object implements whose X is T or derives from it.
         /// Returns null if source is null or nothing matches.
         /// </summary>
-        public static IObservable<T> Coerse<T>(object source)
+        public static IObservable<T> Coerse<T>(this object source)
         {
             var target = source as IObservable<T>;
             if (target != null)
@@ -63,11 +63,16 @@ namespace ApplicationFramework.Extensions
             return null;
         }
 
+        public static IObservable<object> Coerse(this object source)
+        {
+            return source.Coerse<object>();
+        }
+
         /// <summary>
         /// Same lookup for observers: the first IObserver&lt;X&gt; with X equal to or derived from
         /// TSource is wrapped. Returns null when target is null or nothing matches.
         /// </summary>
-        internal static IObserver<TSource> CoerceObserver<TSource>(object target)
+        internal static IObserver<TSource> CoerceObserver<TSource>(this object target)
         {
             var observer = target as IObserver<TSource>;
             if (observer != null)
@@ -201,19 +206,19 @@ namespace ApplicationFramework.Extensions
                 .Timeout(dueTime.Value, scheduler);
         }
 
-        public static IObservable<T> Performance<T>(this IObservable<T> source, string text)
+        public static IObservable<T> Performance<T>(this IObservable<T> source, string logName)
         {
             // Whatever Measure returns is created at subscription and disposed at termination or
             // unsubscription, so the measurement spans the whole subscription.
             return Observable.Using(
-                () => velneNex.Umbrella.Services.Diagnostics.Performance.Measure(text),
+                () => velneNex.Umbrella.Services.Diagnostics.Performance.Measure(logName),
                 _ => source);
         }
 
-        public static velneNex.Umbrella.IAsyncValue<T> Performance<T>(this velneNex.Umbrella.IAsyncValue<T> source, string text)
+        public static velneNex.Umbrella.IAsyncValue<T> Performance<T>(this velneNex.Umbrella.IAsyncValue<T> source, string logName)
         {
             return Observable.Using(
-                    () => velneNex.Umbrella.Services.Diagnostics.Performance.Measure(text),
+                    () => velneNex.Umbrella.Services.Diagnostics.Performance.Measure(logName),
                     _ => source)
                 .AsAsyncValue();
         }

@@ -16,11 +16,7 @@ using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Services.Diagnostics;
 using velneNex.Umbrella.Web;
-using velneNex.Umbrella.Web.Http;
-using velneNex.Umbrella.Web.Http.Rest;
-using velneNex.Umbrella.Web.Http.Serialization;
 using velneNex.Umbrella.Web.Query;
-using ApplicationFramework.Services.Context;
 using ApplicationFramework.Storage;
 
 namespace ApplicationFramework.Extensions

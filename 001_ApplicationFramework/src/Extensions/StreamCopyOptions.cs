@@ -17,5 +17,7 @@ namespace ApplicationFramework.Extensions
         DisposeTarget = 1 << 1,
         ResetSourcePosition = 1 << 2,
         ResetTargetPosition = 1 << 3,
+        CloseSource = DisposeSource,
+        CloseDestination = DisposeTarget,
     }
 }

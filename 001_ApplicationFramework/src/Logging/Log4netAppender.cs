@@ -14,7 +14,7 @@ namespace ApplicationFramework.Logging
     /// </summary>
     public class Log4netAppender : ILogger
     {
-        private ILog _nativeLogger = LogManager.GetLogger("Log4netAppender");
+        private log4net.ILog _nativeLogger = log4net.LogManager.GetLogger("Log4netAppender");
 
         /// <summary>
         /// The configuration file is watched, so edits to it take effect without restarting the
@@ -29,7 +29,7 @@ namespace ApplicationFramework.Logging
         {
             // The logger is looked up per event so that output is grouped by the source's name,
             // not by this class.
-            var nativeLogger = LogManager.GetLogger(loggingEvent.Source.Name);
+            var nativeLogger = log4net.LogManager.GetLogger(loggingEvent.Source.Name);
 
             var eventData = new LoggingEventData
             {

@@ -5,9 +5,11 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
+using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
@@ -50,6 +52,21 @@ namespace ApplicationFramework.Presentation
         /// Overload with no builder customisation; the identity lambda leaves the builder as it is.
         /// </summary>
         public PaginationAsyncValueViewModel(Func<int, IAsyncValue<IEnumerable<T>>> source, IObservable<int> pageCount, int startingPage = 0) : this(source, b => b, pageCount, startingPage) { }
+
+        /// <summary>
+        /// Pages of perPage items with no known total: a full page may have a next one, so the page
+        /// count runs one past the last full page loaded. The view model is injected at once.
+        /// </summary>
+        public PaginationAsyncValueViewModel(IServiceLocator serviceLocator, int perPage, Func<int, IAsyncValue<IEnumerable<T>>> source)
+            : this(perPage, source, new Subject<int>())
+        {
+            ServiceLocator = serviceLocator;
+        }
+
+        private PaginationAsyncValueViewModel(int perPage, Func<int, IAsyncValue<IEnumerable<T>>> source, ISubject<int> pageCount)
+            : this(page => source(page).Do(items => pageCount.OnNext(items.Count() < perPage ? page + 1 : page + 2)).AsAsyncValue(), pageCount)
+        {
+        }
 
         protected override void OnInjected()
         {
@@ -95,7 +112,7 @@ namespace ApplicationFramework.Presentation
         /// <summary>
         /// Gets an AsyncValue of paginated items
         /// </summary>
-        public IAsyncValueViewModel<ItemCollectionPage<T>> Items { get { return AsyncValueViewModelProvider.Get("Items", _build); } }
+        public IAsyncValueViewModel<ItemCollectionPage<T>> Items { get { return this.AsyncValueViewModelProvider().Get<ItemCollectionPage<T>>("Items", _build); } }
 
 
         /// <summary>
@@ -107,7 +124,7 @@ namespace ApplicationFramework.Presentation
             {
                 // Accepts only a page in the range 0 to PageCount-1 that differs from the current
                 // one. Null is refused by CanExecute, but if it reaches Execute it becomes 0.
-                return CommandProvider.Get<int?>("FetchPage", b =>
+                return this.CommandProvider().Get<int?>("FetchPage", b =>
                     b.CanExecute(this.ObserveProperty("CurrentPage").SelectUnit(), page => page.HasValue && page.Value >= 0 && page.Value < PageCount && page != CurrentPage)
                       .Execute(page => _fetchingPage = (page ?? 0))
                       .Execute(Items.Fetch)
@@ -142,7 +159,7 @@ namespace ApplicationFramework.Presentation
             get
             {
                 return
-                    CommandProvider.GetAsync<int>("Next",
+                    this.CommandProvider().GetAsync<int>("Next",
                                                   b => b.CanExecute(
                                                       this.ObservePropertiesWithInitialValue("CurrentPage", "PageCount").Select(_  => CurrentPage + 1 < PageCount))
                                                       .Execute(_ => AsyncValue.DeferredStart(() => _fetchingPage = CurrentPage + 1, ThreadPoolScheduler))
@@ -159,7 +176,7 @@ namespace ApplicationFramework.Presentation
             get
             {
                 return
-                    CommandProvider.GetAsync<int>("Previous",
+                    this.CommandProvider().GetAsync<int>("Previous",
                                                   b => b.CanExecute(this.ObservePropertyWithInitialValue("CurrentPage").Select(_ => CurrentPage - 1 >= 0))
                                                       .Execute(_ => AsyncValue.DeferredStart(() => _fetchingPage = CurrentPage - 1, ThreadPoolScheduler))
                                                       .Callback(Items.Fetch)
@@ -175,7 +192,7 @@ namespace ApplicationFramework.Presentation
             get
             {
                 return
-                    CommandProvider.GetAsync<int>("First",
+                    this.CommandProvider().GetAsync<int>("First",
                                                   b => b.CanExecute(
                                                       this.ObservePropertiesWithInitialValue("CurrentPage").Select(_ => CurrentPage > 0))
                                 .Execute(_ => AsyncValue.DeferredStart(() => _fetchingPage = 0, ThreadPoolScheduler))
@@ -192,7 +209,7 @@ namespace ApplicationFramework.Presentation
             get
             {
                 return
-                    CommandProvider.GetAsync<int>("Last",
+                    this.CommandProvider().GetAsync<int>("Last",
                                                   b => b.CanExecute(this.ObservePropertiesWithInitialValue("CurrentPage", "PageCount").Select(_ => CurrentPage < PageCount - 1))
                                                       .Execute(_ => AsyncValue.DeferredStart(() => _fetchingPage = PageCount - 1, ThreadPoolScheduler))
                                                       .Callback(Items.Fetch)

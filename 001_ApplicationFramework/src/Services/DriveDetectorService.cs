@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
-using ApplicationFramework.DomainServices;
 using ApplicationFramework.Utils;
 using velneNex.Umbrella.Extensions;
 using System.Management;

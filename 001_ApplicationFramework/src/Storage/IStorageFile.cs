@@ -15,8 +15,8 @@ namespace ApplicationFramework.Storage
         IAsyncValue<Unit> Delete(IScheduler scheduler = null);
 
         /// <summary>
-        /// Size in bytes; unsigned, so never negative.
+        /// Size in bytes.
         /// </summary>
-        ulong Size { get; }
+        long Size { get; }
     }
 }

@@ -13,7 +13,7 @@ namespace ApplicationFramework.Utils
   /// The initial value is fetched lazily on first subscribe and is dropped once OnNext supplies a
   /// value first.
   /// </summary>
-  public class AsyncBehaviorSubject<T> : ISubject<T>, IAsyncValue<T>
+  public class AsyncBehaviorSubject<T> : ISubject<T>, IAsyncValue<T>, IDisposable
   {
     private readonly IAsyncValue<T> _initialValue;
     private readonly ReplaySubject<T> _inner;

@@ -10,5 +10,17 @@ namespace velneNex.Umbrella.Business.Rules
         protected virtual void Execute( TEntity updated, TEntity existing )
         {
         }
+
+        /// <summary>
+        /// Rules run for every entity type, so one typed for another type lets the entity pass.
+        /// </summary>
+        void IBusinessRule.Execute( Entity updated, Entity existing )
+        {
+            var typedUpdated = updated as TEntity;
+            if( typedUpdated != null )
+            {
+                Execute( typedUpdated, existing as TEntity );
+            }
+        }
     }
 }

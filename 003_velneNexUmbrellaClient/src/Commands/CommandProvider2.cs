@@ -92,6 +92,14 @@ namespace velneNex.Umbrella.Client.Commands
 			return RegisterAsyncCommand(commandName, () => factory(builder).Build());
 		}
 
+		/// <summary>
+		/// A command with no typed parameter whose source gives no result.
+		/// </summary>
+		public IAsyncCommand2 GetAsync(string commandName, Func<IAsyncCommandBuilder2<object, System.Reactive.Unit>, IAsyncCommandBuilder2<object, System.Reactive.Unit>> factory)
+		{
+			return GetAsync<object, System.Reactive.Unit>(commandName, factory);
+		}
+
 		private IAsyncCommand2 RegisterAsyncCommand(string commandName, Func<IAsyncCommand2> builder)
 		{
 			var command = RegisterCommand(commandName, builder);

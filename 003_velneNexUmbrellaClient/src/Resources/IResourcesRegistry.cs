@@ -1,5 +1,4 @@
 using System;
-using velneNex.Umbrella.Security;
 
 namespace velneNex.Umbrella.Client.Resources
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using velneNex.Umbrella.Security;
 
 namespace velneNex.Umbrella.Client.Services
 {
@@ -15,6 +14,6 @@ namespace velneNex.Umbrella.Client.Services
         void Register(Type type, Boolean secured);
 
         EndpointAddress GetAddress<T>();
-        Binding GetBinding<T>();
+        System.ServiceModel.Channels.Binding GetBinding<T>();
     }
 }

@@ -31,7 +31,7 @@ namespace velneNex.Umbrella.Client.Services
 
         #region Fields
         private BasicHttpBinding defaultBinding;
-        private Binding defaultSecuredBinding;
+        private System.ServiceModel.Channels.Binding defaultSecuredBinding;
         private ICredentialsService credentialsService;
         #endregion
 
@@ -64,6 +64,11 @@ namespace velneNex.Umbrella.Client.Services
             factories.Clear();
         }
 
+        public virtual void Register<T>(Boolean secured)
+        {
+            types[typeof(T)] = secured;
+        }
+
         /// <summary>
         /// Non-generic entry point that forwards to the generic Register&lt;T&gt;(bool) via
         /// reflection, for callers that only hold a Type.
@@ -75,7 +80,7 @@ namespace velneNex.Umbrella.Client.Services
             genericMethod.Invoke(this, new Object[] { secured });
         }
 
-        public virtual Binding GetBinding<T>()
+        public virtual System.ServiceModel.Channels.Binding GetBinding<T>()
         {
             // Two bindings are built lazily and shared by every service with the same security
             // setting.

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using velneNex.Umbrella.Client.Commands;
-using velneNex.Umbrella.Client.Commands.Aspects;
 using velneNex.Umbrella.Extensions;
 
 namespace velneNex.Umbrella.Presentation.Commands
@@ -103,6 +102,22 @@ namespace velneNex.Umbrella.Presentation.Commands
                     PropertyChanged(snd, evt);
                 }
             };
+        }
+
+        public void Execute(object parameter)
+        {
+            Showing = true;
+            var result = MessageBox.Show(_message(parameter), _title(parameter), MessageBoxButton.OKCancel);
+            Showing = false;
+            if (result == MessageBoxResult.OK)
+            {
+                inner.Execute(parameter);
+            }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return !Showing && inner.CanExecute(parameter);
         }
 
         public event EventHandler CanExecuteChanged;

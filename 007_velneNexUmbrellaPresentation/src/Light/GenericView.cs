@@ -63,6 +63,14 @@ namespace velneNex.Umbrella.Presentation.Light
         }
 
         /// <summary>
+        /// The view model held as the control's data context, or null when it holds none.
+        /// </summary>
+        public ViewModelBase ViewModel
+        {
+            get { return _control.DataContext as ViewModelBase; }
+        }
+
+        /// <summary>
         /// Observe the event raised when the view is completly realized and loaded.
         /// </summary>
         public IObservable<Unit> Loaded

@@ -18,5 +18,10 @@ namespace velneNex.Umbrella.Presentation.Light
         IObservable<Unit> GetLoadedForElementName(string name);
         IObservable<Unit> GetUnLoadedForElementName(string name);
         IDictionary<object, object> Resources { get; }
+
+        /// <summary>
+        /// The view model the view currently holds.
+        /// </summary>
+        ViewModelBase ViewModel { get; }
     }
 }

@@ -12,12 +12,11 @@ using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Services.Diagnostics;
 using velneNex.Umbrella.Services.Contract;
-using velneNex.Umbrella.Client.Light;
-using velneNex.Umbrella.Framework.Catalog;
 using velneNex.Umbrella.Patterns;
 using CommonServiceLocator;
 using velneNex.Umbrella.Logging;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using velneNex.Umbrella.Presentation.Light.Extensions;
 using System.Collections.Generic;
 
@@ -311,13 +310,27 @@ namespace velneNex.Umbrella.Presentation.Light
 			}
 		}
 
-		protected virtual T GetValue<T>(string propertyName)
+		/// <summary>
+		/// The name is of type object so that SetValue("Name", text) keeps calling the overload
+		/// that takes the name first.
+		/// </summary>
+		protected void SetValue<T>(T value, [CallerMemberName] object propertyName = null)
+		{
+			SetValue((string)propertyName, value);
+		}
+
+		protected virtual T GetValue<T>([CallerMemberName] string propertyName = null)
 		{
 			object l;
 			lock (l = _itemsLock)
 			{
 				return (T)_items.GetValueOrDefault(propertyName, default(T));
 			}
+		}
+
+		protected T GetValue<T>(Func<T> factory, [CallerMemberName] string propertyName = null)
+		{
+			return GetValue(propertyName, factory);
 		}
 
 		protected virtual T GetValue<T>(string propertyName, Func<T> factory)
@@ -350,7 +363,7 @@ namespace velneNex.Umbrella.Presentation.Light
 			{
 				if (_log.IsDebugEnabled)
 				{
-					_log.DebugFormat(ex);
+					_log.Debug(ex);
 				}
 			}
 		}
@@ -437,7 +450,7 @@ namespace velneNex.Umbrella.Presentation.Light
 			}
 		}
 
-		TExtension IViewModelExtensionProvider.FindOrCreateExtension<TExtension>(Func<TExtension> builder)
+		public TExtension FindOrCreateExtension<TExtension>(Func<TExtension> builder) where TExtension : IViewModelExtension
 		{
 			return (TExtension) _extensions.FindOrCreate(typeof(TExtension), () => builder());
 		}

@@ -4,17 +4,13 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reactive.Linq;
 using System.Reflection;
-using velneNex.Umbrella.Core;
-using velneNex.Umbrella.Core.Threading;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
-using velneNex.Umbrella.Presentation.Base;
 using velneNex.Umbrella.Presentation.Navigation;
 using velneNex.Umbrella.Services.Diagnostics;
 using System.Text;
 using CommonServiceLocator;
 using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
-using velneNex.Umbrella.Composite.Unity;
 using Microsoft.Practices.Composite.Presentation.Commands;
 
 namespace velneNex.Umbrella.Presentation.Light

@@ -1,7 +1,5 @@
 using System.Linq.Expressions;
 using CommonServiceLocator;
-using velneNex.Umbrella.Core;
-using velneNex.Umbrella.Presentation.Base;
 
 namespace velneNex.Umbrella.Presentation.Light
 {

@@ -9,7 +9,6 @@ using System.Threading;
 using CommonServiceLocator;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
-using velneNex.Umbrella.Patterns.Disposable;
 
 namespace velneNex.Umbrella.Presentation.Localization
 {

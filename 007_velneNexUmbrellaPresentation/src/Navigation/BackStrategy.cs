@@ -1,5 +1,3 @@
-using velneNex.Umbrella.Patterns.Light.Result;
-
 namespace velneNex.Umbrella.Presentation.Navigation
 {
     /// <summary>
@@ -11,6 +9,11 @@ namespace velneNex.Umbrella.Presentation.Navigation
         /// Zero, so an unset BackStrategy value means Standard.
         /// </summary>
         Standard = 0,
+
+        /// <summary>
+        /// Same as Standard: the back stack is kept as it is.
+        /// </summary>
+        KeepBackStackIntact = Standard,
 
         /// <summary>
         /// No parameters allowed to pass back

@@ -31,7 +31,7 @@ namespace velneNex.Umbrella.Presentation.Navigation
         /// This navigation will allow for the back button to take user to the the previous one.
         /// </summary>
         /// <param name="name"></param>
-        void NavigateTo(TPage name, Object entity, params KeyValuePair<String, string>[] parameters);
+        void NavigateTo(TPage name, Object entity = null, params KeyValuePair<String, string>[] parameters);
 
         /// <summary>
         /// Overload whose BackStrategy decides whether parameters go back or the current page is

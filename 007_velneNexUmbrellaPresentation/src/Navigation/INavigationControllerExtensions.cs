@@ -27,6 +27,17 @@ namespace velneNex.Umbrella.Presentation.Navigation
 					.Select(e => e.EventArgs);
 		}
 
+		/// <summary>
+		/// Every navigation the controller reports, in order.
+		/// </summary>
+		public static IObservable<NavigatedToEventArgs<T>> ObserveNavigated<T>(this INavigationController<T> controller)
+		{
+			return Observable.FromEventPattern<NavigatedToEventArgs<T>>(
+					h => controller.NavigatedTo += h,
+					h => controller.NavigatedTo -= h)
+					.Select(e => e.EventArgs);
+		}
+
 		public static void NavigateTo<T>(this INavigationController<T> controller, T page, object entity, Dictionary<string, string> parameters)
 		{
 			controller.NavigateTo(

@@ -7,7 +7,6 @@ namespace velneNex.Umbrella.Presentation.Resources
 	using System.Resources;
 	using System.Windows.Media.Imaging;
 	using Extensions;
-	using Lib.Presentation.Resources;
 
 	/// <summary>
 	/// Finds localized strings and embedded images by module name across registered resource types.

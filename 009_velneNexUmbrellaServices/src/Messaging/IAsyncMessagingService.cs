@@ -12,6 +12,7 @@ namespace velneNex.Umbrella.Services.Messaging
   public enum MessagingResult
   {
     Complete,
+    OK = Complete, Ok = Complete,
     Cancel
   }
 }

@@ -12,5 +12,7 @@ namespace velneNex.Umbrella.Views.Extensions
         StartLoaded = 0b1,
         Default = StartLoaded,
         ResubscribeOnLoadEvenIfCompleted = 0b10,
+        Immediately = StartLoaded,
+        RestartOnLoad = ResubscribeOnLoadEvenIfCompleted,
     }
 }

@@ -4,7 +4,6 @@ using System.Xaml;
 using System.Windows.Controls;
 using System.Windows;
 
-using velneNex.Umbrella.Windows;
 using velneNex.Umbrella.Extensions;
 
 namespace velneNex.Umbrella.Views.Localization

@@ -12,13 +12,11 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows;
 using velneNex.Umbrella.Async;
-using velneNex.Umbrella.Async.Reactive;
 using System.Windows.Markup;
 using CommonServiceLocator;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Presentation.Localization;
-using velneNex.Umbrella.Reflection;
 
 namespace velneNex.Umbrella.Views.Localization
 {

@@ -8,11 +8,9 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows;
 using velneNex.Umbrella.Async;
-using velneNex.Umbrella.Async.Reactive;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Presentation.Localization;
-using velneNex.Umbrella.Reflection;
 
 namespace velneNex.Umbrella.Views.Localization
 {

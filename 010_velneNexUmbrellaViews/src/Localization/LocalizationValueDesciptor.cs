@@ -3,7 +3,6 @@ using System.Windows;
 using System.Xaml;
 using System.Windows.Controls;
 
-using velneNex.Umbrella.Windows;
 using velneNex.Umbrella.Extensions;
 
 namespace velneNex.Umbrella.Views.Localization

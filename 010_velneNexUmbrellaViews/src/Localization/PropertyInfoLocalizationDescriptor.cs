@@ -5,7 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Reflection;
 
 namespace velneNex.Umbrella.Views.Localization
 {

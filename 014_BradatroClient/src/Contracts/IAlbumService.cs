@@ -16,7 +16,7 @@ namespace Bradatro.Client.Contracts
         /// <summary>
         /// Unlike the search and user calls, the default page here is 0.
         /// </summary>
-        IAsyncValue<Album> GetAlbum(string album, int page = 0, int perPage = 20, bool recursive = false, bool flat = false, GetAblumMediaOptions options = GetAblumMediaOptions.All);
+        IAsyncValue<Album> GetAlbum(string album, int first = 0, int resultsPerPage = 20, bool recursive = false, bool flat = false, GetAblumMediaOptions options = GetAblumMediaOptions.All);
         IAsyncValue<BradatroUrl> GetAlbumUrl(string albumIdentifier);
         IAsyncValue<Unit> SavePictureToAlbum(string album, string imageUrl);
         IAsyncValue<Unit> CreateAlbum(string album);

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Reactive.Linq;
 using ApplicationFramework;
 using Bradatro.Client.Contracts;
 using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
@@ -8,7 +9,6 @@ using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Web.Query;
 using Bradatro.Client.Extensions;
 using Bradatro.Entities;
-using velneNex.Umbrella.Extensions.Client;
 
 namespace Bradatro.Client.Services
 {

@@ -4,7 +4,6 @@ using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Web.Query;
 using Bradatro.Client.Extensions;
 using Bradatro.Entities;
-using velneNex.Umbrella.Extensions.Client;
 
 namespace Bradatro.Client.Services
 {

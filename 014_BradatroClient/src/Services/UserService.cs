@@ -10,7 +10,6 @@ using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Web.Query;
 using Bradatro.Client.Extensions;
 using Bradatro.Entities;
-using velneNex.Umbrella.Extensions.Client;
 
 #endregion
 

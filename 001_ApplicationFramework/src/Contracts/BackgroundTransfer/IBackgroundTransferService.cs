@@ -16,7 +16,16 @@ namespace ApplicationFramework.Contracts.BackgroundTransfer
 
         Working,
 
-        Paused
+        Paused,
+
+        /// <summary>
+        /// No state was ever stored.
+        /// </summary>
+        Unknown,
+
+        Active = Working,
+
+        Running = Working
     }
     
     /// <summary>

@@ -11,6 +11,12 @@ namespace ApplicationFramework.Contracts.BackgroundTransfer
 
         Transferring,
 
-        Complete
+        Complete,
+
+        Pending = Waiting,
+
+        Started = Transferring,
+
+        Transfering = Transferring
     }
 }

@@ -12,7 +12,9 @@ namespace ApplicationFramework.Contracts.Messaging
     public enum MessaggingResult
     {
         Complete,
-        Cancel
+        Cancel,
+        Ok = Complete,
+        OK = Complete
     }
     
     /// <summary>

@@ -33,7 +33,7 @@ namespace ApplicationFramework.Presentation.OVM
         {
             // Creates at most one provider per view model. The provider is disposed with the view
             // model's subscriptions.
-            return viewModel.FindOrCreateExtension(() => BuildProvider(viewModel));
+            return ((IViewModelExtensionProvider)viewModel).FindOrCreateExtension(() => BuildProvider(viewModel));
         }
 
         private static ObservableViewModelProvider BuildProvider(ViewModelBase viewModel)

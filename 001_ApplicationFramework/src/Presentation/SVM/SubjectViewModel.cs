@@ -7,7 +7,6 @@ using velneNex.Umbrella.Binding;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Light;
-using velneNex.Umbrella.Universals;
 using ApplicationFramework.Presentation.OVM;
 
 namespace ApplicationFramework.Presentation.SVM

@@ -1,6 +1,5 @@
 using System;
 using System.Reactive;
-using ApplicationFramework.Contracts.ApplicationControl;
 
 namespace ApplicationFramework.Services.ApplicationControl
 {

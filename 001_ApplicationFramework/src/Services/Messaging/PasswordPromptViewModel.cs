@@ -15,7 +15,11 @@ namespace ApplicationFramework.Services.Messaging
         public enum PromptType
         {
             Default,
-            Password
+            Password,
+            New,
+            EnterNew,
+            CreateNewPassword,
+            RepeatedChecked
         }
 
         public PromptType Type { get; set; }

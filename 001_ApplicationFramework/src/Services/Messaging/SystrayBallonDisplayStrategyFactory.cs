@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using System.Windows.Controls.Primitives;
 using ApplicationFramework.Contracts.Messaging;
 using velneNex.Umbrella.Concurrency;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System.Reactive;
 using velneNex.Umbrella;
 

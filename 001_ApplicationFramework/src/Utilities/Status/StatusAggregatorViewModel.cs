@@ -73,7 +73,7 @@ namespace ApplicationFramework.Utilities.Status
         private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
         private readonly ISchedulers _schedulers;
 
-        public StatusAggregatorViewModel(Action<Exception> onError, ISchedulers schedulers, IMessagingService messagingService)
+        public StatusAggregatorViewModel(Action<Exception> onError, ISchedulers schedulers, IMessagingService messagingService = null)
         {
             _schedulers = schedulers;
 

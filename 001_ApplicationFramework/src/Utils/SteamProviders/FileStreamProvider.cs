@@ -10,7 +10,6 @@ using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Services.Diagnostics;
-using velneNex.Umbrella.Threading;
 
 using ApplicationFramework.Storage;
 

@@ -10,7 +10,6 @@ using System.Text;
 using ApplicationFramework.Extensions;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Threading;
 using CommonServiceLocator;
 using ApplicationFramework.Storage;
 using velneNex.Umbrella.Services.Diagnostics;

@@ -5,7 +5,7 @@ using velneNex.Umbrella.Entities;
 
 namespace velneNex.Umbrella.Client.Data.Mapping
 {
-    public interface IUnitOfWork
+    public interface IUnitOfWork : IServiceLocatorProvider
     {
         /// <summary>
         /// Avec l'add on peut monitorer l'arrivée des données.

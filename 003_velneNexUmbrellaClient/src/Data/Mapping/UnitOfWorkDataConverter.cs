@@ -1,6 +1,5 @@
 namespace velneNex.Umbrella.Client.Data.Mapping
 {
-    using Reflection;
     using Entities;
     using velneNex.Umbrella.Data.Mapping;
     using System;

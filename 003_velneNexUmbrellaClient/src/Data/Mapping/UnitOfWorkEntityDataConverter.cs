@@ -1,6 +1,5 @@
 namespace velneNex.Umbrella.Client.Data.Mapping
 {
-    using Reflection;
     using Entities;
     using Loading;
     using velneNex.Umbrella.Data.Mapping;

@@ -3,9 +3,7 @@ namespace velneNex.Umbrella.Client.Data.Mapping
     using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
     using velneNex.Umbrella.Client.Data.Mapping;
     using velneNex.Umbrella.Data.Mapping;
-    using velneNex.Umbrella.Data.Mapping.Loading;
     using velneNex.Umbrella.Loading;
-    using velneNex.Umbrella.Reflection.Caching;
     using velneNex.Umbrella.Services;
     using velneNex.Umbrella.Unity;
 

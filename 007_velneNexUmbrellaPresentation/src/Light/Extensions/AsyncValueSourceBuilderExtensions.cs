@@ -184,6 +184,15 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 			return builder;
 		}
 
+		/// <summary>
+		/// Uses the provider's default maximum age.
+		/// </summary>
+		public static IAsyncValueViewModelBuilder<TSource, TResult> CacheOnlyMaxAge<TSource, TResult>(
+			[NotNull] this IAsyncValueViewModelBuilder<TSource, TResult> builder) where TSource : class
+		{
+			return builder.CacheOnlyMaxAge(AsyncValueViewModelProvider.DefaultCacheOnlyMaxAge);
+		}
+
 		public static IAsyncValueViewModelBuilder<TSource, TResult> CacheOnlyMaxAge<TSource, TResult>(
 			[NotNull] this IAsyncValueViewModelBuilder<TSource, TResult> builder, TimeSpan? maxAge) where TSource : class
 		{
@@ -205,6 +214,15 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 		{
 			builder.AutoRefreshDelay = delay;
 			return builder;
+		}
+
+		/// <summary>
+		/// Uses the provider's default delay.
+		/// </summary>
+		public static IAsyncValueViewModelBuilder<TSource, TResult> AutoRefresh<TSource, TResult>(
+			[NotNull] this IAsyncValueViewModelBuilder<TSource, TResult> builder) where TSource : class
+		{
+			return builder.AutoRefresh(AsyncValueViewModelProvider.DefaultAutoRefresh);
 		}
 
 		public static IAsyncValueViewModelBuilder<TSource, TResult> RefreshTrigger<TSource, TResult>(

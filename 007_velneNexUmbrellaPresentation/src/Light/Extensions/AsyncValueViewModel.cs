@@ -557,7 +557,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 			{
 				_fetchScheduler
           .Schedule(_autoFetchDelayOnInitialized.Value,
-            delegate 
+            () =>
             {
               if (_initGate != null && _initGate.IsClosed())
               {

@@ -8,6 +8,11 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
         Recommended,
 
         /// <summary>
+        /// Same as Recommended: the view model's mode falls back to the global default.
+        /// </summary>
+        Default = Recommended,
+
+        /// <summary>
         /// Force waiting for the view to be loaded before loading the data.
         /// </summary>
         ViewLoaded,

@@ -38,4 +38,11 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
         /// </summary>
         void Clear();
     }
+
+    /// <summary>
+    /// An async value view model whose values are of type T.
+    /// </summary>
+    public interface IAsyncValueViewModel<out T> : IAsyncValueViewModel
+    {
+    }
 }

@@ -1,7 +1,5 @@
 using System;
 using velneNex.Umbrella.Concurrency;
-using velneNex.Umbrella.Patterns.Light.Result;
-using velneNex.Umbrella.Presentation.Light.AsyncMachines;
 using velneNex.Umbrella.Web;
 using velneNex.Umbrella.Web.Query;
 using velneNex.Umbrella.Web.Query.Cache;
@@ -9,7 +7,6 @@ using CommonServiceLocator;
 using System.Collections.Generic;
 using System.Reactive;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using velneNex.Umbrella.Composite.Events;
 using velneNex.Umbrella.Presentation.Light.Extensions;
 
 namespace velneNex.Umbrella.Presentation.Light.Extensions

@@ -7,7 +7,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 	/// </summary>
 	public class ValueContext
 	{
-		public ValueContext(object value, CachePolicy cachePolicy)
+		public ValueContext(object value, CachePolicy cachePolicy = CachePolicy.Inherit)
 		{
 			this.Value = value;
 			this.CachePolicy = cachePolicy;

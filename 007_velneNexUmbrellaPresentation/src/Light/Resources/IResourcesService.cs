@@ -12,6 +12,6 @@ namespace velneNex.Umbrella.Presentation.Light.Resources
         /// <summary>
         /// Overload that also takes a view and a scope for the lookup.
         /// </summary>
-        string Get(string id, IView view, string scope);
+        string Get(string id, IView view, string scope = null);
     }
 }

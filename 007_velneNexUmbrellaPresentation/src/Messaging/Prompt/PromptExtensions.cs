@@ -5,11 +5,8 @@ using CommonServiceLocator;
 using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Data;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Presentation.Messaging.Confirmation;
-using velneNex.Umbrella.Presentation.Messaging.Message;
 using velneNex.Umbrella.Presentation.Messaging.Prompt;
 using velneNex.Umbrella.Services.Messaging;
-using velneNex.Umbrella.Validation.Wpf;
 
 namespace velneNex.Umbrella.Presentation.Messaging.Prompt
 {

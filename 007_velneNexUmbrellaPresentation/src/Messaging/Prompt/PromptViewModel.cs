@@ -6,10 +6,8 @@ using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Light;
-using velneNex.Umbrella.Presentation.Messaging.Confirmation;
 using velneNex.Umbrella.Presentation.Messaging.Prompt;
 using velneNex.Umbrella.Services.Messaging;
-using velneNex.Umbrella.Validation.Wpf;
 
 namespace velneNex.Umbrella.Presentation.Messaging.Prompt
 {

@@ -3,7 +3,6 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Windows.Input;
 using velneNex.Umbrella.Client.Commands;
-using velneNex.Umbrella.Reactive.Concurrency;
 using velneNex.Umbrella.Web.Query.Cache;
 
 namespace velneNex.Umbrella.Presentation.Query.Cache

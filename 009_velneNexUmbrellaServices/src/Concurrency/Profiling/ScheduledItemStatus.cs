@@ -7,6 +7,7 @@ namespace velneNex.Umbrella.Services.Concurrency.Profiling
   {
     StillWaiting = 0,
     TerminatedNormally = 1,
+    Terminated = TerminatedNormally,
     Canceled = 100,
     CanceledAfterBegin = 101,
     Exception = 200,

@@ -1,16 +1,12 @@
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Concurrency;
-using velneNex.Umbrella.Web.Query.Headers;
-using velneNex.Umbrella.Web.Services.Query;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Concurrency;
-using velneNex.Umbrella.Reactive;
 using System.Reactive.Threading.Tasks;
 using CommonServiceLocator;
 using Umbrella.Services.Contract.Query.Web;
 using System.Reactive.Subjects;
-using velneNex.Umbrella.Diagnostics;
 using System.Net.Cache;
 using System.Diagnostics.CodeAnalysis;
 using velneNex.Umbrella.Web.Cache;

@@ -1,6 +1,5 @@
 using System.Reactive.Linq;
 using velneNex.Umbrella.Web.Cache;
-using velneNex.Umbrella.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 
 namespace velneNex.Umbrella.Web.Query

@@ -12,7 +12,6 @@ using System.Runtime.Remoting;
 using ApplicationFramework.Contracts.BackgroundTransfer;
 using ApplicationFramework.DAL;
 using ApplicationFramework.Extensions;
-using ApplicationFramework.Services.EventAggregation;
 using ApplicationFramework.Utils.SteamProviders;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Collections;
@@ -21,7 +20,6 @@ using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Services.Diagnostics;
 using System.Reflection;
-using velneNex.Umbrella.Patterns.EventAggregation;
 
 namespace ApplicationFramework.Services.BackgroundTransfer.PersistentService {
     /// <summary>

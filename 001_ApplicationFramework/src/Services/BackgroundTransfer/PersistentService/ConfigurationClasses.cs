@@ -91,4 +91,18 @@ namespace ApplicationFramework.Services.BackgroundTransfer.PersistentService
 
         
     }
+
+    /// <summary>
+    /// Configuration for a PersistentBackgroundTransferExtraData.
+    /// </summary>
+    public class PersistentBackgroundTransferExtraDataConfiguration : EntityTypeConfiguration<PersistentBackgroundTransferExtraData>
+    {
+        public PersistentBackgroundTransferExtraDataConfiguration()
+        {
+            HasKey(d => d.Id);
+
+            Property(d => d.Key).IsRequired();
+            Property(d => d.Value);
+        }
+    }
 }

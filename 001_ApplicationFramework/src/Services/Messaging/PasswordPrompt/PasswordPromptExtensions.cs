@@ -22,18 +22,18 @@ namespace ApplicationFramework.Services.Messaging.PasswordPrompt
         
         public static IAsyncValue<string> PasswordPrompt(this IAsyncMessagingService service,
                                                          IServiceLocator serviceLocator,
-                                                         string caption,
-                                                         string text,
-                                                         string information,
+                                                         string title,
+                                                         string message,
+                                                         string tooltip,
                                                          PasswordPromptViewModel.PromptType type = PasswordPromptViewModel.PromptType.Password,
                                                          string defaultValue = null)
         {
             var vm = new PasswordPromptViewModel()
             {
                 ServiceLocator = serviceLocator,
-                Caption = caption,
-                Text = text,
-                Information = information,
+                Caption = title,
+                Text = message,
+                Information = tooltip,
                 Value = defaultValue,
                 Type = type
             };

@@ -2,12 +2,12 @@ using System;
 using System.IO;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Reactive.Concurrency;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
 using log4net;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Storage;
 #if NETFX_CORE
 using Windows.Storage;
 #endif

@@ -22,7 +22,7 @@ namespace velneNex.Umbrella.Presentation.Light
         public static SubjectViewModelProvider SubjectViewModelProvider(this ViewModelBase viewModel)
         {
             // Returns the screen's one cached provider, or builds it on first use.
-            return viewModel.FindOrCreateExtension(() => BuildProvider(viewModel));
+            return ((IViewModelExtensionProvider)viewModel).FindOrCreateExtension(() => BuildProvider(viewModel));
         }
 
         private static SubjectViewModelProvider BuildProvider(ViewModelBase viewModel)

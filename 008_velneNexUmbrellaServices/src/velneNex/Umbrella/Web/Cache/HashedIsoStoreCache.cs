@@ -78,6 +78,33 @@ namespace velneNex.Umbrella.Web.Cache
             return cacheClears.SelectValueUnit();
         }
 
+        /// <summary>
+        /// Deletes every entry, expired or not, and every hashed folder, under the write lock.
+        /// </summary>
+        public void ClearCache()
+        {
+            try
+            {
+                _syncLock.EnterWriteLock();
+                EnsureFolder(CacheDirectoryName);
+                foreach (var directory in _isoStore.GetDirectoryNames(Path.Combine(CacheDirectoryPrefix, "*")))
+                {
+                    var path = Path.Combine(CacheDirectoryPrefix, directory);
+                    foreach (var file in _isoStore.GetFileNames(path + @"\*"))
+                    {
+                        _isoStore.DeleteFile(Path.Combine(path, file));
+                    }
+                    _isoStore.DeleteDirectory(path);
+                }
+                _fileLists.Clear();
+                _directoryExists.Clear();
+            }
+            finally
+            {
+                _syncLock.ExitWriteLock();
+            }
+        }
+
         public CacheItem<Stream> GetStream(string key)
         {
             using (Performance.Measure("Hashed_isoStoreCache.GetStream"))

@@ -116,7 +116,7 @@ namespace velneNex.Umbrella.Web.Cache
                 {
                     // Drops pins older than the time-to-live; an item added at 10:00:00 is
                     // released by the first pass after 10:01:00.
-                    _referenceHolder.Remove(p => p.Key + _timeToLive < DateTime.UtcNow);
+                    _referenceHolder.RemoveAll(p => p.Key + _timeToLive < DateTime.UtcNow);
                 }
             }
             catch (Exception ex)

@@ -1,0 +1,24 @@
+using System.Diagnostics;
+using System.Reactive;
+using System.Reactive.Concurrency;
+using ApplicationFramework.Contracts;
+using velneNex.Umbrella;
+
+namespace ApplicationFramework.Services
+{
+    public class EmailService : IEmailService
+    {
+        /// <summary>
+        /// Hands a mailto link to the shell, which opens the default mail program; with no
+        /// address the new mail has no recipient.
+        /// </summary>
+        public IAsyncValue<Unit> Send(IScheduler scheduler, string to = null)
+        {
+            return AsyncValue.DeferredStart(() =>
+            {
+                Process.Start(new ProcessStartInfo("mailto:" + to) { UseShellExecute = true });
+                return Unit.Default;
+            }, scheduler);
+        }
+    }
+}

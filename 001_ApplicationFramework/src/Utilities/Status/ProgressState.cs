@@ -1,0 +1,9 @@
+namespace ApplicationFramework.Utilities.Status
+{
+    public enum ProgressState
+    {
+        Idle,
+        Busy,
+        Locating
+    }
+}

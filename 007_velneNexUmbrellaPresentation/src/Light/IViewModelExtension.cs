@@ -1,0 +1,11 @@
+using System;
+
+namespace velneNex.Umbrella.Presentation.Light
+{
+	/// <summary>
+	/// A part attached to a view model, one per type, disposed together with it.
+	/// </summary>
+	public interface IViewModelExtension : IDisposable
+	{
+	}
+}

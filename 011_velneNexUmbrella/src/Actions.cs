@@ -1,0 +1,23 @@
+using System;
+using System.Reactive.Disposables;
+
+namespace velneNex.Umbrella
+{
+    public static class Actions
+    {
+        public static readonly Action Null = () => { };
+
+        /// <summary>
+        /// The action runs once, on the first Dispose.
+        /// </summary>
+        public static IDisposable ToDisposable(Action action)
+        {
+            return Disposable.Create(action);
+        }
+    }
+
+    public static class Actions<T>
+    {
+        public static readonly Action<T> Null = _ => { };
+    }
+}

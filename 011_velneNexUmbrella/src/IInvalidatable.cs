@@ -1,0 +1,7 @@
+namespace velneNex.Umbrella
+{
+    public interface IInvalidatable
+    {
+        void Invalidate();
+    }
+}

@@ -1,0 +1,9 @@
+using CommonServiceLocator;
+
+namespace velneNex.Umbrella
+{
+    public interface IServiceLocatorProvider
+    {
+        IServiceLocator ServiceLocator { get; }
+    }
+}

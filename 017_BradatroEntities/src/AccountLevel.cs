@@ -1,0 +1,15 @@
+namespace Bradatro.Entities
+{
+    public enum AccountLevel
+    {
+        Free,
+        Pro,
+        HighProPickAPlan,
+        HighPro,
+        MediumPro,
+        LowPro,
+        CorporatePro,
+        BandwidthPro,
+        DemoPro
+    }
+}

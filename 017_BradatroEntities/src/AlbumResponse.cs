@@ -1,0 +1,7 @@
+namespace Bradatro.Entities
+{
+    public class AlbumResponse
+    {
+        public Album Album { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bradatro.Entities
+{
+    public class BradatroExtraErrorResponse
+    {
+        public string Suggestion { get; set; }
+    }
+}

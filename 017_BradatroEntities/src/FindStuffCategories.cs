@@ -1,0 +1,7 @@
+namespace Bradatro.Entities
+{
+    public class FindStuffCategories
+    {
+        public FindStuffCategory[] Categories { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bradatro.Entities
+{
+    public class FindStuffCategoryResponse
+    {
+        public FindStuffCategory Category { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bradatro.Entities
+{
+    public class MediaList
+    {
+        public Media[] Medias { get; set; }
+    }
+}

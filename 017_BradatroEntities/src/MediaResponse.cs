@@ -1,0 +1,7 @@
+namespace Bradatro.Entities
+{
+    public class MediaResponse
+    {
+        public Media Media { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Bradatro.Entities
+{
+    public enum MediaType
+    {
+        Image,
+        Video
+    }
+}

@@ -1,0 +1,7 @@
+namespace Bradatro.Entities
+{
+    public class SearchResultResponse
+    {
+        public SearchResult SearchResult { get; set; }
+    }
+}

@@ -3,9 +3,6 @@ using ApplicationFramework.Presentation;
 using velneNex.Umbrella.Presentation.Navigation;
 using velneNex.Umbrella.Presentation.Light;
 using Bradatro.Entities;
-using Bradatro.Presentation.Main;
-using Bradatro.Presentation.Menu;
-using Bradatro.Presentation.TitleBar;
 using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace Bradatro.Presentation

@@ -1,7 +1,6 @@
 using System;
 using CommonServiceLocator;
 using velneNex.Umbrella;
-using velneNex.Umbrella.Client.Services.Track;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation;

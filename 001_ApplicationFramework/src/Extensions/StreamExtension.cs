@@ -23,14 +23,16 @@ namespace ApplicationFramework.Extensions
                 var cancel = new BooleanDisposable();
                 var copy = scheduler.Schedule(() =>
                 {
+                    Exception error = null;
+                    long done = 0;
+                    long total = -1;
                     try
                     {
                         if ((options & StreamCopyOptions.ResetSourcePosition) != 0)
                             source.Position = 0;
 
-                        var total = source.CanSeek ? source.Length - source.Position : -1;
+                        total = source.CanSeek ? source.Length - source.Position : -1;
                         var buffer = new byte[BufferSize];
-                        long done = 0;
                         int read;
                         while (!cancel.IsDisposed && (read = source.Read(buffer, 0, buffer.Length)) > 0)
                         {
@@ -38,27 +40,38 @@ namespace ApplicationFramework.Extensions
                             done += read;
                             observer.OnNext(new Progress(done, total));
                         }
-                        if (cancel.IsDisposed) return;
 
-                        destination.Flush();
-                        if ((options & StreamCopyOptions.ResetTargetPosition) != 0)
-                            destination.Position = 0;
-
-                        if (done != total || done == 0)
-                            observer.OnNext(new Progress(done, done));
-                        observer.OnCompleted();
+                        if (!cancel.IsDisposed)
+                        {
+                            destination.Flush();
+                            if ((options & StreamCopyOptions.ResetTargetPosition) != 0)
+                                destination.Position = 0;
+                        }
                     }
                     catch (Exception e)
                     {
-                        observer.OnError(e);
+                        error = e;
                     }
                     finally
                     {
+                        // Closed before the end is reported, so whoever continues after it finds
+                        // the streams closed.
                         if ((options & StreamCopyOptions.DisposeSource) != 0)
                             source.Dispose();
                         if ((options & StreamCopyOptions.DisposeTarget) != 0)
                             destination.Dispose();
                     }
+
+                    if (cancel.IsDisposed) return;
+                    if (error != null)
+                    {
+                        observer.OnError(error);
+                        return;
+                    }
+
+                    if (done != total || done == 0)
+                        observer.OnNext(new Progress(done, done));
+                    observer.OnCompleted();
                 });
 
                 return new CompositeDisposable(cancel, copy);

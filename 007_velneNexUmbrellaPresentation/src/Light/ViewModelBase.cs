@@ -311,8 +311,8 @@ namespace velneNex.Umbrella.Presentation.Light
 		}
 
 		/// <summary>
-		/// The name is of type object so that SetValue("Name", text) keeps calling the overload
-		/// that takes the name first.
+		/// Sets the calling property. The name is of type object so that SetValue("Name", text)
+		/// keeps calling the overload that takes the name first.
 		/// </summary>
 		protected void SetValue<T>(T value, [CallerMemberName] object propertyName = null)
 		{

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace velneNex.Umbrella.Context
 {
     /// <summary>
-    /// A context that looks up its own published instances, then its parent's, and at the top of the
-    /// chain the owner's service locator.
+    /// A context that locates instances like a service locator: its own published ones first, then
+    /// its parent's. Where none was published along the chain, it gives the default value.
     /// </summary>
     public class ServiceLocatorContext : IContext
     {
@@ -30,13 +30,7 @@ namespace velneNex.Umbrella.Context
                 return (T)instance;
             }
 
-            if (Parent != null)
-            {
-                return Parent.GetInstance<T>();
-            }
-
-            var provider = Owner as IServiceLocatorProvider;
-            return provider != null ? provider.ServiceLocator.GetInstance<T>() : default(T);
+            return Parent != null ? Parent.GetInstance<T>() : default(T);
         }
 
         public void Publish<T>(T instance)

@@ -77,6 +77,19 @@ namespace velneNex.Umbrella.Extensions
         /// <summary>
         /// An empty sequence in place of null.
         /// </summary>
+        /// <summary>
+        /// The sequence followed by one more item.
+        /// </summary>
+        public static IEnumerable<T> Concat<T>(this IEnumerable<T> source, T item)
+        {
+            foreach (var value in source)
+            {
+                yield return value;
+            }
+
+            yield return item;
+        }
+
         public static IEnumerable<T> Safe<T>(this IEnumerable<T> source)
         {
             return source ?? Enumerable.Empty<T>();

@@ -28,6 +28,11 @@ namespace velneNex.Umbrella.Extensions
             return !string.IsNullOrEmpty(value);
         }
 
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
         public static string JoinBy(this IEnumerable<string> values, string separator)
         {
             return string.Join(separator, values);

@@ -94,7 +94,7 @@ namespace Bradatro.Presentation.Login
                 // CanExecute is true only when both fields have values and no start-up is running.
                 // CombineLatest needs a value from each subject before it emits, which is why
                 // OnInjected seeds both.
-                return CommandProvider.GetAsync<bool>(@"Login", builder => builder.CanExecute(Observable.CombineLatest(_accountInfoEntered, _appStartInProgress, (infoEntered, isAppStarting) => infoEntered && !isAppStarting))
+                return this.CommandProvider().GetAsync<bool>(@"Login", builder => builder.CanExecute(Observable.CombineLatest(_accountInfoEntered, _appStartInProgress, (infoEntered, isAppStarting) => infoEntered && !isAppStarting))
                                                                                   .Execute(_ => this.Services().Authentication.SignIn(Username, Password).Do(__ => this.Log().Debug(@"Begin authentication check")).Performance(@"BradatroLoginViewModel.Login").Do(__ => Status(@"Validating your credentials...", delay: TimeSpan.FromSeconds(10))).AsAsyncValue())
                                                                                   .Callback(success =>
                                                                                             {
@@ -159,7 +159,7 @@ namespace Bradatro.Presentation.Login
             {
                 // The navigation runs on the thread pool. Any failure shows an error box instead
                 // of being raised.
-                return CommandProvider.GetAsync<Unit>(@"Register", builder => builder.Execute(_ => this.Services().Browser.NavigateTo(@"https://secure.bradatro.example/register?utm_source=windtu&utm_medium=register", scheduler: ThreadPoolScheduler).Performance(@"BradatroLoginViewModel.Register"))
+                return this.CommandProvider().GetAsync<Unit>(@"Register", builder => builder.Execute(_ => this.Services().Browser.NavigateTo(@"https://secure.bradatro.example/register?utm_source=windtu&utm_medium=register", scheduler: ThreadPoolScheduler).Performance(@"BradatroLoginViewModel.Register"))
                                                                                      .Error(_ => this.Services().Messaging.Show(@"Could not navigate to the Bradatro Registration page.", @"Error", MessageBoxButton.OK)));
             }
         }
@@ -173,7 +173,7 @@ namespace Bradatro.Presentation.Login
         {
             get
             {
-                return CommandProvider.GetAsync<Unit>(@"ForgotPassword", builder => builder.Execute(_ => this.Services().Browser.NavigateTo(@"https://secure.bradatro.example/forgot?utm_source=windtu", scheduler: ThreadPoolScheduler).Performance(@"BradatroLoginViewModel.ForgotPassword"))
+                return this.CommandProvider().GetAsync<Unit>(@"ForgotPassword", builder => builder.Execute(_ => this.Services().Browser.NavigateTo(@"https://secure.bradatro.example/forgot?utm_source=windtu", scheduler: ThreadPoolScheduler).Performance(@"BradatroLoginViewModel.ForgotPassword"))
                                                                                            .Error(_ => this.Services().Messaging.Show(@"Could not navigate to the Bradatro reset password page.", @"Error", MessageBoxButton.OK)));
             }
         }

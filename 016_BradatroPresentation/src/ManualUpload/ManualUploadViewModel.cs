@@ -27,8 +27,6 @@ using System.Reactive.Concurrency;
 using ApplicationFramework.Extensions;
 using velneNex.Umbrella.Extensions;
 using System.IO;
-using Bradatro.Business.Services.Errors.Definitions;
-using Bradatro.Business.Validators;
 
 namespace Bradatro.Presentation.ManualUpload
 {

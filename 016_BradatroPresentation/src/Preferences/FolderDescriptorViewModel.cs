@@ -7,7 +7,6 @@ using velneNex.Umbrella.Presentation.Light;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Services;
 using System.Reactive.Linq;
-using velneNex.Umbrella.Presentation.Extensions.Collections;
 using velneNex.Umbrella.Extensions;
 
 namespace Bradatro.Presentation.Preferences

@@ -5,18 +5,14 @@ using System.Windows;
 using System.Windows.Input;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Presentation.Light;
-using velneNex.Umbrella.Presentation.RelayCommands;
 using Bradatro.Business.Exceptions;
 using Bradatro.Business.Services;
-using Bradatro.Client.Commands;
 using Bradatro.Entities;
 using System.Reactive.Linq;
 using velneNex.Umbrella.Extensions;
 using ApplicationFramework.Services.Messaging;
 using System.Reactive.Subjects;
 using velneNex.Umbrella.Presentation.Navigation;
-using ApplicationFramework.Services.Logging;
-using Bradatro.Client.Navigation;
 using velneNex.Umbrella.Client.Commands;
 
 namespace Bradatro.Presentation.Preferences

@@ -12,7 +12,6 @@ namespace Bradatro.Presentation.Preferences
 
     using ApplicationFramework;
     using ApplicationFramework.Extensions;
-    using ApplicationFramework.Presentation.Light;
     using ApplicationFramework.Services;
     using ApplicationFramework.Services.Messaging;
     using ApplicationFramework.Storage;
@@ -24,7 +23,6 @@ namespace Bradatro.Presentation.Preferences
     using Bradatro.Business.Extensions;
     using Bradatro.Business.Extensions.Analytics;
     using Bradatro.Business.Services;
-    using Bradatro.Presentation.Light;
 
     using velneNex.Umbrella;
     using velneNex.Umbrella.Client.Commands;
@@ -32,7 +30,6 @@ namespace Bradatro.Presentation.Preferences
     using velneNex.Umbrella.Extensions;
     using velneNex.Umbrella.Logging;
     using velneNex.Umbrella.Presentation.Light;
-    using velneNex.Umbrella.Presentation.Light.Commands;
     using velneNex.Umbrella.Presentation.Light.Extensions;
 
     using LightStorageFolder = ApplicationFramework.Storage.Service.StorageFolder;

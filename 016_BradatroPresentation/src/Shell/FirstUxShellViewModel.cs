@@ -7,8 +7,6 @@ using ApplicationFramework.Extensions;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Light;
-using Bradatro.Business.Extensions.FirstUx;
-using Bradatro.Business.Messages;
 using Bradatro.Presentation.Preferences;
 
 namespace Bradatro.Presentation.Shell

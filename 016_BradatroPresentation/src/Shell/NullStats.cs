@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using ApplicationFramework.Contracts.DataModel;
 using ApplicationFramework.Contracts.BackgroundTransfer;
 
 namespace Bradatro.Presentation.Shell

@@ -51,18 +51,18 @@ namespace Bradatro.Presentation.Shell {
 
             IsVisible = false;
 
-            Services.Navigation.OnNavigating
+            this.Services().Navigation.OnNavigating
                 .Subscribe(n => this.Log().InfoFormat("Navigating from {0} to {1}", n.Source, n.Target),
                 e => this.Log().InfoFormat("Error on navigation from {0}", e.Source)).DisposeWith(Subscriptions);
 
             // NavigatedTo is attached before the first navigation below, so the initial move to
             // the empty page already sets SelectedPage and hides the window.
-            Services.Navigation.NavigatedTo += (snd, e) => {
+            this.Services().Navigation.NavigatedTo += (snd, e) => {
                 this.Log().InfoFormat("Navigated to {0}", e.Page);
                 SelectedPage = e.Page;
                 IsVisible = e.Page != ApplicationPages.Empty;
 
-                var navController = Services.Navigation;
+                var navController = this.Services().Navigation;
                 //if navigation is to empty page, from navigation history clean all previous appliationpage from signed in modes, except the empty page
                 if (!IsVisible) {
                     // Loops until no previous entry is left or RemovePrevious reports false, so
@@ -84,7 +84,7 @@ namespace Bradatro.Presentation.Shell {
             };
             // Starting on the empty page keeps the window hidden until a mode sends it to a real
             // page.
-            Services.Navigation.NavigateTo(ApplicationPages.Empty);
+            this.Services().Navigation.NavigateTo(ApplicationPages.Empty);
 
             // The mode's service locator is stored before ApplyMode runs, so anything resolved
             // through ServiceLocator during the mode switch already uses the new mode's container.
@@ -97,7 +97,7 @@ namespace Bradatro.Presentation.Shell {
                         // After a failure the stream is finished, so no later mode is applied and
                         // the window stays on the empty page.
                         _log.Fatal("Application mode subscription failed. App will now stay closed !", e);
-                        Services.Navigation.NavigateTo(ApplicationPages.Empty);
+                        this.Services().Navigation.NavigateTo(ApplicationPages.Empty);
                     })
                 .DisposeWith(Subscriptions);
 
@@ -106,7 +106,7 @@ namespace Bradatro.Presentation.Shell {
             ServiceLocator.GetInstance<INamedPipeService>().HostNamedPipe("BradatroPipe")
                 .Subscribe(e => {
                     _log.Info("Selected file from send to bradatro shell extension " + e);
-                    Services.Navigation.NavigateToManualUpload(e);
+                    this.Services().Navigation.NavigateToManualUpload(e);
                 }, e => {
                 }).DisposeWith(Subscriptions);
 
@@ -114,10 +114,10 @@ namespace Bradatro.Presentation.Shell {
 
             //showing loading part
             _statusViewModel = new StatusAggregatorViewModel(e => {
-            }, Services.Schedulers);
+            }, this.Services().Schedulers);
             //bring Application To Front on Send To Bradatro
-            Services.ApplicationControl.RequestBringToFront.Do(_ => {
-                Services.Navigation.NavigateTo(ApplicationPages.ManualUpload);
+            this.Services().ApplicationControl.RequestBringToFront.Do(_ => {
+                this.Services().Navigation.NavigateTo(ApplicationPages.ManualUpload);
             })
                 .Subscribe(_ => { }, _ => _log.Error("Could not show the main application window"))
                 .DisposeWith(Subscriptions);
@@ -148,19 +148,19 @@ namespace Bradatro.Presentation.Shell {
 
         private IDisposable HandleUserInfos() {
             return
-                Services.AccountMonitor.Account
+                this.Services().AccountMonitor.Account
                 .Select(user => ProfilePicture = user.ProfilePicture)
                 .DistinctUntilChanged()
                 .Subscribe(_ => { }, e => _log.Error("Could not retreive user details: {0}".InvariantCultureFormat(e)));
         }
 
         private void ShowUponNavigation() {
-            var nav = Services.Navigation;
+            var nav = this.Services().Navigation;
             // Any navigation to a non-empty page restores the window, including ones started from
             // the tray or the named pipe.
             nav.OnNavigating
                 .Where(p => p.Target != ApplicationPages.Empty)
-                .Do(_ => Services.ApplicationControl.RequestRestore())
+                .Do(_ => this.Services().ApplicationControl.RequestRestore())
                 .Subscribe(
                     _ => { },
                     e => this.Log().Error("Could not monitor the navigation event", e)
@@ -224,17 +224,17 @@ namespace Bradatro.Presentation.Shell {
 
             // Navigating after the guards are in place means a redirect page outside the allowed
             // set is cancelled by EnsureNavigation.
-            Services.Navigation.NavigateTo(applicationMode.RedirectPage);
+            this.Services().Navigation.NavigateTo(applicationMode.RedirectPage);
         }
 
         private IDisposable EnsureNavigation(IEnumerable<ApplicationPages> allowedPages) {
             return
-                Services
+                this.Services()
                 .Navigation
                 .OnNavigating
                 .Do(args => {
                     if (args.Source != ApplicationPages.Empty) {
-                        Services.ApplicationControl.BringToFront();
+                        this.Services().ApplicationControl.BringToFront();
                     }
                 })
                 .Where(args => !args.Cancel)
@@ -246,7 +246,7 @@ namespace Bradatro.Presentation.Shell {
                     if (args.Target != ApplicationPages.Empty && !allowedPages.Contains(args.Target)) {
                         args.Cancel = true;
                         if (!allowedPages.Contains(args.Source)) {
-                            Services.Navigation.NavigateTo(allowedPages.First());
+                            this.Services().Navigation.NavigateTo(allowedPages.First());
                         }
                     }
                 })
@@ -261,14 +261,14 @@ namespace Bradatro.Presentation.Shell {
         private IDisposable HandleCanGoBack(IEnumerable<ApplicationPages> allowedPages) {
             // Allowed pages are turned into page names once, because the navigation history is
             // compared by PageName rather than by ApplicationPages value.
-            var applicationPages = allowedPages.Select(page => Services.Navigation.CreateNavigationRequest(page).PageName).ToArray();
+            var applicationPages = allowedPages.Select(page => this.Services().Navigation.CreateNavigationRequest(page).PageName).ToArray();
             var initialState =
-                Services
+                this.Services()
                 .Navigation
                 .ObserveNavigated()
                 .Select(args => {
                     //gett the previous page on navigation
-                    var previousPage = Services.Navigation.PreviousRequest;
+                    var previousPage = this.Services().Navigation.PreviousRequest;
                     return previousPage != null && applicationPages.Contains(previousPage.PageName);
                 });
             // Back is enabled only when the navigator can go back and the previous page belongs to
@@ -277,7 +277,7 @@ namespace Bradatro.Presentation.Shell {
             return
                 initialState
                         .StartWith(ThreadPoolScheduler, default(bool))
-                        .CombineLatest(Services.Navigation.CanGoBack, (backIsNotEmptyPage, canGoBack) => {
+                        .CombineLatest(this.Services().Navigation.CanGoBack, (backIsNotEmptyPage, canGoBack) => {
                             //if back is too empty page then disable back navigation
                             return backIsNotEmptyPage && canGoBack;
                         })
@@ -318,9 +318,9 @@ namespace Bradatro.Presentation.Shell {
 
         public ICommand Back {
             get {
-                return CommandProvider.Get("Back", b => b
+                return this.CommandProvider().Get("Back", b => b
                     .CanExecute(_canGoBack)
-                    .Execute(_ => Services.Navigation.GoBack())
+                    .Execute(_ => this.Services().Navigation.GoBack())
                     .Error(err => _log.Error("Failed to navigate back", err))
                     );
             }
@@ -328,19 +328,19 @@ namespace Bradatro.Presentation.Shell {
         void ShowPopup()
         {
 
-            Services.StandartWindowAsyncMessage.Show(ServiceLocator)                
+            this.Services().StandartWindowAsyncMessage.Show(ServiceLocator)                
                 .Subscribe(__=>{},e=>this.Log().Error("Could not subscribe to education popup",e));
         }
         public ICommand Close {
             get {
-                return CommandProvider.GetAsync("Close", b => b
+                return this.CommandProvider().GetAsync("Close", b => b
                     .Execute(_ => {
                         // The settings service comes from the current mode's container; when that
                         // container has none, the popup is shown on every close.
                         var settingsService = _currentModeServiceLocator.GetInstance(typeof(ISettingsService)) as ISettingsService;
                         if (settingsService == null)
                         {
-                            Services.Navigation.NavigateTo(ApplicationPages.Empty);
+                            this.Services().Navigation.NavigateTo(ApplicationPages.Empty);
                             ShowPopup();
                             return AsyncValue.Return(Unit.Default, ThreadPoolScheduler);
                         }
@@ -350,7 +350,7 @@ namespace Bradatro.Presentation.Shell {
                             .SelectMany(setting => {
                                 // The window goes to the empty page, which hides it, whether or
                                 // not the popup is shown.
-                                Services.Navigation.NavigateTo(ApplicationPages.Empty);
+                                this.Services().Navigation.NavigateTo(ApplicationPages.Empty);
                                 // The flag is written before the popup is shown, so the popup
                                 // appears only on the first close that finds the flag false.
                                 return !setting ?
@@ -366,7 +366,7 @@ namespace Bradatro.Presentation.Shell {
 
         public ICommand Normalize {
             get {
-                return CommandProvider
+                return this.CommandProvider()
                     .Get("Normalize", b => b
                         .Execute(_ => {
                             Application.Current.MainWindow.WindowState = WindowState.Normal;
@@ -378,7 +378,7 @@ namespace Bradatro.Presentation.Shell {
 
         public ICommand Maximize {
             get {
-                return CommandProvider.Get("Maximize", b => b
+                return this.CommandProvider().Get("Maximize", b => b
                     .Execute(_ => Application.Current.MainWindow.WindowState = WindowState.Maximized)
                     .Error(err => _log.Error("Failed to maximize application", err))
                     );
@@ -387,7 +387,7 @@ namespace Bradatro.Presentation.Shell {
 
         public ICommand Account {
             get {
-                return this.GetNavigateToCommand("Account", Services.Authentication.Identity.SelectNotNull(), ApplicationPages.Account, "Account");
+                return this.GetNavigateToCommand("Account", this.Services().Authentication.Identity.SelectNotNull(), ApplicationPages.Account, "Account");
             }
         }
 
@@ -397,16 +397,16 @@ namespace Bradatro.Presentation.Shell {
         }
 
         public string UserName {
-            get { return GetValue(() => Services.Authentication.CurrentIdentity.Username); }
+            get { return GetValue(() => this.Services().Authentication.CurrentIdentity.Username); }
             set { SetValue(value); }
         }
 
         public ICommand NavigateTo {
             get {
-                return CommandProvider
+                return this.CommandProvider()
                     .Get<ApplicationPages>("NavigateTo", b => b
                         .CanExecute(this.ObservePropertiesWithInitialValue("IsNavigationEnabled").Select(_ => IsNavigationEnabled))
-                        .Execute(page => Services.Navigation.NavigateTo(page))
+                        .Execute(page => this.Services().Navigation.NavigateTo(page))
                         .Error(e => _log.Error("Failed navigation", e))
                         );
             }

@@ -23,7 +23,7 @@ using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Presentation.Light;
 using velneNex.Umbrella.Presentation.Light.Extensions;
 using velneNex.Umbrella.Services.Diagnostics;
-using Bradatro.Business.Constants;
+using static Bradatro.Business.Constants;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Services.AccountStorageStatus;
 using Bradatro.Entities;

@@ -5,16 +5,13 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reflection;
-using ApplicationFramework.Common;
 using ApplicationFramework.Contracts.BackgroundTransfer;
-using ApplicationFramework.DiagnosticsTracing;
 using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Binding;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Logging;
-using Bradatro.Business.Constants;
-using Bradatro.Composition;
+using static Bradatro.Business.Constants;
 
 namespace Bradatro.Presentation.Shell
 {

@@ -10,7 +10,7 @@ using velneNex.Umbrella;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Light;
-using Bradatro.Business.Constants;
+using static Bradatro.Business.Constants;
 
 
 namespace Bradatro.Presentation.UploadProgress

@@ -18,10 +18,8 @@ using Bradatro.Presentation.Extensions.StoragePopupControl;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
-using velneNex.Umbrella.Extensions.Reflection;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Presentation.Light;
-using velneNex.Umbrella.Presentation.Light.Behaviors.BatchOperations;
 using velneNex.Umbrella.Presentation.Light.Extensions;
 
 // ReSharper disable InconsistentNaming

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ApplicationFramework.Presentation;
+using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using System.Windows.Input;
 using System.Reactive;
@@ -42,7 +43,7 @@ namespace Bradatro.Presentation.Wizard
 			{
 				// The next action runs first and navigation happens only in its callback, so a
 				// failing action logs a warning and the page stays put.
-				return CommandProvider()
+				return this.CommandProvider()
 					.GetAsync<Unit>(
 						"Next",
 						b =>
@@ -51,7 +52,7 @@ namespace Bradatro.Presentation.Wizard
 									Observable.Return(NextPage.HasValue, ThreadPoolScheduler)
 								)
 								.Execute(_ => { return (_next ?? DefaultNext)(); })
-								.Callback(_ => Services().Navigation.NavigateTo(NextPage.Value))
+								.Callback(_ => this.Services().Navigation.NavigateTo(NextPage.Value))
 								.Error(e => _log.Warn("Cannot navigate to next wizard page", e)));
 			}
 		}
@@ -65,13 +66,13 @@ namespace Bradatro.Presentation.Wizard
 			// is logged and the flag is left unset.
 			get
 			{
-				return CommandProvider()
+				return this.CommandProvider()
 					.GetAsync<Unit>(
 						"Complete",
 						b =>
 							b
 								.Execute(_ => (_next ?? DefaultNext)()
-									.SelectValue(__ => Services().Settings.SetValue("Wizard.Completed", true)))
+									.SelectValue(__ => this.Services().Settings.SetValue("Wizard.Completed", true)))
 								.Error(err => _log.Error("Failed to complete wizard", err)));
 			}
 		}

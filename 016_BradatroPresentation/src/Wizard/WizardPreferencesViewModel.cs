@@ -6,6 +6,7 @@ using Bradatro.Presentation.Shell;
 using velneNex.Umbrella.Presentation.Light;
 using System.Windows.Input;
 using velneNex.Umbrella.Presentation.Navigation;
+using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -48,7 +49,7 @@ namespace Bradatro.Presentation.Wizard
 			{
 				// CanExecute is taken once from LastWizardPage.HasValue, so it is false only when
 				// the wizard page list is empty.
-				return CommandProvider()
+				return this.CommandProvider()
 					.GetAsync<Unit>(
 						"Last",
 						b =>
@@ -56,8 +57,8 @@ namespace Bradatro.Presentation.Wizard
 								.CanExecute(
 									Observable.Return(LastWizardPage.HasValue, ThreadPoolScheduler)
 								)
-								.Execute(_ => Services().Settings.SetValue("Wizard.ManualUpload", true))
-								.Callback(_ => Services().Navigation.NavigateTo(LastWizardPage.Value))
+								.Execute(_ => this.Services().Settings.SetValue("Wizard.ManualUpload", true))
+								.Callback(_ => this.Services().Navigation.NavigateTo(LastWizardPage.Value))
 								.Error(e => _log.Warn("Cannot navigate to the last wizard page", e)));
 			}
 		}

@@ -3,6 +3,7 @@ using System.Windows.Input;
 
 using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Client.Data.Mapping;
 using velneNex.Umbrella.Dependencies;
 using velneNex.Umbrella.Presentation.Resources;
@@ -184,7 +185,7 @@ namespace velneNex.Umbrella.Presentation
         {
             get
             {
-                return CommandProvider.Get(() => Save,
+                return CommandProvider.Get<Data.Contract.EntityData<TData>>(() => Save,
                                            x =>
                                                {
                                                    x.CanExecute(() => CanSave)
@@ -228,7 +229,7 @@ namespace velneNex.Umbrella.Presentation
         {
             get
             {
-                return CommandProvider.Get(() => Load,
+                return CommandProvider.Get<Data.Contract.EntityData<TData>>(() => Load,
                                            x => x.Begin((asyncCallback, asyncState) => QueryService.BeginFind(Id, asyncCallback, asyncState)).End(
                                                ar => QueryService.EndFind(ar))
                                                      .Callback(data => Data = data)

@@ -34,6 +34,7 @@ using velneNex.Umbrella.Services.Messaging;
 using velneNex.Umbrella.Unity;
 using System.Reactive;
 using ILog = velneNex.Umbrella.Logging.ILog;
+using IAsyncMessagingService = ApplicationFramework.Contracts.Messaging.IAsyncMessagingService;
 
 namespace Bradatro.App
 {
@@ -260,7 +261,7 @@ namespace Bradatro.App
         /// mode an error is replaced by OnNext, and network monitoring is left to start the
         /// services once a connection appears.
         /// </summary>
-        private Tuple<bool, Notification<Unit>> StartServices(IAsyncMessagingService notificationService, ApplicationMode mode, bool servicesStarted, Notification<Unit> message, CompositeDisposable currentModeSubscriptions, IUnityContainer childContainer)
+        private System.Tuple<bool, Notification<Unit>> StartServices(IAsyncMessagingService notificationService, ApplicationMode mode, bool servicesStarted, Notification<Unit> message, CompositeDisposable currentModeSubscriptions, IUnityContainer childContainer)
         {
             if (message.Kind == NotificationKind.OnNext)
             {
@@ -287,7 +288,7 @@ namespace Bradatro.App
                     message = Notification.CreateOnNext(Unit.Default);
                 }
             }
-            return new Tuple<bool, Notification<Unit>>(servicesStarted, message);
+            return new System.Tuple<bool, Notification<Unit>>(servicesStarted, message);
         }
 
         /// <summary>

@@ -7,29 +7,17 @@ using System.Windows.Threading;
 using ApplicationFramework;
 using ApplicationFramework.Contracts;
 using ApplicationFramework.Contracts.Messaging;
-using ApplicationFramework.Data.Framework.Contracts;
 using ApplicationFramework.Extensions;
 using ApplicationFramework.Logging;
 using ApplicationFramework.Presentation.FileSelection;
-using ApplicationFramework.Presentation.Modules;
-using ApplicationFramework.Presentation.Notifications;
-using ApplicationFramework.Presentation.StatusNotifications;
-using ApplicationFramework.Presentation.ViewMappings;
 using ApplicationFramework.Serialization;
 using ApplicationFramework.Services;
 using ApplicationFramework.Services.ApplicationControl;
-using ApplicationFramework.Services.Authentication;
 using ApplicationFramework.Services.BackgroundTransfer;
-using ApplicationFramework.Services.Engines;
 using ApplicationFramework.Services.Messaging;
-using ApplicationFramework.Services.Messaging.LoginPrompt;
 using ApplicationFramework.Services.Messaging.PasswordPrompt;
 using ApplicationFramework.Services.Messaging.Prompt;
 using ApplicationFramework.Services.Messaging.StoragePopup;
-using ApplicationFramework.Services.Notifications;
-using ApplicationFramework.Services.Notifications.RenamingProgress;
-using ApplicationFramework.Services.SettingsStrategies;
-using ApplicationFramework.Services.StatusNotifications;
 using ApplicationFramework.Storage;
 using ApplicationFramework.Storage.Service;
 using CommonServiceLocator;
@@ -42,12 +30,8 @@ using velneNex.Umbrella.Logging.Default;
 using velneNex.Umbrella.Patterns.Serialization;
 using velneNex.Umbrella.Presentation;
 using velneNex.Umbrella.Presentation.Navigation;
-using velneNex.Umbrella.Presentation.Strategies;
-using velneNex.Umbrella.Presentation.ViewModels;
-using velneNex.Umbrella.Reactive;
 using velneNex.Umbrella.Services.Messaging;
 using velneNex.Umbrella.Unity;
-using velneNex.Umbrella.Web.Business;
 using velneNex.Umbrella.Web.Cache;
 using velneNex.Umbrella.Web.Query;
 using Bradatro.Business;
@@ -56,11 +40,11 @@ using Bradatro.Business.Services.Browser;
 using Bradatro.Business.Services.Version;
 using Bradatro.Client;
 using Bradatro.DAL;
-using Bradatro.DAL.Contracts;
 using Bradatro.Presentation;
 using Bradatro.Views;
-using ApplicationFramework.Services.Tasks;
 using velneNex.Umbrella.Services.Contract.Diagnostics;
+using IAsyncMessagingService = ApplicationFramework.Contracts.Messaging.IAsyncMessagingService;
+using AsyncMessagingService = ApplicationFramework.Services.Messaging.AsyncMessagingService;
 
 namespace Bradatro.App
 {
@@ -90,7 +74,7 @@ namespace Bradatro.App
 
 						// The performance report is logged after the error so the state of
 						// measured operations at crash time sits next to the exception in the log.
-						var report = velneNex.Umbrella.Services.Diagnostics.Performance.Service.GenerateReport();
+						var report = velneNex.Umbrella.Services.Diagnostics.Performance.Service.SelectOrDefault(p => p.GenerateReport(), new CounterReport[0]);
 
 						l.Info(string.Join(Environment.NewLine, 
 							report
@@ -111,7 +95,7 @@ namespace Bradatro.App
 						// writes the whole exception object including its stack trace.
 						l.ErrorFormat("[CRITICAL] DispatcherUnhandledException : {0} ", e.Exception.Message);
 
-						var report = velneNex.Umbrella.Services.Diagnostics.Performance.Service.GenerateReport();
+						var report = velneNex.Umbrella.Services.Diagnostics.Performance.Service.SelectOrDefault(p => p.GenerateReport(), new CounterReport[0]);
 
 						l.Info(string.Join(Environment.NewLine,
 							report

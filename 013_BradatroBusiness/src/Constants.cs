@@ -134,7 +134,11 @@ namespace Bradatro.Business
         public enum UploadMode
         {
             ManualUpload,
-            AutoUpload
+            AutoUpload,
+            FromAutoBackupService = AutoUpload,
+            Photos = AutoUpload,
+            Videos = ManualUpload,
+            Desynchronization = ManualUpload
         }
 
         /// <summary>

@@ -6,10 +6,10 @@ using ApplicationFramework.Services.Analytics;
 using ApplicationFramework.Services.BackgroundTransfer.PersistentService;
 using ApplicationFramework.Services.BackgroundTransfer.PersistentService.Configurations;
 using ApplicationFramework.Services.BackgroundTransfer.WebRequestService;
-using ApplicationFramework.Services.Core;
 using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Unity;
+using velneNex.Umbrella.Extensions;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Services;
 using Bradatro.Business.Services.Analytics;
@@ -27,9 +27,7 @@ using Bradatro.Client.BackgroundTransferAuthInjection;
 using Bradatro.Client.Contracts;
 using Bradatro.Business.Contracts.Synchronization;
 using Bradatro.Business.Services.FolderPrivacy;
-using Bradatro.Business.Services.SocialActivity;
 using Bradatro.Business.Services.AccountStorageStatus;
-using Bradatro.Business.Services.FileErrors;
 using FileSynchronizationFilterService = Bradatro.Business.Services.Synchronization.FileSynchronizationFilterService;
 using ApplicationFramework.Contracts.Messaging;
 using Bradatro.Business.Services.Synchronization.Errors.FolderNameHasIllegalCharacters;
@@ -170,7 +168,7 @@ namespace Bradatro.Business
                 "backgroundTransfer", new ContainerControlledLifetimeManager());
 
             // Backgrounds transfer persistent service
-            container.RegisterType<ApplicationFramework.Contracts.BackgroundTransfer.IBackgroundTransferStore, ApplicationFramework.Services.BackgroundTransfer.PersistentService.BackgroundTransferStore>(
+            container.RegisterType<ApplicationFramework.Services.BackgroundTransfer.PersistentService.BackgroundTransferStore>(
                 new ContainerControlledLifetimeManager(),
                 new InjectionConstructor(
                     new ResolvedParameter<velneNex.Umbrella.Concurrency.ISchedulers>(),
@@ -180,6 +178,9 @@ namespace Bradatro.Business
                     TimeSpan.FromDays(7)
                 )
             );
+            // The persistent service takes the store by its class, and the view models by its
+            // interface: both get the one store.
+            container.RegisterType<ApplicationFramework.Contracts.BackgroundTransfer.IBackgroundTransferStore, ApplicationFramework.Services.BackgroundTransfer.PersistentService.BackgroundTransferStore>(new ContainerControlledLifetimeManager());
 
             // The number of parallel transfers is set to the processor count of the machine.
             container.RegisterType<ApplicationFramework.Contracts.BackgroundTransfer.IBackgroundTransferService, WebRequestBackgroundTransferService>(

@@ -88,6 +88,14 @@ namespace Bradatro.Presentation
 		/// Comes after the wizard pages, so inserting members before it shifts its underlying
 		/// value.
 		/// </summary>
-		Empty
+		Empty,
+		/// <summary>
+		/// Names the start-up redirect uses; LoginCompletedPage and AlbumList open the upload
+		/// progress page, where the setup flows also end.
+		/// </summary>
+		LoginPage = BradatroLogin,
+		ManualUploadPage = ManualUpload,
+		LoginCompletedPage = UploadProgress,
+		AlbumList = UploadProgress
 	};
 }

@@ -6,6 +6,7 @@ using System.Reactive;
 using System.Reflection;
 using System.Windows.Input;
 using velneNex.Umbrella;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Presentation.Light;
 

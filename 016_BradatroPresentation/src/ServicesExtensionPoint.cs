@@ -20,6 +20,7 @@ using Bradatro.Business.Contracts.Synchronization;
 using Bradatro.Business.Services.Contracts;
 using Bradatro.Client.Contracts;
 using velneNex.Umbrella.Services.Messaging;
+using IAsyncMessagingService = ApplicationFramework.Contracts.Messaging.IAsyncMessagingService;
 
 namespace Bradatro.Presentation
 {

@@ -16,7 +16,7 @@ namespace velneNex.Umbrella.Client.Commands
     /// <summary>
     /// A "callbackless" reactive command.
     /// </summary>
-    public class ReactiveCommand<TParam> : IAsyncCommand2
+    public class ReactiveCommand<TParam> : IAsyncCommand2, IDisposable
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -195,7 +195,7 @@ namespace velneNex.Umbrella.Client.Commands
     /// <summary>
     /// Provides a reactive extension command.
     /// </summary>
-    public class ReactiveCommand<TParam, TResult> : IAsyncCommand2
+    public class ReactiveCommand<TParam, TResult> : IAsyncCommand2, IDisposable
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 

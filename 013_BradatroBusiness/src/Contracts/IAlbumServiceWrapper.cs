@@ -5,7 +5,6 @@ using velneNex.Umbrella;
 using Bradatro.Entities;
 using Bradatro.Client.Contracts;
 using System.Reactive;
-using Bradatro.DAL.Contracts;
 
 namespace Bradatro.Business.Contracts
 {

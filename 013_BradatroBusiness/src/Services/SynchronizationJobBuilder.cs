@@ -7,18 +7,13 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 
 using ApplicationFramework.Extensions;
-using ApplicationFramework.Models;
 using ApplicationFramework.Storage;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Services;
 using velneNex.Umbrella.Services.Diagnostics;
-using velneNex.Umbrella.Services.Logging;
 using Bradatro.Business.Contracts;
-using Bradatro.Business.Contracts.Repositories;
-using Bradatro.Business.Contracts.Services;
-using Bradatro.Business.Models;
 using Bradatro.Business.Services.Errors;
 using Bradatro.Business.Contracts.Synchronization;
 using Bradatro.Business.Services.Synchronization.Errors.FilePathTooLong;

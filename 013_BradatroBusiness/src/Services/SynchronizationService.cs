@@ -386,7 +386,7 @@ namespace Bradatro.Business.Services
                     {
                         StartSynchronizingWithTargetAlbum(descriptors, targetAlbum);
                     },
-                    (Exception e) =>
+                    (System.Exception e) =>
                     {
                         _log.Error("Synchronization Start Failed.", e);
                     })
@@ -439,7 +439,7 @@ namespace Bradatro.Business.Services
             return InternalBuildSynchronizationJob(_synchronizationPathService.SynchronizedFolders.AsAsyncValue(), items, defaultFolder)
                 .Do(_ => _analyticsService.LogAutoUploadSessionStarted())
                 .Select(job => new { ErrorList = job.Errors, Job = job })
-                .Do(result => _folderSynchronizationErrorHelper.LogErrorsWithoutDuplicates(result.ErrorList.OfType<FolderSynchronizationError>().ToArray(), result.Job))
+                .Do(result => _folderSynchronizationErrorHelper.LogErrorsWithoutDuplicates(result.ErrorList.OfType<FolderSynchronizationError>().ToArray(), new[] { result.Job }))
                 .SelectMany(result => AutoResolve(result.Job)
                     .Select(resolvedJob => new { PreviousErrors = result.ErrorList, ResolvedJob = resolvedJob }))
                 .Select(resolution => defaultFolder != null ?

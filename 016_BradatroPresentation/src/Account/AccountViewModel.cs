@@ -59,7 +59,7 @@ namespace Bradatro.Presentation.Account
             get
             {
                 return this.AsyncValueViewModelProvider()
-                    .Get(
+                    .Get<string>(
                         "Username",
                         builder =>
                         builder.Execute(
@@ -81,7 +81,7 @@ namespace Bradatro.Presentation.Account
             get
             {
                 return this.AsyncValueViewModelProvider()
-                    .Get("AccountDetails",
+                    .Get<AccountInfo>("AccountDetails",
                          builder =>
                          builder.Execute(
                              () =>
@@ -108,7 +108,7 @@ namespace Bradatro.Presentation.Account
             get
             {
                 return this.CommandProvider()
-                    .GetAsync("SignOut",
+                    .GetAsync<bool>("SignOut",
                               builder =>
                               builder.Execute(
                                   _ => this.Services().Authentication.SignOut()

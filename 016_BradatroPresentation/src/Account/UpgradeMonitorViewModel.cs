@@ -99,7 +99,7 @@ namespace Bradatro.Presentation.Account
             get
             {
                 return this.AsyncValueViewModelProvider()
-                    .Get(
+                    .Get<string>(
                         "AppVersion",
                         builder =>
                         builder.Execute(
@@ -115,7 +115,7 @@ namespace Bradatro.Presentation.Account
             get
             {
                 return this.AsyncValueViewModelProvider()
-                    .Get(
+                    .Get<Version>(
                         "BuildVersion",
                         builder =>
                         builder.Execute(

@@ -1,6 +1,7 @@
 using ApplicationFramework.Contracts.Messaging;
 using CommonServiceLocator;
 using velneNex.Umbrella;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Presentation.Light;
 using velneNex.Umbrella.Services.Contract;
 using velneNex.Umbrella.Web;

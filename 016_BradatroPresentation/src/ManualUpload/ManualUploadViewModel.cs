@@ -52,7 +52,7 @@ namespace Bradatro.Presentation.ManualUpload
                 (
                     TargetAlbum = new TargetAlbumViewModel()
                 );
-            _uploadItems = new ThreadSafeObservableCollection<UploadItemViewModel>(DispatcherScheduler.Instance);
+            _uploadItems = new ThreadSafeObservableCollection<UploadItemViewModel>(System.Reactive.Concurrency.DispatcherScheduler.Instance);
         }
 
         protected override void OnInjected()
@@ -566,7 +566,7 @@ namespace Bradatro.Presentation.ManualUpload
                                                             .Select(item =>
                                                             {
                                                                 var folderSynchronization = new FolderSynchronization((FolderSynchronization)null, targetAlbum.TargetAlbum, item.OriginalItem as IStorageFolder);
-                                                                folderSynchronization.SetPrivacy(new Privacy(item.Privacy, item.Password));
+                                                                folderSynchronization.SetPrivacy(new Bradatro.Business.Services.Privacy(item.Privacy, item.Password));
                                                                 return folderSynchronization;
                                                             })
                                                             .ToList();

@@ -8,6 +8,7 @@ using ApplicationFramework.Contracts.Messaging;
 using Bradatro.Entities;
 using Bradatro.Presentation.Create_Album;
 using velneNex.Umbrella;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Light;
 using velneNex.Umbrella.Presentation.Light.Extensions;

@@ -7,6 +7,7 @@ using ApplicationFramework.Services.Messaging.PasswordPrompt;
 using ApplicationFramework.Storage;
 using Bradatro.Entities;
 using velneNex.Umbrella;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Light;
 using System.Collections.Generic;

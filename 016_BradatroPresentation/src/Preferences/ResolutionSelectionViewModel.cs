@@ -7,6 +7,8 @@ using velneNex.Umbrella.Presentation.Light.Extensions;
 
 namespace Bradatro.Presentation.Preferences
 {
+    using Constants = Bradatro.Business.Constants;
+
     /// <summary>
     /// Lists the upload resolutions allowed for the current account and persists the user's choice.
     /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Linq;
 using ApplicationFramework.Extensions;
 using velneNex.Umbrella.Presentation.Light;
+using velneNex.Umbrella.Presentation.Navigation;
 
 namespace Bradatro.Presentation.Privacy
 {
@@ -19,7 +20,7 @@ namespace Bradatro.Presentation.Privacy
             // StartWith(true) lets the first source value through before any navigation happens.
             var isOnPage = navigation.ObserveNavigated()
                 .Select(_ => navigation.CurrentRequest == currentPageRequestInstance)
-                .StartWith(true, viewModel.ThreadPoolScheduler);
+                .StartWith(viewModel.ThreadPoolScheduler, true);
 
             return source.CombineLatest(isOnPage, (settings, isCurrent) => new {Value = settings, IsCurrent = isCurrent})
                 .Where(x=>x.IsCurrent)

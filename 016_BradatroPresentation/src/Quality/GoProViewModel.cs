@@ -4,6 +4,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using velneNex.Umbrella;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Presentation.Light;
 using Bradatro.Entities;
 

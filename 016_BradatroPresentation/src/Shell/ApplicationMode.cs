@@ -8,7 +8,11 @@ namespace Bradatro.Presentation.Shell
     /// </summary>
     public class ApplicationMode
     {
-        public enum AppMode { SignedOut, Wizard, FirstUx, SignedIn }
+        /// <summary>
+        /// LoggedOut/LoggedIn are the names the application uses for SignedOut/SignedIn;
+        /// Uninitialized (no user yet) is treated as signed out.
+        /// </summary>
+        public enum AppMode { SignedOut, Wizard, FirstUx, SignedIn, WizardCompleted, LoggedOut = SignedOut, LoggedIn = SignedIn, Uninitialized = SignedOut }
 
         public ApplicationMode(AppMode mode, IServiceLocator serviceLocator, ApplicationPages redirectPage)
         {

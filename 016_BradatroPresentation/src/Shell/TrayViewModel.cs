@@ -333,14 +333,14 @@ namespace Bradatro.Presentation.Shell
 			);
 		}
 
-		private IObservable<Tuple<Int32, BradatroUpdateResponse>> CheckForVersionUpdate()
+		private IObservable<System.Tuple<Int32, BradatroUpdateResponse>> CheckForVersionUpdate()
 		{
 			return this.Services().VersionService.GetCurrentApplicationVersionNumber().SelectMany(version =>
 				this.Services().Upgrade.CheckForUpdatedVersion(version.ToString(CultureInfo.InvariantCulture)).Select(response => Tuple.Create(version, response)));
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0", Justification = "No problem in this case.")]
-		private Tuple<MessageBoxResult, string> PromptForApplicationUpgrade(Tuple<Int32, BradatroUpdateResponse> response)
+		private System.Tuple<MessageBoxResult, string> PromptForApplicationUpgrade(System.Tuple<Int32, BradatroUpdateResponse> response)
 		{
 			// Versions are compared as whole integers, so a server version of 12 against a running
 			// version of 11 prompts the user, and 11 against 11 answers No without a prompt. If
@@ -547,7 +547,7 @@ namespace Bradatro.Presentation.Shell
 			get
 			{
 				return this.AsyncValueViewModelProvider()
-					.Get("UserDetails", builder => builder
+					.Get<BradatroUser>("UserDetails", builder => builder
 						.Execute(() => this.Services().Authentication.CurrentIdentity.SelectOrDefault(
 							i => this.Services().AccountMonitor.GetUserDetails(i.Username),
 							AsyncValue.Return((BradatroUser)null)))

@@ -82,6 +82,8 @@ namespace Bradatro.Presentation.UploadProgress
             // holder in place.
             _currentPendingItemsSubscriptions = new SerialDisposable().DisposeWith(Subscriptions);
 
+            CreatePendingTransfers();
+
             _stats = this.Services().BackgroundTransferService.Stats;
 
             (from _ in this.Services().BackgroundTransferService.ObserveScope("upload").ApplicationFrameworkMinDelaySample(TimeSpan.FromSeconds(5), ThreadPoolScheduler)
@@ -434,14 +436,12 @@ namespace Bradatro.Presentation.UploadProgress
         #region Wrapper Definitions
 
         /// <summary>
-        /// Creates view model sources using the core builder.
+        /// Creates the paginated list of pending transfers.
         /// </summary>
-        /// <param name="builder">The core builder.</param>
-        protected override void OnWrapped(AsyncValueViewModelBuilderFactory builder)
+        private void CreatePendingTransfers()
         {
-                // The pagination model is created in OnWrapped with NoCache, so every page change
-                // calls GetPendingItems and builds fresh item view models.
-                PendingTransfers = new PaginationAsyncValueViewModel<PendingUploadItemViewModel>(ServiceLocator, 10, p => builder(page => GetPendingItems(page)).IsEmptyFromEnumerable().NoCache().Go()).DisposeWith(Subscriptions);
+                // Every page change calls GetPendingItems and builds fresh item view models.
+                PendingTransfers = new PaginationAsyncValueViewModel<PendingUploadItemViewModel>(ServiceLocator, 10, page => GetPendingItems(page)).DisposeWith(Subscriptions);
         }
 
         #endregion Wrapper Definitions

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using ApplicationFramework.Presentation;
 using velneNex.Umbrella;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
 using System.Windows.Input;
 using System.Reactive;

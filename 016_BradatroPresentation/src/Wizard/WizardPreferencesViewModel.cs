@@ -7,6 +7,7 @@ using velneNex.Umbrella.Presentation.Light;
 using System.Windows.Input;
 using velneNex.Umbrella.Presentation.Navigation;
 using velneNex.Umbrella;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
 using System.Reactive;
 using System.Reactive.Linq;

@@ -2,6 +2,7 @@ using System.Reactive.Concurrency;
 using ApplicationFramework.Storage;
 using velneNex.Umbrella;
 using System.Reactive;
+using Bradatro.Business.Services.Synchronization;
 
 namespace Bradatro.Business.Contracts.Synchronization
 {
@@ -19,5 +20,9 @@ namespace Bradatro.Business.Contracts.Synchronization
         /// True when the file is already synchronized or still waiting in the queue.
         /// </summary>
         IAsyncValue<bool> IsSynchronizedOrInQueue(IStorageFile item, string defaultFolder);
+        /// <summary>
+        /// The files of the items that are neither synchronized nor waiting in the queue.
+        /// </summary>
+        IAsyncValue<IStorageItem[]> GetNotSynchronized(SynchronizationWatcherItem[] items);
     }
 }

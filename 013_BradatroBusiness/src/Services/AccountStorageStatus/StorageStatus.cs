@@ -7,6 +7,9 @@ namespace Bradatro.Business.Services.AccountStorageStatus
     {
         ApproachingCapacity,
         AtCapacity,
-        WithinCapacity
+        WithinCapacity,
+        SoftLimitOverflow = ApproachingCapacity,
+        HardLimitOverflow = AtCapacity,
+        Full = AtCapacity
     }
 }

@@ -53,7 +53,7 @@ namespace Bradatro.Business.Services.Settings
             // name, so the stream never completes on its own.
             return Observable.Merge(
                 _unitOfWorkFactory
-                    .ExecuteQuery(q => q.FirstOrDefault(s => s.Name == name), _schedulers.ThreadPool)
+                    .ExecuteQuery<ApplicationSetting, ApplicationSetting>(q => q.FirstOrDefault(s => s.Name == name), _schedulers.ThreadPool)
                     .Select(result =>
                             result == null
                                 ? Tuple.Create(false, defaultSelector.SelectOrDefault(a => a(), AsyncValue.Return(default(T))))
@@ -82,7 +82,7 @@ namespace Bradatro.Business.Services.Settings
         public IAsyncValue<Unit> SetValue<T>(string name, T value)
         {
             return _unitOfWorkFactory
-                    .Execute(r =>
+                    .Execute<ApplicationSetting, ApplicationSetting>(r =>
                     {
                         // Updates the row with the matching name or adds one, so each name keeps
                         // at most one row.

@@ -4,7 +4,6 @@ using ApplicationFramework.Extensions;
 using ApplicationFramework.Storage;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Concurrency;
-using velneNex.Umbrella.Core.Logging;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Contracts.Synchronization;
 using Bradatro.Business.Extensions.Synchronization;

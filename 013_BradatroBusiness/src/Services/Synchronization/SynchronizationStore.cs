@@ -32,7 +32,7 @@ namespace Bradatro.Business.Services.Synchronization
 
 		public IAsyncValue<Boolean> IsSynchronized(IStorageFile item, String targetAlbum)
 		{
-			return _unitOfWorkFactory.ExecuteQuery(q => q.FirstOrDefault(f => f.FullPath == item.Path && f.TargetAlbum == targetAlbum), _scheduler)
+			return _unitOfWorkFactory.ExecuteQuery<SynchronizedFile, SynchronizedFile>(q => q.FirstOrDefault(f => f.FullPath == item.Path && f.TargetAlbum == targetAlbum), _scheduler)
 				.Select(dbItem =>
 				{
 					// A file counts as synchronized only if a record exists for this path and
@@ -51,9 +51,9 @@ namespace Bradatro.Business.Services.Synchronization
 		public IAsyncValue<SynchronizationWatcherItem[]> GetNotSynchronized(SynchronizationWatcherItem[] items)
 		{
 			//DateModified in DB stored in UTC
-			return _unitOfWorkFactory.ExecuteQuery(q =>
+			return _unitOfWorkFactory.ExecuteQuery<SynchronizedFile, System.Tuple<SynchronizationWatcherItem, SynchronizedFile>[]>(q =>
 				items
-				.Select(i => new Tuple<SynchronizationWatcherItem, SynchronizedFile>(i, q.FirstOrDefault(f => f.FullPath == i.Item.Path)))
+				.Select(i => new System.Tuple<SynchronizationWatcherItem, SynchronizedFile>(i, q.FirstOrDefault(f => f.FullPath == i.Item.Path)))
 				.ToArray(),
 				_scheduler)
 				.Select(tuples =>

@@ -112,7 +112,7 @@ namespace Bradatro.Business.Services.Validation
 				FolderName = f.Name,
 				TargetAlbumParts = string.Join("", f.TargetAlbum.Split('/'))
 			})
-			.Select(folderInfo => new Tuple<Match, Match>(
+			.Select(folderInfo => new System.Tuple<Match, Match>(
 				_IllegalCharactersRegex.Match(folderInfo.FolderName),
 				_IllegalCharactersRegex.Match(folderInfo.TargetAlbumParts)));
 			
@@ -150,7 +150,7 @@ namespace Bradatro.Business.Services.Validation
 			return folder.Set(
 				path: folder.Path, 
 				targetAlbum: updatedTarget, 
-				folderName: _IllegalCharactersRegex.Replace(folder.Name, replacement));
+				name: _IllegalCharactersRegex.Replace(folder.Name, replacement));
 		}
 
 		public IFolderDescriptor[] ReplaceIllegalCharacters(IEnumerable<IFolderDescriptor> folders, string replacement)

@@ -23,7 +23,7 @@ namespace Bradatro.Business.Services.Synchronization.Errors.FolderTooDeep
             int depthLeftUntilMax = MaxFolderDepth - GetTargetAlbumDepth(synchronization.TargetAlbum) + 1;
             if (depthLeftUntilMax <= 0)
             {
-                throw new Exception("Album depth has been exceeded.");
+                throw new System.Exception("Album depth has been exceeded.");
             }
 
             // At one level left, every child folder and its whole subtree leave this folder and

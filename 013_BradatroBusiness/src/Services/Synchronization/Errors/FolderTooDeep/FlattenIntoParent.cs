@@ -22,7 +22,7 @@ namespace Bradatro.Business.Services.Synchronization.Errors.FolderTooDeep
             int depthLeftUntilMax = MaxFolderDepth - GetTargetAlbumDepth(synchronization.TargetAlbum) + 1;
             if (depthLeftUntilMax <= 0)
             {
-                throw new Exception("Album depth has been exceeded.");
+                throw new System.Exception("Album depth has been exceeded.");
             }
 
             // These are the first folders past the limit; their whole subtrees are folded into

@@ -1,0 +1,30 @@
+using System.Reactive;
+using System.Reactive.Linq;
+using Bradatro.Business.Contracts;
+using velneNex.Umbrella;
+
+namespace Bradatro.Business.Services.ApplicationStartup
+{
+    public class ApplicationStartupService : IApplicationStartupService
+    {
+        private readonly IAlbumServiceWrapper _albumService;
+
+        public ApplicationStartupService(IAlbumServiceWrapper albumService)
+        {
+            _albumService = albumService;
+        }
+
+        /// <summary>
+        /// Makes sure the album "root/machine name" exists on the server, creating it when it is
+        /// missing. Fails when the server cannot be reached.
+        /// </summary>
+        public IAsyncValue<Unit> CreateDefaultAutoUploadAlbum()
+        {
+            // The root identifier follows the identity, so only its current value is taken.
+            return _albumService.GetRootAlbumIdentifier()
+                .Take(1)
+                .SelectMany(rootAlbum => _albumService.GetOrCreateAlbum(rootAlbum, _albumService.AutoUploadTargetAlbum))
+                .SelectValueUnit();
+        }
+    }
+}

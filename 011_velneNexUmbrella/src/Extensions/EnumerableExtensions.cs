@@ -78,6 +78,28 @@ namespace velneNex.Umbrella.Extensions
         /// An empty sequence in place of null.
         /// </summary>
         /// <summary>
+        /// Cuts the sequence, in order, into blocks of at most the given size.
+        /// </summary>
+        public static IEnumerable<IEnumerable<T>> GroupBy<T>(this IEnumerable<T> source, int size)
+        {
+            var block = new List<T>(size);
+            foreach (var item in source)
+            {
+                block.Add(item);
+                if (block.Count == size)
+                {
+                    yield return block;
+                    block = new List<T>(size);
+                }
+            }
+
+            if (block.Count > 0)
+            {
+                yield return block;
+            }
+        }
+
+        /// <summary>
         /// The sequence followed by one more item.
         /// </summary>
         public static IEnumerable<T> Concat<T>(this IEnumerable<T> source, T item)

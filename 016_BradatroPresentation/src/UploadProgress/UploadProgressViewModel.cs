@@ -95,10 +95,10 @@ namespace Bradatro.Presentation.UploadProgress
 
             _storageMonitorSubscriptions = new SerialDisposable().DisposeWith(Subscriptions);
 
-            // Only Running and Stopped change the paused flag; any other state leaves its last
+            // Only Running and Paused change the paused flag; any other state leaves its last
             // value.
             this.Services().UploadManager.UploadStatus
-                           .Do(s => { switch (s) { case ServiceState.Running: IsTransferServicePaused = false; break; case ServiceState.Stopped: IsTransferServicePaused = true; break; } })
+                           .Do(s => { switch (s) { case ServiceState.Running: IsTransferServicePaused = false; break; case ServiceState.Paused: IsTransferServicePaused = true; break; } })
                 .Subscribe(_ => { },
                           e => _log.Error("Could not monitor background transfer state", e))
                           .DisposeWith(Subscriptions);
@@ -207,7 +207,7 @@ namespace Bradatro.Presentation.UploadProgress
             get
             {
                 return this.CommandProvider().GetAsync<Unit>("Resume", b => b
-                            .CanExecute(this.Services().UploadManager.UploadStatus.Select(s => s == ServiceState.Stopped))
+                            .CanExecute(this.Services().UploadManager.UploadStatus.Select(s => s == ServiceState.Paused))
                             .Execute(_ => TryGivenAvailableStorageSpace(this.Services().UploadManager.Resume(ThreadPoolScheduler)).SelectUnit()).Error(e =>
                                                                              {
                                                                                  _log.Error("Failed to resume transfer service", e);

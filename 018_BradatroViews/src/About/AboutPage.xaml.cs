@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace Bradatro.Views.About
+{
+    public partial class AboutPage : Page
+    {
+        public AboutPage()
+        {
+            InitializeComponent();
+            this.AttachViewModel();
+        }
+    }
+}

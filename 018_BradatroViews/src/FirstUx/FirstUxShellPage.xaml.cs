@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace Bradatro.Views.FirstUx
+{
+    public partial class FirstUxShellPage : Page
+    {
+        public FirstUxShellPage()
+        {
+            InitializeComponent();
+            this.AttachViewModel();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using ApplicationFramework.Views.Behaviors;
+using Bradatro.Presentation.ManualUpload;
+
+namespace Bradatro.Views.ManualUpload
+{
+    public partial class ManualUploadPage : Page
+    {
+        public ManualUploadPage()
+        {
+            InitializeComponent();
+            this.AttachViewModel();
+            new DragAndDropBehaviorBase { DropCommand = ((ManualUploadViewModel)DataContext).DropFilesCommand }.Attach(this);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using ApplicationFramework.Views.Behaviors;
+using Bradatro.Presentation.Preferences;
+
+namespace Bradatro.Views.Preferences
+{
+    public partial class PreferencesPage : Page
+    {
+        public PreferencesPage()
+        {
+            InitializeComponent();
+            this.AttachViewModel();
+            new DragAndDropBehaviorBase { DropCommand = ((PreferencesViewModel)DataContext).SynchronizableFolder.DropFoldersCommand }.Attach(this);
+        }
+    }
+}

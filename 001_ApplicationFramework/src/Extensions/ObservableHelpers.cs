@@ -202,8 +202,7 @@ namespace ApplicationFramework.Extensions
                 return source;
             }
 
-            return source
-                .Timeout(dueTime.Value, scheduler);
+            return Observable.Timeout(source, dueTime.Value, scheduler);
         }
 
         public static IObservable<T> Performance<T>(this IObservable<T> source, string logName)

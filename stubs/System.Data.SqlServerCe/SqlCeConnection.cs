@@ -81,7 +81,11 @@ namespace System.Data.SqlServerCe
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
-            return new SqlCeTransaction(this, _inner.BeginTransaction(isolationLevel));
+            // SQL Server Compact locks rows, so two transactions that read and then write different rows both go
+            // through. SQLite locks the whole file, and two deferred ("BEGIN") transactions that read first cannot
+            // both upgrade to write: one fails at once with "database is locked". Each transaction therefore takes the
+            // write lock when it begins ("BEGIN IMMEDIATE"), and the others wait for it.
+            return new SqlCeTransaction(this, _inner.BeginTransaction(IsolationLevel.Serializable));
         }
 
         protected override DbCommand CreateDbCommand()

@@ -5,11 +5,9 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using System.Reactive.Subjects;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
-using CommonServiceLocator;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Extensions;
@@ -52,21 +50,6 @@ namespace ApplicationFramework.Presentation
         /// Overload with no builder customisation; the identity lambda leaves the builder as it is.
         /// </summary>
         public PaginationAsyncValueViewModel(Func<int, IAsyncValue<IEnumerable<T>>> source, IObservable<int> pageCount, int startingPage = 0) : this(source, b => b, pageCount, startingPage) { }
-
-        /// <summary>
-        /// Pages of perPage items with no known total: a full page may have a next one, so the page
-        /// count runs one past the last full page loaded. The view model is injected at once.
-        /// </summary>
-        public PaginationAsyncValueViewModel(IServiceLocator serviceLocator, int perPage, Func<int, IAsyncValue<IEnumerable<T>>> source)
-            : this(perPage, source, new Subject<int>())
-        {
-            ServiceLocator = serviceLocator;
-        }
-
-        private PaginationAsyncValueViewModel(int perPage, Func<int, IAsyncValue<IEnumerable<T>>> source, ISubject<int> pageCount)
-            : this(page => source(page).Do(items => pageCount.OnNext(items.Count() < perPage ? page + 1 : page + 2)).AsAsyncValue(), pageCount)
-        {
-        }
 
         protected override void OnInjected()
         {

@@ -139,13 +139,13 @@ namespace Bradatro.Business.Services
                         // relative. The added separator stops "\A\B" from matching "\A\BC". The
                         // root call passes "\" + key, which turns into the root's first segment
                         // plus "\".
-                        var relativeSourcePath = (sourcePath + Path.DirectorySeparatorChar).TrimStart('\\');
+                        var relativeSourcePath = (sourcePath + '\\').TrimStart('\\');
                         var innerfolders = (relativeSourcePath.HasValue()
                                                 ? folders
                                                       .Where(f => f.Path != parent.Source.Path)
                                                       .Where(
                                                           f =>
-                                                          (f.Album + Path.DirectorySeparatorChar).TrimStart('\\')
+                                                          (f.Album + '\\').TrimStart('\\')
                                                                                                  .StartsWith(
                                                                                                      relativeSourcePath))
                                                 : folders.Where(f => !f.Path.HasValue())).ToArray();
@@ -173,15 +173,15 @@ namespace Bradatro.Business.Services
                         // child folder per distinct segment at this level. For example, with depth
                         // 2 and Parts ["", "Trip", "Day1", "Raw"], the key is "\Trip\Day1".
                         var depthFolders = (parent.Source != null
-                            ? folders.Where(f => f.Path != parent.Source.Path && (f.Album + Path.DirectorySeparatorChar).TrimStart('\\').StartsWith(relativeSourcePath)).GroupBy(f => string.Join(@"\", f.Parts.Take(depth + 1))).ToArray()
-                            : folders.Where(f => (f.Album + Path.DirectorySeparatorChar).TrimStart('\\').StartsWith(relativeSourcePath)).GroupBy(f => string.Join(@"\", f.Parts.Take(depth + 1))).ToArray());
+                            ? folders.Where(f => f.Path != parent.Source.Path && (f.Album + '\\').TrimStart('\\').StartsWith(relativeSourcePath)).GroupBy(f => string.Join(@"\", f.Parts.Take(depth + 1))).ToArray()
+                            : folders.Where(f => (f.Album + '\\').TrimStart('\\').StartsWith(relativeSourcePath)).GroupBy(f => string.Join(@"\", f.Parts.Take(depth + 1))).ToArray());
                         var result =
                             depthFolders
                                 .Select(depthFolder => new {
                                     depthFolder,
                                     actualPath = depthFolder.Key == @"\" 
                                             ? GetTargetAlbumRoot(baseFolders, depthFolder.First().Path).Path
-                                            : depthFolder.First().Path.Substring(0, depthFolder.First().Path.LastIndexOf(depthFolder.Key) + depthFolder.Key.Length)
+                                            : depthFolder.First().Path.Substring(0, depthFolder.First().Path.LastIndexOf(depthFolder.Key.Replace('\\', Path.DirectorySeparatorChar)) + depthFolder.Key.Length)
                                 })
                                 .Select(a => new { a.depthFolder, a.actualPath, targetAlbum = GetTargetAlbumRoot(baseFolders, a.actualPath).TargetAlbum })
                                 .Select(a => new { a.depthFolder, a.actualPath, a.targetAlbum, folderSync = new FolderSynchronization(parent, a.targetAlbum, _storageService.GetFolder(a.actualPath).First()) })
@@ -252,7 +252,7 @@ namespace Bradatro.Business.Services
                 var realBaseFolderPath = baseFolders.Where(f => f.Path.HasValue()).Select(f => f.Path)
                     .Where(f => (path + Path.DirectorySeparatorChar).StartsWith((f + Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                     .OrderByDescending(s => s.Length).FirstOrDefault();
-                var subfolderPath = path.Replace(realBaseFolderPath, "").TrimStart('\\');
+                var subfolderPath = path.Replace(realBaseFolderPath, "").TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
 
                 // For example, base "C:\Pics" and path "C:\Pics\2019\Trip" give "\Pics\2019\Trip",
                 // and the path "C:\Pics" alone gives "\Pics".

@@ -182,9 +182,9 @@ namespace Bradatro.Presentation.Shell {
             switch (applicationMode.Mode) {
                 case ApplicationMode.AppMode.SignedOut:
                     Pages = Constants.SignedOutPages;
-                    // The login page is allowed while signed out even though it is not in the
-                    // visible page list.
-                    allowedPages = Constants.SignedOutPages.Concat(ApplicationPages.BradatroLogin);
+                    // The login page, and About, which the tray offers to anyone, are allowed while
+                    // signed out even though they are not in the visible page list.
+                    allowedPages = Constants.SignedOutPages.Concat(ApplicationPages.BradatroLogin).Concat(ApplicationPages.About);
                     IsNavigationEnabled = false;
                     IsBackNavigationEnabled = false;
                     break;
@@ -198,9 +198,9 @@ namespace Bradatro.Presentation.Shell {
 
                 case ApplicationMode.AppMode.SignedIn:
                     Pages = Constants.SignedInPages;
-                    // Account and the first-use pages are reachable when signed in but are not
-                    // shown in Pages.
-                    allowedPages = Constants.SignedInPages.Concat(ApplicationPages.Account).Concat(Constants.FirstUxPages);
+                    // Account, the pages the tray opens (About, Quality, Privacy) and the first-use
+                    // pages are reachable when signed in but are not shown in Pages.
+                    allowedPages = Constants.SignedInPages.Concat(new[] { ApplicationPages.Account, ApplicationPages.About, ApplicationPages.Quality, ApplicationPages.Privacy }).Concat(Constants.FirstUxPages);
                     IsNavigationEnabled = true;
                     IsBackNavigationEnabled = false;
                     break;

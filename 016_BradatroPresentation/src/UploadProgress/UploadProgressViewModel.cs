@@ -441,7 +441,9 @@ namespace Bradatro.Presentation.UploadProgress
         private void CreatePendingTransfers()
         {
                 // Every page change calls GetPendingItems and builds fresh item view models.
-                PendingTransfers = new PaginationAsyncValueViewModel<PendingUploadItemViewModel>(ServiceLocator, 10, page => GetPendingItems(page)).DisposeWith(Subscriptions);
+                PendingTransfers = new PaginationAsyncValueViewModel<PendingUploadItemViewModel>(page => GetPendingItems(page), GetPageCount()) { ServiceLocator = ServiceLocator }.DisposeWith(Subscriptions);
+                // As a child it shares the page's view, whose loading opens the list's fetch.
+                RegisterChildViewModels(PendingTransfers);
         }
 
         #endregion Wrapper Definitions

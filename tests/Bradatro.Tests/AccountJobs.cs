@@ -251,7 +251,7 @@ namespace Bradatro.Tests
                 var monitor = _app.Show(new UpgradeMonitorViewModel(), user.Container);
                 monitor.CheckForUpdate.Execute(null);
                 _app.Messages.WaitFor(text => text == "Failed to check for update");
-                Assert.Single(_app.Messages.Items);
+                Assert.Equal(new[] { "Failed to check for update" }, _app.Messages.Items);
             }
         }
 

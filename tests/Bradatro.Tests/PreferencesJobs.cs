@@ -380,15 +380,10 @@ namespace Bradatro.Tests
                 _app.Notifications.WaitForText(checking);
                 var page = OpenPreferences(new PreferencesViewModel(), user);
                 WaitUntilShown(page, watched);
-                // The watcher sees a new file. (A file landing while a batch is handed on waits for the next file
-                // event, so it is written again until seen.)
-                var before = Path.Combine(watched, "before.txt");
-                AppFixture.Eventually(() =>
-                {
-                    _app.Notifications.Clear();
-                    File.AppendAllText(before, "seen");
-                    return Shows(_app.Notifications, checking, 7);
-                }, "a new file is seen", 30);
+                // The watcher sees a new file.
+                _app.Notifications.Clear();
+                File.WriteAllText(Path.Combine(watched, "before.txt"), "seen");
+                _app.Notifications.WaitForText(checking);
 
                 page.AutoUpload.AutoBackup = false;
                 Save(page);

@@ -27,6 +27,7 @@ using Microsoft.Reactive.Testing;
 using Newtonsoft.Json.Linq;
 using Unity;
 using velneNex.Umbrella;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Presentation.Navigation;
 using velneNex.Umbrella.Unity;
@@ -431,6 +432,8 @@ namespace Bradatro.Tests
                     AppFixture.Eventually(() => tray.Resume.CanExecute(null) && !tray.Pause.CanExecute(null), "resume is offered while paused");
                     tray.Resume.Execute(null);
                     AppFixture.Await(transfers.State.Where(s => s == ServiceState.Working).Take(1));
+                    // Resume goes on to read the account; it ends before the user signs out.
+                    AppFixture.Eventually(() => !((IAsyncCommand2)tray.Resume).IsExecuting, "the resume is done");
 
                     tray.Quit.Execute(null);
                     Assert.Equal(1, _app.Quits);

@@ -23,6 +23,7 @@ using Bradatro.Presentation.UploadProgress;
 using HarmonyLib;
 using Newtonsoft.Json.Linq;
 using Unity;
+using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Unity;
 using Xunit;
 
@@ -137,6 +138,7 @@ namespace Bradatro.Tests
 
                 AppFixture.Eventually(() => page.Resume.CanExecute(null), "Resume is enabled while paused");
                 page.Resume.Execute(null);
+                AppFixture.Eventually(() => !((IAsyncCommand2)page.Resume).IsExecuting, "the resume is done");
                 AppFixture.Eventually(() => Media(user.Username).Any(m => (string)m["name"] == "held.jpg"), "the held upload reaches the server");
                 Assert.Equal(MachineAlbum(user.Container, user.Username), (string)Media(user.Username).Single()["album"]);
                 AppFixture.Eventually(() => !page.IsTransferServicePaused && page.CompletedCount == 1 && page.InQueueCount == 0, "the page counts it completed");
@@ -194,6 +196,7 @@ namespace Bradatro.Tests
                 Listed(page, items => items.Select(i => i.FileName).SequenceEqual(new[] { "keep.jpg" }), "only keep.jpg is listed");
                 AppFixture.Eventually(() => page.InQueueCount == 1, "the page counts one queued upload");
                 page.Resume.Execute(null);
+                AppFixture.Eventually(() => !((IAsyncCommand2)page.Resume).IsExecuting, "the resume is done");
                 AppFixture.Eventually(() => page.CompletedCount == 1 && page.InQueueCount == 0, "the queue is done");
                 Assert.Equal(new[] { "keep.jpg" }, Media(user.Username).Select(m => (string)m["name"]));
             }
@@ -216,7 +219,8 @@ namespace Bradatro.Tests
             {
                 var folder = Watch(user.Container, "Holiday");
                 StartServices(user.Container);
-                Thread.Sleep(2000);
+                // Watching has begun once the first scan of the folder is being checked.
+                _app.Notifications.WaitForText("Checking for new photos & videos...");
 
                 NewFile("beach.jpg", folder: folder);
                 AppFixture.Eventually(() => Media(user.Username).Any(m => (string)m["name"] == "beach.jpg"), "the dropped photo reaches the server", 40);

@@ -168,19 +168,19 @@ namespace ApplicationFramework.Extensions
                 Observable.Defer(() =>
                 {
                     // Publish lets the buffered values and the Throttle that closes each buffer
-                    // share one source subscription. It is connected on subscribe and released in
-                    // Finally.
+                    // share one source subscription. It is connected once both are subscribed, so
+                    // the one Throttle sees every value, and released in Finally.
                     var publishedSource = source.Publish();
                     IDisposable publishedSubscription = null;
                     return
                         publishedSource
-                            .DoOnSubscribe(() => publishedSubscription = publishedSource.Connect())
-                            .Finally(() => publishedSubscription.SafeDispose())
-                            .Buffer(() =>
+                            .Buffer(
                                 // This takes the first value that is NOT followed by a value shortly after
                                 // Unlike a timeout, this doesn't fail or error or timeout
                                 publishedSource
-                                    .Throttle(timeSpan, scheduler));
+                                    .Throttle(timeSpan, scheduler))
+                            .DoOnSubscribe(() => publishedSubscription = publishedSource.Connect())
+                            .Finally(() => publishedSubscription.SafeDispose());
                 });
         }
 

@@ -11,7 +11,7 @@ namespace ApplicationFramework.Services.Analytics
     using velneNex.Umbrella;
     using velneNex.Umbrella.Extensions;
 
-    public class AnalyticsBufferedStorageService : IAnalyticsService
+    public class AnalyticsBufferedStorageService : IAnalyticsService, IDisposable
     {
         private static readonly ILog _log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 

@@ -147,11 +147,6 @@ namespace velneNex.Umbrella.Presentation
 
 	public static class CollectionViewModelProviderExtensions
 	{
-		public static IServiceLocator ServiceLocation(this ICollectionViewModelBuilder builder)
-		{
-			return builder.ServiceLocator;
-		}
-
 		public static ICollectionViewModelBuilder<TFrom, TTo> Source<TFrom, TTo>(
 			this ICollectionViewModelBuilder<TFrom, TTo> builder,
 			Func<IEnumerable<TFrom>> provider)

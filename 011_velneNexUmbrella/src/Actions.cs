@@ -1,5 +1,5 @@
 using System;
-using System.Reactive.Disposables;
+using velneNex.Umbrella.Extensions;
 
 namespace velneNex.Umbrella
 {
@@ -12,7 +12,7 @@ namespace velneNex.Umbrella
         /// </summary>
         public static IDisposable ToDisposable(Action action)
         {
-            return Disposable.Create(action);
+            return action.ToDisposable();
         }
     }
 

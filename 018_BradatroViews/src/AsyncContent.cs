@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using velneNex.Umbrella.Extensions;
+using velneNex.Umbrella.Logging;
 using velneNex.Umbrella.Presentation.Light.Extensions;
 
 namespace Bradatro.Views
@@ -14,6 +15,8 @@ namespace Bradatro.Views
     /// </summary>
     public static class AsyncContent
     {
+        private static readonly ILog _log = LogManager.GetLogger(typeof(AsyncContent));
+
         public static readonly DependencyProperty SourceProperty =
             DependencyProperty.RegisterAttached("Source", typeof(IAsyncValueViewModel), typeof(AsyncContent), new PropertyMetadata(null, OnSourceChanged));
 
@@ -45,7 +48,7 @@ namespace Bradatro.Views
 
             control.SetValue(SubscriptionProperty, source.Value
                 .ObserveOn(new DispatcherScheduler(control.Dispatcher))
-                .Subscribe(context => control.Content = context.Value));
+                .Subscribe(context => control.Content = context.Value, ex => _log.Error("Could not show the content", ex)));
 
             source.ViewInitialized();
         }

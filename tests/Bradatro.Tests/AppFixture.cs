@@ -157,6 +157,7 @@ namespace Bradatro.Tests
             Notifications.Clear();
             Status.Clear();
             Navigation.Clear();
+            Navigation.CurrentRequest = null;
             while (Schedulers.Errors.TryDequeue(out _))
             {
             }

@@ -23,7 +23,6 @@ using Bradatro.Presentation.ManualUpload;
 using HarmonyLib;
 using Unity;
 using velneNex.Umbrella.Presentation.Light;
-using velneNex.Umbrella.Presentation.Navigation;
 using velneNex.Umbrella.Unity;
 using Xunit;
 
@@ -76,7 +75,7 @@ namespace Bradatro.Tests
         /// </summary>
         Album[] ShowWithAlbums(ViewModelBase viewModel, TargetAlbumViewModel target, UserSession user)
         {
-            user.Container.RegisterInstance<IExtendedNavigationController<ApplicationPages>>(new PageNavigation(_app.Navigation, ApplicationPages.ManualUpload));
+            _app.Navigation.CurrentRequest = _app.Navigation.CreateNavigationRequest(ApplicationPages.ManualUpload);
             viewModel.ServiceLocator = new NullableUnityServiceLocator(user.Container);
             var view = new TestView();
             viewModel.View = view;
@@ -422,54 +421,6 @@ namespace Bradatro.Tests
             }
 
             public void Dispose() => _harmony.UnpatchAll(_harmony.Id);
-        }
-
-        /// <summary>The fixture's navigation double, standing on the page a view model was navigated to.</summary>
-        sealed class PageNavigation : IExtendedNavigationController<ApplicationPages>
-        {
-            readonly TestNavigation _navigation;
-
-            public PageNavigation(TestNavigation navigation, ApplicationPages page)
-            {
-                _navigation = navigation;
-                CurrentRequest = navigation.CreateNavigationRequest(page);
-            }
-
-            public NavigationRequest CurrentRequest { get; }
-            public void Register(ApplicationPages name, string pageUri) => _navigation.Register(name, pageUri);
-            public IEnumerable<PageRegistration<ApplicationPages>> Registrations => _navigation.Registrations;
-            public void NavigateTo(Uri uri) => _navigation.NavigateTo(uri);
-            public void NavigateTo(Uri uri, object entity, params KeyValuePair<string, string>[] parameters) => _navigation.NavigateTo(uri, entity, parameters);
-            public void NavigateTo(Uri uri, object entity) => _navigation.NavigateTo(uri, entity);
-            public void NavigateTo(ApplicationPages name, object entity = null, params KeyValuePair<string, string>[] parameters) => _navigation.NavigateTo(name, entity, parameters);
-            public void NavigateTo(ApplicationPages name, BackStrategy backStrategy, object entity, params KeyValuePair<string, string>[] parameters) => _navigation.NavigateTo(name, backStrategy, entity, parameters);
-            public void NavigateTo(ApplicationPages name, object entity) => _navigation.NavigateTo(name, entity);
-            public IObservable<NavigatingToEventArgs<ApplicationPages>> ObserveNavigating => _navigation.ObserveNavigating;
-            public IObservable<NavigatedToEventArgs<ApplicationPages>> ObserveNavigated => _navigation.ObserveNavigated;
-            public IObservable<NavigatingEventArgs<ApplicationPages>> OnNavigating => _navigation.OnNavigating;
-            public void GoBack() => _navigation.GoBack();
-            void INavigationController<ApplicationPages>.RemovePrevious() => _navigation.RemovePrevious();
-            public bool RemovePrevious() => _navigation.RemovePrevious();
-            public NavigationRequest PreviousRequest => null;
-            public IObservable<Unit> AsPageLeftHistory(NavigationRequest navigationRequest) => _navigation.AsPageLeftHistory(navigationRequest);
-            public IObservable<Unit> AsPageLeftHistory(ApplicationPages page) => _navigation.AsPageLeftHistory(page);
-            public NavigationRequest CreateNavigationRequest(ApplicationPages name, params KeyValuePair<string, string>[] parameters) => _navigation.CreateNavigationRequest(name, parameters);
-            public NavigationRequest CreateNavigationRequest(ApplicationPages name, object entity, params KeyValuePair<string, string>[] parameters) => _navigation.CreateNavigationRequest(name, entity, parameters);
-            public NavigationHistory History => null;
-            public IScheduler Scheduler => _navigation.Scheduler;
-            public IObservable<bool> CanGoBack => _navigation.CanGoBack;
-            public void Refresh() { }
-            public string Id => _navigation.Id;
-            public object SaveState() => null;
-            public void LoadState(object state) { }
-    #pragma warning disable 67
-            public event EventHandler<NavigatedToEventArgs<ApplicationPages>> NavigatedTo;
-            public event EventHandler<EventArgs> Navigating;
-            public event EventHandler<EventArgs> Navigated;
-            public event EventHandler<EventArgs> NavigationFailed;
-            public event EventHandler<EventArgs> FragmentNavigation;
-            public event EventHandler<EventArgs> NavigationStopped;
-    #pragma warning restore 67
         }
     }
 }

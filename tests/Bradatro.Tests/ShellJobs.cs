@@ -90,8 +90,6 @@ namespace Bradatro.Tests
 
             public void NavigateTo(ApplicationPages name, object entity = null, params KeyValuePair<string, string>[] parameters) => NavigateTo(name, BackStrategy.KeepBackStackIntact, entity, parameters);
 
-            public void NavigateTo(ApplicationPages name, object entity) => NavigateTo(name, entity, new KeyValuePair<string, string>[0]);
-
             public NavigationRequest CurrentRequest { get; private set; }
 
             public NavigationRequest PreviousRequest { get; private set; }
@@ -107,7 +105,7 @@ namespace Bradatro.Tests
 
             public IObservable<NavigatingEventArgs<ApplicationPages>> OnNavigating => _onNavigating;
 
-            public IScheduler Scheduler { get; }
+            IScheduler Scheduler { get; }
 
             public IObservable<bool> CanGoBack => Observable.Return(false);
 
@@ -115,7 +113,6 @@ namespace Bradatro.Tests
             public IEnumerable<PageRegistration<ApplicationPages>> Registrations => new PageRegistration<ApplicationPages>[0];
             public void NavigateTo(Uri uri) => throw new NotSupportedException();
             public void NavigateTo(Uri uri, object entity, params KeyValuePair<string, string>[] parameters) => throw new NotSupportedException();
-            public void NavigateTo(Uri uri, object entity) => throw new NotSupportedException();
             public IObservable<NavigatingToEventArgs<ApplicationPages>> ObserveNavigating => throw new NotSupportedException();
             public IObservable<NavigatedToEventArgs<ApplicationPages>> ObserveNavigated => throw new NotSupportedException();
             public void GoBack() { }
@@ -124,10 +121,6 @@ namespace Bradatro.Tests
             public IObservable<Unit> AsPageLeftHistory(NavigationRequest navigationRequest) => Observable.Never<Unit>();
             public IObservable<Unit> AsPageLeftHistory(ApplicationPages page) => Observable.Never<Unit>();
             public NavigationHistory History => null;
-            public void Refresh() { }
-            public string Id => "Shell";
-            public object SaveState() => null;
-            public void LoadState(object state) { }
 #pragma warning disable 67
             // Never raised: the shell's NavigatedTo handler reads NavigationEventArgs.ExtraData, which only WPF has,
             // so Back (enabled from NavigatedTo) stays disabled here.

@@ -179,13 +179,9 @@ namespace Bradatro.Tests
 
         public void NavigateTo(Uri uri, object entity, params KeyValuePair<string, string>[] parameters) { }
 
-        public void NavigateTo(Uri uri, object entity) { }
-
         public void NavigateTo(ApplicationPages name, object entity = null, params KeyValuePair<string, string>[] parameters) => Add(name);
 
         public void NavigateTo(ApplicationPages name, BackStrategy backStrategy, object entity, params KeyValuePair<string, string>[] parameters) => Add(name);
-
-        public void NavigateTo(ApplicationPages name, object entity) => Add(name);
 
         public IObservable<NavigatingToEventArgs<ApplicationPages>> ObserveNavigating => Observable.Never<NavigatingToEventArgs<ApplicationPages>>();
 
@@ -199,7 +195,7 @@ namespace Bradatro.Tests
 
         public bool RemovePrevious() => false;
 
-        public NavigationRequest CurrentRequest => null;
+        public NavigationRequest CurrentRequest { get; set; }
 
         public NavigationRequest PreviousRequest => null;
 
@@ -213,17 +209,7 @@ namespace Bradatro.Tests
 
         public NavigationHistory History => null;
 
-        public IScheduler Scheduler => System.Reactive.Concurrency.Scheduler.Immediate;
-
         public IObservable<bool> CanGoBack => Observable.Return(false);
-
-        public void Refresh() { }
-
-        public string Id => "Test";
-
-        public object SaveState() => null;
-
-        public void LoadState(object state) { }
 
 #pragma warning disable 67
         public event EventHandler<NavigatedToEventArgs<ApplicationPages>> NavigatedTo;

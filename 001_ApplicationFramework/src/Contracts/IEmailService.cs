@@ -9,6 +9,6 @@ namespace ApplicationFramework.Contracts
     /// </summary>
     public interface IEmailService
     {
-        IAsyncValue<Unit> Send(IScheduler scheduler, string to = null);
+        IAsyncValue<Unit> Send(IScheduler scheduler, string to);
     }
 }

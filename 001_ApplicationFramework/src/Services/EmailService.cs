@@ -9,10 +9,9 @@ namespace ApplicationFramework.Services
     public class EmailService : IEmailService
     {
         /// <summary>
-        /// Hands a mailto link to the shell, which opens the default mail program; with no
-        /// address the new mail has no recipient.
+        /// Hands a mailto link to the shell, which opens the default mail program.
         /// </summary>
-        public IAsyncValue<Unit> Send(IScheduler scheduler, string to = null)
+        public IAsyncValue<Unit> Send(IScheduler scheduler, string to)
         {
             return AsyncValue.DeferredStart(() =>
             {

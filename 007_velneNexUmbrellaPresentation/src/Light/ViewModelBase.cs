@@ -450,7 +450,7 @@ namespace velneNex.Umbrella.Presentation.Light
 			}
 		}
 
-		public TExtension FindOrCreateExtension<TExtension>(Func<TExtension> builder) where TExtension : IViewModelExtension
+		TExtension IViewModelExtensionProvider.FindOrCreateExtension<TExtension>(Func<TExtension> builder)
 		{
 			return (TExtension) _extensions.FindOrCreate(typeof(TExtension), () => builder());
 		}

@@ -12,7 +12,8 @@ namespace velneNex.Umbrella.Services.Messaging
   public enum MessagingResult
   {
     Complete,
-    OK = Complete, Ok = Complete,
+    OK = Complete,
+    Ok = Complete,
     Cancel
   }
 }

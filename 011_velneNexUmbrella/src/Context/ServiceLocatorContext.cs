@@ -14,13 +14,10 @@ namespace velneNex.Umbrella.Context
 
         public ServiceLocatorContext(object owner, Action onAttachedTo)
         {
-            Owner = owner;
             this.onAttachedTo = onAttachedTo;
         }
 
-        public object Owner { get; private set; }
-
-        public IContext Parent { get; private set; }
+        private IContext Parent { get; set; }
 
         public T GetInstance<T>()
         {
@@ -41,11 +38,7 @@ namespace velneNex.Umbrella.Context
         public void AttachTo(IContext parent)
         {
             Parent = parent;
-
-            if (onAttachedTo != null)
-            {
-                onAttachedTo();
-            }
+            onAttachedTo();
         }
     }
 }

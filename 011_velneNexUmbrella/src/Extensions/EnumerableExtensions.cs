@@ -44,7 +44,7 @@ namespace velneNex.Umbrella.Extensions
 
         public static bool Empty<T>(this IEnumerable<T> source)
         {
-            return !source.Any();
+            return source.None();
         }
 
         /// <summary>
@@ -74,9 +74,6 @@ namespace velneNex.Umbrella.Extensions
             }
         }
 
-        /// <summary>
-        /// An empty sequence in place of null.
-        /// </summary>
         /// <summary>
         /// Cuts the sequence, in order, into blocks of at most the given size.
         /// </summary>
@@ -112,6 +109,9 @@ namespace velneNex.Umbrella.Extensions
             yield return item;
         }
 
+        /// <summary>
+        /// An empty sequence in place of null.
+        /// </summary>
         public static IEnumerable<T> Safe<T>(this IEnumerable<T> source)
         {
             return source ?? Enumerable.Empty<T>();

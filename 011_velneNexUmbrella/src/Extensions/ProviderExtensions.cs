@@ -22,7 +22,7 @@ namespace velneNex.Umbrella.Extensions
         /// </summary>
         public static IServiceLocator ServiceLocation<TFrom, TTo>(this ICollectionViewModelBuilder<TFrom, TTo> builder)
         {
-            return ((IServiceLocatorProvider)builder).ServiceLocator;
+            return builder.ServiceLocator;
         }
     }
 }

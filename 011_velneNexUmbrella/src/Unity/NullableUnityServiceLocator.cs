@@ -25,8 +25,10 @@ namespace velneNex.Umbrella.Unity
             return Container.Resolve(serviceType, key);
         }
 
-        // A closed generic counts as registered when its open definition is.
-        bool IsRegistered(Type serviceType, string key)
+        /// <summary>
+        /// A closed generic counts as registered when its open definition is.
+        /// </summary>
+        private bool IsRegistered(Type serviceType, string key)
         {
             return Container.IsRegistered(serviceType, key)
                 || (serviceType.IsGenericType && Container.IsRegistered(serviceType.GetGenericTypeDefinition(), key));

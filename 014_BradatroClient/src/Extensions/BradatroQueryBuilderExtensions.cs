@@ -30,10 +30,10 @@ namespace Bradatro.Client.Extensions
         }
 
         /// <summary>
-        /// Signs the request with the current login's OAuth token; with paramsToPayload the
-        /// parameters, oauth_* included, are sent in the body.
+        /// Signs the request with the current login's OAuth token, for the given method or else the
+        /// request's own; with paramsToPayload the parameters, oauth_* included, are sent in the body.
         /// </summary>
-        public static IQueryBuilder Authenticated(this IQueryBuilder builder, string method = "GET", bool paramsToPayload = false)
+        public static IQueryBuilder Authenticated(this IQueryBuilder builder, string method = null, bool paramsToPayload = false)
         {
             return builder.Sign(method, paramsToPayload, builder.ServiceLocator.GetInstance<IAuthenticationService>().CurrentIdentity);
         }
@@ -41,7 +41,7 @@ namespace Bradatro.Client.Extensions
         /// <summary>
         /// Signs the request without a user token.
         /// </summary>
-        public static IQueryBuilder NotAuthenticated(this IQueryBuilder builder, string method = "GET", bool paramsToPayload = false)
+        public static IQueryBuilder NotAuthenticated(this IQueryBuilder builder, string method = null, bool paramsToPayload = false)
         {
             return builder.Sign(method, paramsToPayload, null);
         }
@@ -64,6 +64,7 @@ namespace Bradatro.Client.Extensions
 
         private static IQueryBuilder Sign(this IQueryBuilder builder, string method, bool paramsToPayload, BradatroLogin login)
         {
+            method = method ?? builder.Method;
             foreach (var parameter in OAuthSignature.Create(method, builder.Uri, builder.Parameters.Concat(builder.PayloadParameters).ToArray(), login))
                 builder.Param(parameter.Key, parameter.Value);
             return builder.MoveParamsToPayload(method, paramsToPayload);

@@ -20,9 +20,7 @@ namespace Bradatro.Business.Services.ApplicationStartup
         /// </summary>
         public IAsyncValue<Unit> CreateDefaultAutoUploadAlbum()
         {
-            // The root identifier follows the identity, so only its current value is taken.
             return _albumService.GetRootAlbumIdentifier()
-                .Take(1)
                 .SelectMany(rootAlbum => _albumService.GetOrCreateAlbum(rootAlbum, _albumService.AutoUploadTargetAlbum))
                 .SelectValueUnit();
         }

@@ -55,9 +55,13 @@ namespace velneNex.Umbrella
             return Observable.Empty<T>(scheduler).AsAsyncValue();
         }
 
+        /// <summary>
+        /// The source's first value, then completion: a live source (an identity, a polled account)
+        /// gives its current value and is left at once.
+        /// </summary>
         public static IAsyncValue<T> AsAsyncValue<T>(this IObservable<T> source)
         {
-            return source as IAsyncValue<T> ?? new AnonymousAsyncValue<T>(source);
+            return source as IAsyncValue<T> ?? new AnonymousAsyncValue<T>(source.Take(1));
         }
 
         /// <summary>

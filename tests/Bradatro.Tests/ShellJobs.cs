@@ -182,18 +182,18 @@ namespace Bradatro.Tests
         /// <summary>Stands for the browser: records the addresses the product opens instead of starting a process.</summary>
         sealed class RecordingBrowser : IBrowserService
         {
-            readonly BlockingCollection<Uri> _opened = new BlockingCollection<Uri>();
+            public readonly BlockingCollection<Uri> Opened = new BlockingCollection<Uri>();
 
             public IAsyncValue<Unit> NavigateTo(Uri url, IScheduler scheduler)
             {
-                _opened.Add(url);
+                Opened.Add(url);
                 return AsyncValue.Return(Unit.Default);
             }
 
             /// <summary>The next address opened, with its query (the site-login redirect) unescaped.</summary>
             public string Next()
             {
-                Assert.True(_opened.TryTake(out var url, TimeSpan.FromSeconds(20)), "nothing was opened in the browser");
+                Assert.True(Opened.TryTake(out var url, TimeSpan.FromSeconds(20)), "nothing was opened in the browser");
                 return Uri.UnescapeDataString(url.ToString());
             }
         }
@@ -462,6 +462,10 @@ namespace Bradatro.Tests
                 var opened = browser.Next();
                 Assert.Contains("/sitelogin?", opened);
                 Assert.Contains("redirecturl=http://bradatro.com/pricing?utm_source=windtu&utm_medium=pricing", opened);
+
+                // One click opens one page, whatever the identity does afterwards.
+                AppFixture.Await(_app.Authentication.SignOut());
+                Assert.False(browser.Opened.TryTake(out _, TimeSpan.FromSeconds(2)), "a page was opened again after sign-out");
             }
             using (var user = _app.SignInNewUser(("account_level", "Pro")))
             using (var shell = SignedInShell(user))

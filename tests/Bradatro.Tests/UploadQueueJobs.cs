@@ -176,6 +176,29 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
+        public void Job13_resume_ends_with_its_storage_check_and_leaves_nothing_polling_after_sign_out()
+        {
+            _app.RequireDatabase();
+            using (var user = _app.SignInNewUser())
+            {
+                StartServices(user.Container);
+                // Signing out leaves the page, which disposes its model.
+                using (var page = ShowQueue(user.Container))
+                {
+                    AppFixture.Eventually(() => page.Pause.CanExecute(null), "Pause is enabled while uploads run");
+                    page.Pause.Execute(null);
+                    AppFixture.Eventually(() => page.IsTransferServicePaused, "the page shows the queue paused");
+                    page.Resume.Execute(null);
+                    AppFixture.Eventually(() => !((IAsyncCommand2)page.Resume).IsExecuting, "the resume is done");
+                }
+            }
+            // The account is polled every 30 s; a poll still running for the resume would fail with nobody signed in.
+            Thread.Sleep(TimeSpan.FromSeconds(32));
+            Assert.Empty(_app.Messages.Items);
+            Assert.Empty(_app.Schedulers.Errors);
+        }
+
+        [SkippableFact]
         public void Job13_remove_takes_a_waiting_upload_out_of_the_queue()
         {
             _app.RequireDatabase();

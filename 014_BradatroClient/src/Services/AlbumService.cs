@@ -50,14 +50,14 @@ namespace Bradatro.Client.Services
         public IAsyncValue<string> GetRootAlbumIdentifier()
         {
             // The root album identifier is the username itself.
-            return _authentication.Identity.Take(1).Select(u => u.Username).AsAsyncValue();
+            return _authentication.Identity.Select(u => u.Username).AsAsyncValue();
         }
 
         public IAsyncValue<string> GetAutoUploadAlbumIdentifier()
         {
             // The auto-upload album sits one level under the user's root album, named after the
             // sanitised machine name.
-            return _authentication.Identity.Take(1).Select(u => u.Username + "/" + LegalComputerName).AsAsyncValue();
+            return _authentication.Identity.Select(u => u.Username + "/" + LegalComputerName).AsAsyncValue();
         }
 
         /// <summary>

@@ -73,8 +73,8 @@ namespace Bradatro.Presentation.Account
         }
 
         /// <summary>
-        /// Wraps the live account stream, so the value follows AccountMonitor.Account. Fetch
-        /// re-executes it on demand.
+        /// The account as AccountMonitor.Account reads it when the value is fetched. Fetch reads it
+        /// again on demand.
         /// </summary>
         public IAsyncValueViewModel AccountDetails
         {

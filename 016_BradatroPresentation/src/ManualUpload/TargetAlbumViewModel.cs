@@ -89,7 +89,7 @@ namespace Bradatro.Presentation.ManualUpload
             get
             {
                 return this.CommandProvider().GetAsync<Unit>("CreateAlbum", b => b
-                            .Execute(_ => Albums.Value.Take(1)
+                            .Execute(_ => Albums.Value
                                                       .AsAsyncValue()
                                                       .Select(valueContext =>
                                                               {

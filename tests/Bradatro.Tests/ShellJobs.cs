@@ -22,6 +22,7 @@ using Bradatro.Business.Services.Contracts;
 using Bradatro.Presentation;
 using Bradatro.Presentation.ManualUpload;
 using Bradatro.Presentation.Shell;
+using Bradatro.Views;
 using HarmonyLib;
 using Microsoft.Reactive.Testing;
 using Newtonsoft.Json.Linq;
@@ -54,8 +55,8 @@ namespace Bradatro.Tests
 
         /// <summary>
         /// The navigation frame as NavigationController drives it, without WPF: each navigation runs on the
-        /// dispatcher, is announced on OnNavigating (where the shell may cancel it), and then becomes the current
-        /// request with its entity.
+        /// dispatcher, is announced on OnNavigating (where the shell may cancel it), builds its page (Building), and
+        /// only then becomes the current request with its entity, announced on Navigated, as WPF orders it.
         /// </summary>
         sealed class Frame : Recorder<Frame.Visit>, IExtendedNavigationController<ApplicationPages>
         {
@@ -74,6 +75,9 @@ namespace Bradatro.Tests
 
             public ApplicationPages[] Pages => Items.Select(v => v.Page).ToArray();
 
+            /// <summary>What a page does as WPF builds it, between Navigating and Navigated.</summary>
+            public Action<ApplicationPages> Building = _ => { };
+
             public void NavigateTo(ApplicationPages name, BackStrategy backStrategy, object entity, params KeyValuePair<string, string>[] parameters) =>
                 Scheduler.Schedule(() =>
                 {
@@ -82,9 +86,11 @@ namespace Bradatro.Tests
                     _onNavigating.OnNext(new NavigatingEventArgs<ApplicationPages>(frameArgs, Page, name));
                     if (frameArgs.Cancel)
                         return;
+                    Building(name);
                     PreviousRequest = CurrentRequest;
                     CurrentRequest = CreateNavigationRequest(name, entity, parameters);
                     Page = name;
+                    Navigated?.Invoke(this, EventArgs.Empty);
                     Add(new Visit { Page = name, Entity = entity });
                 });
 
@@ -121,12 +127,12 @@ namespace Bradatro.Tests
             public IObservable<Unit> AsPageLeftHistory(NavigationRequest navigationRequest) => Observable.Never<Unit>();
             public IObservable<Unit> AsPageLeftHistory(ApplicationPages page) => Observable.Never<Unit>();
             public NavigationHistory History => null;
+            public event EventHandler<EventArgs> Navigated;
 #pragma warning disable 67
             // Never raised: the shell's NavigatedTo handler reads NavigationEventArgs.ExtraData, which only WPF has,
             // so Back (enabled from NavigatedTo) stays disabled here.
             public event EventHandler<NavigatedToEventArgs<ApplicationPages>> NavigatedTo;
             public event EventHandler<EventArgs> Navigating;
-            public event EventHandler<EventArgs> Navigated;
             public event EventHandler<EventArgs> NavigationFailed;
             public event EventHandler<EventArgs> FragmentNavigation;
             public event EventHandler<EventArgs> NavigationStopped;
@@ -281,14 +287,24 @@ namespace Bradatro.Tests
             }
         }
 
-        /// <summary>The manual upload page opened as the shell opened it, with the paths it lists.</summary>
-        string[] ManualUploadPage(ShellWindow shell, int listed)
+        /// <summary>
+        /// The manual upload page the shell opens next, its model attached as the page attaches it (ViewModelAttachment)
+        /// when the frame builds it; the call returned waits until the page lists that many paths and gives them.
+        /// </summary>
+        Func<int, string[]> ManualUploadPage(ShellWindow shell)
         {
-            using (var page = _app.Show(new ManualUploadViewModel(), shell.Container))
+            ManualUploadViewModel page = null;
+            shell.Frame.Building = p =>
             {
-                AppFixture.Eventually(() => page.UploadItems.Count >= listed, listed + " items are listed");
-                return page.UploadItems.Select(i => i.OriginalItem.Path).ToArray();
-            }
+                if (p == ApplicationPages.ManualUpload)
+                    shell.Frame.WhenNavigated(() => page = _app.Show(new ManualUploadViewModel(), shell.Container));
+            };
+            return listed =>
+            {
+                AppFixture.Eventually(() => page != null && page.UploadItems.Count >= listed, listed + " items are listed");
+                using (page)
+                    return page.UploadItems.Select(i => i.OriginalItem.Path).ToArray();
+            };
         }
 
         static readonly byte[] Jpg = { 0xFF, 0xD8, 0xFF, 0xC0, 0, 11, 8, 0, 1, 0, 1, 1, 1, 0x11, 0, 0xFF, 0xD9 };
@@ -331,11 +347,12 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser())
             using (var shell = SignedInShell(user))
             {
+                var page = ManualUploadPage(shell);
                 var photo = Photo("beach.jpg");
                 SendThroughPipe(photo);
 
                 Assert.Equal(photo, shell.Frame.WaitFor(v => v.Page == ApplicationPages.ManualUpload).Entity);
-                Assert.Equal(new[] { photo }, ManualUploadPage(shell, 1));
+                Assert.Equal(new[] { photo }, page(1));
             }
         }
 
@@ -600,11 +617,12 @@ namespace Bradatro.Tests
             using (var shell = SignedInShell(user))
             using (new DispatcherOnMono())
             {
+                var page = ManualUploadPage(shell);
                 var photos = new[] { Photo("a.jpg"), Photo("b.jpg") };
                 SendThroughPipe("  " + photos[0] + "   " + photos[1] + " ");
 
                 shell.Frame.WaitFor(v => v.Page == ApplicationPages.ManualUpload);
-                Assert.Equal(photos, ManualUploadPage(shell, 2));
+                Assert.Equal(photos, page(2));
             }
         }
     }

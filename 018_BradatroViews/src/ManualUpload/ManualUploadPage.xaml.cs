@@ -9,8 +9,7 @@ namespace Bradatro.Views.ManualUpload
         public ManualUploadPage()
         {
             InitializeComponent();
-            this.AttachViewModel();
-            new DragAndDropBehaviorBase { DropCommand = ((ManualUploadViewModel)DataContext).DropFilesCommand }.Attach(this);
+            this.AttachViewModel(vm => new DragAndDropBehaviorBase { DropCommand = ((ManualUploadViewModel)vm).DropFilesCommand }.Attach(this));
         }
     }
 }

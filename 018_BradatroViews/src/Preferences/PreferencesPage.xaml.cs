@@ -9,8 +9,7 @@ namespace Bradatro.Views.Preferences
         public PreferencesPage()
         {
             InitializeComponent();
-            this.AttachViewModel();
-            new DragAndDropBehaviorBase { DropCommand = ((PreferencesViewModel)DataContext).SynchronizableFolder.DropFoldersCommand }.Attach(this);
+            this.AttachViewModel(vm => new DragAndDropBehaviorBase { DropCommand = ((PreferencesViewModel)vm).SynchronizableFolder.DropFoldersCommand }.Attach(this));
         }
     }
 }

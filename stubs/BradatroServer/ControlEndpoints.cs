@@ -20,7 +20,9 @@ public static class ControlEndpoints
             @public = account.Public,
             megabytes_allowed = account.MegabytesAllowed,
             megabytes_used = store.MegabytesUsed(account),
-            bytes_used = store.BytesUsed(account)
+            bytes_used = store.BytesUsed(account),
+            preferred_picture_size = account.PreferredPictureSize,
+            following = account.Following.Select(a => a.Username).ToArray()
         };
 
         // Sets what the parameters name; returns an error message for a value that does not parse.
@@ -51,6 +53,21 @@ public static class ControlEndpoints
                     if (!long.TryParse(quota, out var value) || value < 0)
                         return "megabytes_allowed must be a whole number.";
                     account.MegabytesAllowed = value;
+                }
+                if (p["preferred_picture_size"] is { } size)
+                {
+                    if (!int.TryParse(size, out var value) || value < 0)
+                        return "preferred_picture_size must be a whole number.";
+                    account.PreferredPictureSize = value;
+                }
+                // The names of the accounts it follows, comma-separated; empty for none.
+                if (p["following"] is { } following)
+                {
+                    var followed = following.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(n => (Name: n, Account: store.FindAccount(n))).ToList();
+                    if (followed.FirstOrDefault(f => f.Account == null).Name is { } unknown)
+                        return "following names an unknown account: " + unknown + ".";
+                    account.Following.Clear();
+                    account.Following.AddRange(followed.Select(f => f.Account!));
                 }
                 return null;
             }

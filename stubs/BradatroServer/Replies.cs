@@ -31,7 +31,7 @@ public sealed class Replies
             ? Results.Json(new { message, code }, Json, statusCode: httpStatus)
             : Results.Json(new { message, code, extras = new { suggestion } }, Json, statusCode: httpStatus);
 
-    public static IResult Unauthorized() => Error(401, 401, "Invalid or missing oauth_token.");
+    public static IResult Unauthorized() => Error(401, 401, "Invalid or missing oauth_token, or a wrong oauth_signature.");
 
     public static IResult NotFound(string message) => Error(404, 404, message);
 
@@ -40,6 +40,9 @@ public sealed class Replies
         Ok(new { status = "OK", format = "json", method, timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() });
 
     public string HostUrl(Account account) => "http://" + _settings.UserHost(account) + "/";
+
+    /// <summary>Every account's profile picture: a blank 1x1 PNG, served from its own host.</summary>
+    public static readonly byte[] ProfilePicture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
 
     public object User(Account account) => new
     {
@@ -50,7 +53,9 @@ public sealed class Replies
         megabytes_allowed = account.MegabytesAllowed,
         premium = account.Premium,
         @public = account.Public,
-        preferred_picture_size = 0,
+        preferred_picture_size = account.PreferredPictureSize,
+        profile_pic = HostUrl(account) + "profile_pic.png",
+        profile_pic_large = HostUrl(account) + "profile_pic.png",
         account_level = account.AccountLevel,
         next_account_level = account.NextAccountLevel
     };
@@ -141,14 +146,5 @@ public sealed class Replies
         if (album.Media.FirstOrDefault(m => m.Type == "image") is { } first)
             result["thumb"] = MediaUrl(first);
         return result;
-    }
-
-    /// <summary>A page of media with the paging attributes of a search or recent-uploads reply.</summary>
-    public (object Attribs, object[] Media) MediaPage(IReadOnlyList<MediaItem> media, int page, int perPage)
-    {
-        page = Math.Max(page, 1);
-        perPage = Math.Max(perPage, 1);
-        return (new { page, totalpages = (media.Count + perPage - 1) / perPage, totalresults = media.Count, perpage = perPage },
-            media.Skip((page - 1) * perPage).Take(perPage).Select(Media).ToArray());
     }
 }

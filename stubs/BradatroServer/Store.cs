@@ -10,12 +10,15 @@ public sealed class Account
     public int Id { get; init; }
     public string Username { get; init; } = "";
     public string Password { get; set; } = "";
-    public string Email { get; set; } = "";
     public string AccountLevel { get; set; } = "Free";
     public string NextAccountLevel { get; set; } = "Pro";
     public bool Premium { get; set; }
     public bool Public { get; set; }
     public long MegabytesAllowed { get; set; }
+    /// <summary>The upload size the account prefers: a width, or 0 for Original, which only premium plans offer.</summary>
+    public int PreferredPictureSize { get; set; } = 1024;
+    /// <summary>The accounts whose uploads make its activity feed.</summary>
+    public List<Account> Following { get; } = new();
     public AlbumNode Root { get; init; } = null!;
 }
 
@@ -127,10 +130,11 @@ public sealed class Store
         }
     }
 
-    public Account? AccountByToken(string? token)
+    /// <summary>The account and token secret of an issued token.</summary>
+    public (Account Account, string Secret)? AccountByToken(string? token)
     {
         lock (Gate)
-            return token != null && _tokens.TryGetValue(token, out var entry) ? entry.Account : null;
+            return token != null && _tokens.TryGetValue(token, out var entry) ? entry : null;
     }
 
     /// <summary>Finds an album by its identifier ("john/PC"); an empty identifier is the root.</summary>
@@ -204,8 +208,16 @@ public sealed class Store
         var target = StoragePath(album, fileName);
         Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target)!);
         var incoming = target + "." + Guid.NewGuid().ToString("N") + ".part";
-        await using (var stream = File.Create(incoming))
+        try
+        {
+            await using var stream = File.Create(incoming);
             await writeContent(stream);
+        }
+        catch
+        {
+            File.Delete(incoming);
+            throw;
+        }
         var size = new FileInfo(incoming).Length;
         lock (Gate)
         {
@@ -236,25 +248,17 @@ public sealed class Store
         }
     }
 
-    public void RemoveMedia(MediaItem media)
-    {
-        lock (Gate)
-        {
-            media.Album.Media.Remove(media);
-            File.Delete(media.StoredPath);
-        }
-    }
-
     public IEnumerable<MediaItem> AllMedia(Account account)
     {
         lock (Gate)
             return account.Root.SelfAndDescendants().SelectMany(a => a.Media).OrderBy(m => m.Seq).ToList();
     }
 
-    public IEnumerable<MediaItem> AllMedia()
+    /// <summary>The uploads of the accounts the account follows, oldest first.</summary>
+    public IEnumerable<MediaItem> FollowedMedia(Account account)
     {
         lock (Gate)
-            return _accounts.SelectMany(AllMedia).ToList();
+            return account.Following.SelectMany(AllMedia).OrderBy(m => m.Seq).ToList();
     }
 
     public void Track(TrackEvent trackEvent)

@@ -509,11 +509,16 @@ namespace Bradatro.Tests
         public void Job27_activity_after_an_upload_shows_a_recent_activity_balloon_that_opens_the_activity_page()
         {
             _app.RequireDatabase();
-            using (var user = _app.SignInNewUser())
+            string followed;
+            using (var friend = _app.SignInNewUser())
+            {
+                followed = friend.Username;
+                Upload(friend, Photo("sunset.jpg"));
+                AppFixture.Eventually(() => _app.Server.Media(followed).Count == 1, "the followed account's photo is uploaded");
+            }
+            using (var user = _app.SignInNewUser(("following", followed)))
             {
                 var browser = UseRecordingBrowser(user);
-                Upload(user, Photo("sunset.jpg"));
-                AppFixture.Eventually(() => _app.Server.Media(user.Username).Count == 1, "the photo is uploaded");
 
                 // The tray polls the feed every five minutes on its own clock.
                 var clock = user.Container.CreateChildContainer();
@@ -526,7 +531,7 @@ namespace Bradatro.Tests
                     Assert.Equal("Click to see your activity page", balloon.Text);
                     Assert.Equal(1, tray.ActivityFeedCount);
                     var startKey = Setting<string>(user, "ActivityRollup.StartKey");
-                    Assert.Equal((string)_app.Server.Media(user.Username)[0]["seq"], startKey);
+                    Assert.Equal((string)_app.Server.Media(followed)[0]["seq"], startKey);
 
                     balloon.ClickCommand.Execute(null);
                     Assert.Contains("redirecturl=http://bradatro.com/Home/" + user.Username + "?", browser.Next());

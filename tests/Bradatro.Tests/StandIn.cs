@@ -75,10 +75,12 @@ namespace Bradatro.Tests
             return (username, password);
         }
 
-        /// <summary>The account's state: account_level, next_account_level, premium, public, megabytes_allowed/used, bytes_used...</summary>
+        /// <summary>The account's state: account_level, next_account_level, premium, public, megabytes_allowed/used, bytes_used,
+        /// preferred_picture_size, following...</summary>
         public JObject Account(string username) => (JObject)Call("GET", "accounts/" + username);
 
-        /// <summary>Sets any of password, account_level, next_account_level, premium, public, megabytes_allowed.</summary>
+        /// <summary>Sets any of password, account_level, next_account_level, premium, public, megabytes_allowed, preferred_picture_size,
+        /// following (the names of the accounts it follows, comma-separated).</summary>
         public JObject SetAccount(string username, params (string Name, object Value)[] settings) => (JObject)Call("POST", "accounts/" + username, settings);
 
         /// <summary>The account's albums, root first: id (path from the username), name, privacy, password, counts.</summary>

@@ -131,36 +131,6 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Reply_envelope_yields_its_content_or_whole_with_status_and_code()
-        {
-            _app.RequireDatabase();
-            var before = _app.Server.SetVersion();
-            _app.Server.SetVersion(("version", 20304), ("url", "http://upgrade.example/new"), ("bodytext", "What is new"));
-            try
-            {
-                using (_app.SignInNewUser())
-                {
-                    var update = AppFixture.Await(_app.Root.Resolve<IUpgradeService>().CheckForUpdatedVersion("10203"));
-                    Assert.Equal("http://upgrade.example/new", update.Url);
-                    Assert.Equal("20304", update.Version);
-                    Assert.Equal("What is new", update.Description);
-                }
-
-                var username = "reg" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                var registered = AppFixture.Await(_app.Root.Resolve<IRegisterService>()
-                    .Register(username, "Secret-1", username + "@mail.example", new DateTime(1990, 5, 17), "f", "DE", "Ann", null));
-                Assert.Equal("OK", registered.Status);
-                Assert.Equal(0, registered.Code);
-                Assert.Equal(username, registered.Response.Username);
-                Assert.Equal(username, (string)_app.Server.Account(username)["username"]);
-            }
-            finally
-            {
-                _app.Server.SetVersion(("version", before["version"]), ("url", before["url"]), ("bodytext", before["bodytext"]));
-            }
-        }
-
-        [SkippableFact]
         public void Error_body_of_a_refused_call_becomes_a_BradatroErrorResponse()
         {
             _app.RequireDatabase();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Business.Exceptions;
 using velneNex.Umbrella.Business.Rules;
 using velneNex.Umbrella.DAL;

@@ -1,5 +1,6 @@
 using Microsoft.Practices.Composite.Modularity;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
+using Unity.Lifetime;
 using velneNex.Umbrella.Business.Rules;
 
 namespace velneNex.Umbrella.Business

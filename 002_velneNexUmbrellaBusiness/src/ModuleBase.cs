@@ -1,4 +1,4 @@
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity.Lifetime;
 
 namespace velneNex.Umbrella.Business
 {

@@ -1,6 +1,7 @@
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
+using Unity.Lifetime;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Client;
 using velneNex.Umbrella.Client.Commands;

@@ -1,5 +1,5 @@
 using System.Linq;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Extensions;
 
 namespace velneNex.Umbrella.Data.Contract

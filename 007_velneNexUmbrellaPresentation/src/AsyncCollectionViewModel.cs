@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Client.Data.Mapping;
 using velneNex.Umbrella.Data.Contract;

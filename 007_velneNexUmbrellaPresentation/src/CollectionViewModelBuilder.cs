@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Binding;
 using velneNex.Umbrella.Context;
 using velneNex.Umbrella.Dependencies;

@@ -4,7 +4,7 @@ namespace velneNex.Umbrella.Presentation
     using System.Linq.Expressions;
     using System.Windows.Media.Imaging;
 
-    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+    using global::Unity;
 
     using velneNex.Umbrella.Presentation.Resources;
 

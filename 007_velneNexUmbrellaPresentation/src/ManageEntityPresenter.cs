@@ -6,7 +6,7 @@ namespace velneNex.Umbrella.Presentation
 	using Client.Commands;
 	using Entities;
 	using Microsoft.Practices.Composite.Events;
-	using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+	using global::Unity;
 
 	/// <summary>
 	/// Base presenter that opens a new or an existing record of TEntity in its own view under Path.

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Client.Data.Mapping;

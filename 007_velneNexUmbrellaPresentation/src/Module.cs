@@ -1,7 +1,8 @@
 using System.Windows;
 
 using Microsoft.Practices.Composite.Modularity;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
+using Unity.Lifetime;
 
 using velneNex.Umbrella.Dependencies;
 using velneNex.Umbrella.Presentation.Resources;

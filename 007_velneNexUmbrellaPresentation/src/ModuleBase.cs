@@ -9,7 +9,7 @@ namespace velneNex.Umbrella.Presentation
 	using Entities;
 	using Extensions;
 	using Microsoft.Practices.Composite.Events;
-	using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+	using global::Unity;
 
 	/// <summary>
 	/// Module base that registers the service contracts of the matching contract assembly.

@@ -5,7 +5,7 @@ namespace velneNex.Umbrella.Presentation
 	using System.Windows.Input;
 	using Composite.Navigation;
 	using Client.Commands;
-	using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+	using global::Unity;
 
 	/// <summary>
 	/// Presenter that keeps one view for Data and reopens it only when that view has left its

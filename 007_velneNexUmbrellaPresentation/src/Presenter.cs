@@ -2,7 +2,7 @@ using System;
 using System.Windows.Input;
 
 using Microsoft.Practices.Composite.Regions;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Composite.Views;

@@ -5,7 +5,7 @@ namespace velneNex.Umbrella.Presentation
 	using Composite.Navigation;
 	using Client.Commands;
 	using Entities;
-	using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+	using global::Unity;
 
 	/// <summary>
 	/// Search screen that, when nested, returns the picked or created record to its parent context

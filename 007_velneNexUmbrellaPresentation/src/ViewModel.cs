@@ -1,7 +1,7 @@
 using System;
 using System.Linq.Expressions;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Binding;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Client.Data.Mapping;

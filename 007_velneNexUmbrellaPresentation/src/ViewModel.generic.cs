@@ -1,6 +1,5 @@
 using System;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Client.Data.Mapping;
 using velneNex.Umbrella.Context;
 using velneNex.Umbrella.Extensions;

@@ -9,7 +9,7 @@ namespace velneNex.Umbrella.Presentation
 	using Dependencies;
 	using Entities;
 	using Extensions;
-	using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+	using global::Unity;
 
 	/// <summary>
 	/// Caches child view models of Parent, keyed by the member name of the selector expression.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Security.Principal;
 using System.ServiceModel;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Async;
 using velneNex.Umbrella.Data;
 using velneNex.Umbrella.Data.Contract;

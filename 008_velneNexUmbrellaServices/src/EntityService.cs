@@ -1,7 +1,7 @@
 using System;
 using System.Security.Principal;
 using System.ServiceModel;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Async;
 using velneNex.Umbrella.Business;
 using velneNex.Umbrella.Business.Exceptions;

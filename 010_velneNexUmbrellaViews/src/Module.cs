@@ -5,7 +5,7 @@ using velneNex.Umbrella.Composite;
 using Microsoft.Practices.Composite.Presentation.Regions;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Composite.Regions;
 using velneNex.Umbrella.Presentation.Localization;
 using velneNex.Umbrella.Views.Localization;

@@ -4,7 +4,7 @@ using velneNex.Umbrella.Composite.Views;
 using System.Collections.Concurrent;
 using velneNex.Umbrella.Composite;
 using velneNex.Umbrella.Presentation.Localization;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Presentation.Resources;
 
 namespace velneNex.Umbrella.Views

@@ -11,7 +11,7 @@ using ApplicationFramework.Contracts.Messaging;
 using ApplicationFramework.Services.ApplicationControl;
 using ApplicationFramework.Services.Messaging;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Contracts.Synchronization;
 using Bradatro.Business.Services.Contracts;

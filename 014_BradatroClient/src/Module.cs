@@ -1,5 +1,7 @@
 using ApplicationFramework.Serialization;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using Bradatro.Client.Contracts;
 using Bradatro.Client.Repositories;
 using Bradatro.Client.Serialization.Static;

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using ApplicationFramework.DAL;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Unity;
 

@@ -3,7 +3,7 @@ using ApplicationFramework.Presentation;
 using velneNex.Umbrella.Presentation.Navigation;
 using velneNex.Umbrella.Presentation.Light;
 using Bradatro.Entities;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 
 namespace Bradatro.Presentation
 {

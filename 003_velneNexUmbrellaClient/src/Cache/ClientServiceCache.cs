@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Client.Commands;
 using velneNex.Umbrella.Client.Data.Mapping;
 using velneNex.Umbrella.Data.Contract;

@@ -1,7 +1,7 @@
 using System;
 using velneNex.Umbrella.Async;
 using velneNex.Umbrella.Dependencies;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 
 namespace velneNex.Umbrella.Client.Commands
 {

@@ -7,7 +7,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using velneNex.Umbrella.Client.Security;
 using velneNex.Umbrella.Extensions;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace velneNex.Umbrella.Client.Services
 {

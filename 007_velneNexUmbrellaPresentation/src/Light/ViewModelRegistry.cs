@@ -10,7 +10,6 @@ using velneNex.Umbrella.Presentation.Navigation;
 using velneNex.Umbrella.Services.Diagnostics;
 using System.Text;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using Microsoft.Practices.Composite.Presentation.Commands;
 
 namespace velneNex.Umbrella.Presentation.Light

@@ -1,6 +1,5 @@
 using System;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Composite.Navigation;
 
 namespace velneNex.Umbrella.Presentation.Navigation

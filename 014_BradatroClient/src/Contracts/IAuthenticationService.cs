@@ -4,7 +4,6 @@ using velneNex.Umbrella.Extensions;
 using Bradatro.Entities;
 using System.Reactive.Concurrency;
 using velneNex.Umbrella.Web.Query;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 
 namespace Bradatro.Client.Contracts
 {

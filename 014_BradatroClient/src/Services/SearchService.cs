@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Reactive.Linq;
 using ApplicationFramework;
 using Bradatro.Client.Contracts;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Web.Query;

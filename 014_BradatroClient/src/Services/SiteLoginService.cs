@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Concurrency;
 using ApplicationFramework;
 using Bradatro.Client.Contracts;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Web.Query;

@@ -7,7 +7,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using ApplicationFramework;
 using Bradatro.Client.Contracts;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Web.Query;

@@ -4,7 +4,6 @@ using System;
 using System.Globalization;
 using ApplicationFramework;
 using Bradatro.Client.Contracts;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Web.Query;

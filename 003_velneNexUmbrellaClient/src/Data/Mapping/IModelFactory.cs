@@ -1,5 +1,4 @@
 using System;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Entities;
 
 namespace velneNex.Umbrella.Client.Data.Mapping

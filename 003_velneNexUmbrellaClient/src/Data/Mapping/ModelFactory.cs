@@ -1,5 +1,5 @@
 using System;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
 using velneNex.Umbrella.Entities;
 
 namespace velneNex.Umbrella.Client.Data.Mapping

@@ -1,6 +1,7 @@
 using Microsoft.Practices.Composite.Modularity;
 using velneNex.Umbrella.Data.Mapping;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+using Unity;
+using Unity.Lifetime;
 
 namespace velneNex.Umbrella.Client.Data.Mapping
 {

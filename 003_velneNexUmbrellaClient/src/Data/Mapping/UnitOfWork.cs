@@ -7,7 +7,7 @@ namespace velneNex.Umbrella.Client.Data.Mapping
     using velneNex.Umbrella.Data.Mapping;
     using velneNex.Umbrella.Entities;
     using velneNex.Umbrella.Loading;
-    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+    using global::Unity;
     using velneNex.Umbrella.Unity;
     using System;
     using velneNex.Umbrella.Extensions;

@@ -5,7 +5,7 @@ namespace velneNex.Umbrella.Client.Data.Mapping
     using System;
     using System.Collections.Generic;
     using velneNex.Umbrella.Data.Contract;
-    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+    using global::Unity;
     using velneNex.Umbrella.Loading;
     using System.Reflection;
 

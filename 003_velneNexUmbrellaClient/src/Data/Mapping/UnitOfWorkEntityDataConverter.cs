@@ -4,7 +4,7 @@ namespace velneNex.Umbrella.Client.Data.Mapping
     using Loading;
     using velneNex.Umbrella.Data.Mapping;
     using velneNex.Umbrella.Data.Contract;
-    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+    using global::Unity;
 
     public class UnitOfWorkEntityDataConverter : EntityDataConverter
     {

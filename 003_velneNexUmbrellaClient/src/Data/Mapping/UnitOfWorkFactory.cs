@@ -1,6 +1,7 @@
 namespace velneNex.Umbrella.Client.Data.Mapping
 {
-    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+    using global::Unity;
+    using global::Unity.Lifetime;
     using velneNex.Umbrella.Client.Data.Mapping;
     using velneNex.Umbrella.Data.Mapping;
     using velneNex.Umbrella.Loading;

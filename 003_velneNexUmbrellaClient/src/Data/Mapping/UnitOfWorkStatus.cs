@@ -2,7 +2,7 @@ namespace velneNex.Umbrella.Client.Data.Mapping
 {
     using System;
     using velneNex.Umbrella.Data.Contract;
-    using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
+    using global::Unity;
     using velneNex.Umbrella.Data.Mapping;
 
     public class UnitOfWorkStatus

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using CommonServiceLocator;
-using global::Unity; using global::Unity.Lifetime; using global::Unity.Injection;
 using velneNex.Umbrella.Data;
 using velneNex.Umbrella.Extensions;
 using velneNex.Umbrella.Presentation.Messaging.Prompt;

@@ -1,8 +1,8 @@
+using System;
+using System.IO;
+
 namespace Bradatro.Presentation.Preferences
 {
-    using System;
-    using System.IO;
-
     public static class PathExtensions
     {
         /// <summary>

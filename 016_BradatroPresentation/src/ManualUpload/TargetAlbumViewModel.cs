@@ -66,7 +66,7 @@ namespace Bradatro.Presentation.ManualUpload
                 // The list is the root album followed by its sub-albums. Only page 0 with a size
                 // of 20 is asked for, so sub-albums past that page are not offered.
                 return this.AsyncValueViewModelProvider().Get<Album[]>("Albums", b =>
-                    b.Execute(() =>
+                    b.RefreshCachePolicy(velneNex.Umbrella.Web.Query.Cache.CachePolicy.NoCache).Execute(() =>
                        this.Services().Album.GetAlbum(this.Services().Authentication.CurrentIdentity.Username, 0, 20)
                                        .Do(_ => this.Log().Debug("List of albums have been fetched from the server"))
                                        .Select(rootAlbum => (new[] { rootAlbum }).Concat(rootAlbum.SubAlbums.Safe()).ToArray())

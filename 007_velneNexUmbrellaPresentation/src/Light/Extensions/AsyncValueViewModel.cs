@@ -359,7 +359,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
       {
         if(_log.IsDebugEnabled) _log.DebugFormat("AVVM.{0} subscribe NoCache", Name);
 
-        using (new QueryCacheTransaction(_refreshCachePolicy == CachePolicy.OnlyOnNull && _gotFirstValue ? CachePolicy.NoCache : _refreshCachePolicy, null))
+        using (new QueryCacheTransaction(_refreshCachePolicy, null))
         {
           IAsyncValue<TSource> src;
           using (Performance.Measure(Name + ".NoCache.Build"))

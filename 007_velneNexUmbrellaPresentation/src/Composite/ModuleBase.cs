@@ -3,7 +3,8 @@ namespace velneNex.Umbrella.Composite
 	using System;
 	using System.Linq;
 	using System.Reflection;
-	using global::Unity; using global::Unity.Lifetime;
+	using global::Unity;
+	using global::Unity.Lifetime;
 
 	/// <summary>
 	/// Base of the modules of each layer: Initialize adds the module to the ModuleRegistry.

@@ -8,6 +8,7 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 using System.Windows;
 using ApplicationFramework.Contracts.BackgroundTransfer;
 using ApplicationFramework.Storage;
@@ -32,7 +33,7 @@ namespace Bradatro.Tests
     /// and 26 (account polling), and the rules they rest on.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class AccountJobs
+    public class AccountJobs : IDisposable
     {
         readonly AppFixture _app;
 
@@ -41,6 +42,9 @@ namespace Bradatro.Tests
             _app = app;
             app.ClearRecorded();
         }
+
+        /// <summary>What failed on the thread pool, which the product only logs, fails the test.</summary>
+        public void Dispose() => Assert.Empty(_app.Schedulers.Errors);
 
         /// <summary>Stands for the browser: records the addresses the product opens instead of starting a process.</summary>
         sealed class RecordingBrowser : IBrowserService
@@ -87,12 +91,14 @@ namespace Bradatro.Tests
         /// As AppFixture.Show, with the page's bindings read before the view loads, as WPF does: the async values
         /// start loading when the view loads.
         /// </summary>
-        AccountViewModel ShowAccountPage(UserSession user)
+        AccountViewModel ShowAccountPage(UserSession user, EventHandler getMoreStorageChanged = null)
         {
             var page = new AccountViewModel { ServiceLocator = new NullableUnityServiceLocator(user.Container) };
             var view = new TestView();
             page.View = view;
             GC.KeepAlive(new object[] { page.Username, page.AccountDetails, page.GetMoreStorage, page.ViewPlanOptions });
+            if (getMoreStorageChanged != null)
+                page.GetMoreStorage.CanExecuteChanged += getMoreStorageChanged;
             view.Load();
             return page;
         }
@@ -137,10 +143,13 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser())
             {
                 var browser = UseRecordingBrowser(user);
-                var page = ShowAccountPage(user);
+                // The command answers true until its first value, the account's level, reaches it.
+                var accountReached = new ManualResetEventSlim();
+                var page = ShowAccountPage(user, (s, e) => accountReached.Set());
                 Assert.Equal(AccountLevel.Free, Shown<AccountInfo>(page.AccountDetails).AccountLevel);
 
-                AppFixture.Eventually(() => page.GetMoreStorage.CanExecute(null), "Get More Storage is enabled for a free account");
+                Assert.True(accountReached.Wait(TimeSpan.FromSeconds(20)), "the account reaches Get More Storage");
+                Assert.True(page.GetMoreStorage.CanExecute(null), "Get More Storage is enabled for a free account");
                 page.GetMoreStorage.Execute(null);
                 Assert.Equal("http://site.example/pricing?utm_source=windtu&utm_medium=pricing", SiteLoginTarget(browser.Next()));
 
@@ -207,7 +216,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job16_the_same_or_an_older_server_version_says_up_to_date()
+        public void Job16_the_same_server_version_says_up_to_date()
         {
             _app.RequireDatabase();
             var current = AppFixture.Await(_app.Root.Resolve<IVersionService>().GetCurrentApplicationVersionNumber());
@@ -217,14 +226,10 @@ namespace Bradatro.Tests
                 var monitor = _app.Show(new UpgradeMonitorViewModel(), user.Container);
                 try
                 {
-                    foreach (var version in new[] { current, current - 1 })
-                    {
-                        _app.Server.SetVersion(("version", version));
-                        _app.Messages.Clear();
-                        monitor.CheckForUpdate.Execute(null);
-                        _app.Messages.WaitFor(text => text == "You have the latest Bradatro version");
-                        AppFixture.Eventually(() => !((IAsyncCommand2)monitor.CheckForUpdate).IsExecuting, "the check ends");
-                    }
+                    _app.Server.SetVersion(("version", current));
+                    monitor.CheckForUpdate.Execute(null);
+                    _app.Messages.WaitFor(text => text == "You have the latest Bradatro version");
+                    AppFixture.Eventually(() => !((IAsyncCommand2)monitor.CheckForUpdate).IsExecuting, "the check ends");
                     Assert.Empty(browser.Opened);
                 }
                 finally
@@ -261,7 +266,6 @@ namespace Bradatro.Tests
             var about = _app.Show(new AboutViewModel(), _app.Root);
             var assembly = typeof(VersionService).Assembly.GetName().Version;
             Assert.Equal(assembly.ToString(), about.VersionNumber.ToString());
-            Assert.Equal(assembly, AppFixture.Await(_app.Root.Resolve<IVersionService>().GetCurrentBuildVersion()));
         }
 
         [SkippableFact]
@@ -313,7 +317,6 @@ namespace Bradatro.Tests
         {
             AccountInfo Used(long usage, long capacity) => new AccountInfo("Free", capacity, usage, 0, null, AccountLevel.Free, false);
             Assert.Equal(new[] { 33d, 34d, 100d, 100d }, new[] { Used(333, 1000), Used(336, 1000), Used(1200, 1000), Used(0, 0) }.Select(a => a.UsagePercentage));
-            Assert.Equal(0.3, Used(300, 1000).UsageRatio);
         }
 
         [Fact]

@@ -29,10 +29,12 @@
 // What the product shows is recorded: _app.Messages (message boxes), _app.Popups (prompts), _app.Windows ("Standard"),
 // _app.Notifications (balloons), _app.Status (status line), _app.Navigation (pages); each has Items and WaitFor, the
 // messaging ones an Answer a test may set (how the user closes it). _app.Schedulers.Errors holds what failed on the
-// thread pool; _app.LogFile is the log4net output (errors). Tests that need no database use [Fact].
+// thread pool, and each test class's Dispose asserts it empty; _app.LogFile is the program's log (its log4net.config,
+// read from the test folder). Tests that need no database use [Fact].
 // Under Mono, tests/PresentationFramework supplies the few WPF names these doubles' contracts carry (see WpfNames.cs).
 using System;
 using System.IO;
+using System.Reflection;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -40,7 +42,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using ApplicationFramework.Contracts;
 using ApplicationFramework.Contracts.Messaging;
-using ApplicationFramework.Logging;
 using ApplicationFramework.Presentation.FileSelection;
 using ApplicationFramework.Serialization;
 using ApplicationFramework.Services;
@@ -56,8 +57,6 @@ using Unity;
 using Unity.Injection;
 using Unity.Lifetime;
 using velneNex.Umbrella.Concurrency;
-using velneNex.Umbrella.Logging;
-using velneNex.Umbrella.Logging.Default;
 using velneNex.Umbrella.Patterns.Serialization;
 using velneNex.Umbrella.Presentation.Light;
 using velneNex.Umbrella.Presentation.Navigation;
@@ -117,9 +116,11 @@ namespace Bradatro.Tests
             var locator = new NullableUnityServiceLocator(Root);
             UseLocator(locator);
             Root.RegisterInstance<ISchedulers>(Schedulers);
-            var loggers = new DefaultLoggerRepository();
-            loggers.Register(new Log4netAppender(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "log4net.config")));
-            Root.RegisterInstance<ILoggerRepository>(loggers);
+            // _log = _container.RegisterLoggers(), run from the program's folder, where it reads log4net.config.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var module = typeof(App.Module);
+            module.GetField("_log", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, module.GetMethod("RegisterLoggers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Root }));
             RegisterCoreServices(Root);
 
             DAL.Module.InitializeCore(Root, ApplicationFramework.Services.BackgroundTransfer.Module.GetDalConfigurations());
@@ -138,8 +139,8 @@ namespace Bradatro.Tests
         /// <summary>The temporary application-data folder (databases under Bradatro/ and Bradatro/&lt;user&gt;/).</summary>
         public string AppData { get; }
 
-        /// <summary>Where the tests' log4net.config writes the log.</summary>
-        public string LogFile => Path.Combine(AppData, "Bradatro.log");
+        /// <summary>Where the program's log4net.config writes the log.</summary>
+        public string LogFile => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "Bradatro.log");
 
         public TestMessaging Messages { get; } = new TestMessaging();
         public TestAsyncMessaging Popups { get; } = new TestAsyncMessaging();

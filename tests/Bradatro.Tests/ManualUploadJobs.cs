@@ -15,12 +15,10 @@ using Bradatro.Business.Contracts.Synchronization;
 using Bradatro.Business.Extensions.Synchronization;
 using Bradatro.Business.Services;
 using Bradatro.Business.Services.Errors;
-using Bradatro.Business.Services.Synchronization.Errors.FilePathTooLong;
 using Bradatro.Entities;
 using Bradatro.Presentation;
 using Bradatro.Presentation.Create_Album;
 using Bradatro.Presentation.ManualUpload;
-using HarmonyLib;
 using Unity;
 using velneNex.Umbrella.Presentation.Light;
 using velneNex.Umbrella.Unity;
@@ -51,6 +49,7 @@ namespace Bradatro.Tests
             _dispatcher.Dispose();
             if (Directory.Exists(_disk))
                 Directory.Delete(_disk, true);
+            Assert.Empty(_app.Schedulers.Errors);
         }
 
         /// <summary>Writes the files (paths relative to a new folder on disk, "/" between parts) and returns that folder.</summary>
@@ -370,57 +369,6 @@ namespace Bradatro.Tests
                 Assert.Equal(new[] { "", "FolderIsTooBigError", "", "FolderHasTooManyFoldersError", "", "FolderIsTooDeepError" },
                     new[] { Folder(null, "A", files: 2500), Folder(null, "B", files: 2501), Folder(null, "C", folders: 200), Folder(null, "D", folders: 201), Nested(3), Nested(4) }.Select(Errors));
             }
-        }
-
-        [SkippableFact]
-        public void Rule_path_of_260_characters_is_an_ignorable_error_resolved_with_a_warning()
-        {
-            _app.RequireDatabase();
-            using (var user = _app.SignInNewUser())
-            {
-                var schedulers = _app.Schedulers;
-                var definition = new FilePathTooLongErrorDefinition();
-                FileSynchronization File(int length) => new FileSynchronization(null, new StorageFile(schedulers, "/" + new string('p', length - 5) + ".jpg"));
-                Assert.False(definition.HasConflict(File(259)));
-                Assert.True(definition.HasConflict(File(260)));
-
-                var folder = new FolderSynchronization(null, "Uploads", null).SetChildren(new ItemSynchronization[0]);
-                var job = new SynchronizationJob(new[] { folder }, new SynchronizationError[] { new FileSynchronizationError(definition, File(260)) { CanBeIgnored = true } });
-                var resolved = AppFixture.Await(user.Container.Resolve<ISynchronizationService>().AutoResolve(job));
-
-                Assert.Empty(resolved.Errors);
-                _app.Notifications.WaitForText("Certain files have been ignored as they have paths that exceed 260 characters");
-            }
-        }
-    
-
-        /// <summary>
-        /// Test-only, while a test of this file runs: Mono's WPF Dispatcher leaves BeginInvoke(Delegate, DispatcherPriority,
-        /// object[]) unimplemented, which Rx's DispatcherScheduler calls (the manual-upload list raises its change events
-        /// through it). The scheduler itself is patched, as Mono may have inlined that method into it; the work runs on the
-        /// fixture's dispatcher thread instead.
-        /// </summary>
-        sealed class DispatcherOnMono : IDisposable
-        {
-            static IScheduler _dispatcher;
-            readonly Harmony _harmony = new Harmony("Bradatro.Tests.ManualUploadJobs.DispatcherOnMono");
-
-            public DispatcherOnMono(IScheduler dispatcher)
-            {
-                _dispatcher = dispatcher;
-                var schedule = typeof(DispatcherScheduler).GetMethods()
-                    .Single(m => m.Name == "Schedule" && m.GetParameters().Length == 2)
-                    .MakeGenericMethod(typeof(Action));
-                _harmony.Patch(schedule, prefix: new HarmonyMethod(typeof(DispatcherOnMono), nameof(Schedule)));
-            }
-
-            static bool Schedule(IScheduler __instance, Action state, Func<IScheduler, Action, IDisposable> action, ref IDisposable __result)
-            {
-                __result = _dispatcher.Schedule(() => action(__instance, state));
-                return false;
-            }
-
-            public void Dispose() => _harmony.UnpatchAll(_harmony.Id);
         }
     }
 }

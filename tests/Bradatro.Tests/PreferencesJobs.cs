@@ -60,6 +60,7 @@ namespace Bradatro.Tests
             catch (IOException)
             {
             }
+            Assert.Empty(_app.Schedulers.Errors);
         }
 
         /// <summary>A real folder on disk under this test's temporary folder.</summary>
@@ -396,7 +397,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job9_chosen_quality_is_stored_and_original_is_not_offered_to_a_free_account()
+        public void Job9_chosen_quality_is_stored_and_original_is_offered_to_a_premium_account_only()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -409,19 +410,10 @@ namespace Bradatro.Tests
                 resolutions.Select.Execute(large);
                 AppFixture.Eventually(() => resolutions.SelectedItem == large, "the choice is highlighted");
                 Assert.Equal("2048", Setting(user, "SynchronizationService.PhotoUploadResolution"));
-            }
-        }
 
-        [SkippableFact]
-        public void Job9_original_quality_is_offered_to_a_premium_account()
-        {
-            _app.RequireDatabase();
-            using (var user = SignIn())
-            {
                 _app.Server.SetAccount(user.Username, ("premium", true));
-                var page = Open(new QualityViewModel(), user, p => p.ResolutionSelection.Resolutions);
-                var resolutions = ValueOf<SelectableListViewModel<Resolution>>(page.ResolutionSelection.Resolutions);
-                Assert.True(resolutions.Single(r => r.Resolution == 0).IsAvailable);
+                var premium = Open(new QualityViewModel(), user, p => p.ResolutionSelection.Resolutions);
+                Assert.True(ValueOf<SelectableListViewModel<Resolution>>(premium.ResolutionSelection.Resolutions).Single(r => r.Resolution == 0).IsAvailable);
             }
         }
 

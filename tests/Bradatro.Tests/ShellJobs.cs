@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Reflection;
 using System.Net.NetworkInformation;
 using System.Reactive;
 using System.Reactive.Concurrency;
@@ -23,7 +24,6 @@ using Bradatro.Presentation;
 using Bradatro.Presentation.ManualUpload;
 using Bradatro.Presentation.Shell;
 using Bradatro.Views;
-using HarmonyLib;
 using Microsoft.Reactive.Testing;
 using Newtonsoft.Json.Linq;
 using Unity;
@@ -43,7 +43,7 @@ namespace Bradatro.Tests
     /// tracking service) and 29 (errors reach the log), and the rules they rest on.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class ShellJobs
+    public class ShellJobs : IDisposable
     {
         readonly AppFixture _app;
 
@@ -52,6 +52,9 @@ namespace Bradatro.Tests
             _app = app;
             app.ClearRecorded();
         }
+
+        /// <summary>What failed on the thread pool, which the product only logs, fails the test.</summary>
+        public void Dispose() => Assert.Empty(_app.Schedulers.Errors);
 
         /// <summary>
         /// The navigation frame as NavigationController drives it, without WPF: each navigation runs on the
@@ -249,33 +252,6 @@ namespace Bradatro.Tests
             }
         }
 
-        /// <summary>
-        /// For the test that uses it only: Mono's WindowsBase leaves Dispatcher.BeginInvoke(Delegate, DispatcherPriority,
-        /// object[]) unimplemented, so a list raising its change notices through the WPF dispatcher (the manual upload
-        /// page's ThreadSafeObservableCollection over DispatcherScheduler) stops after its first item. While this lives,
-        /// DispatcherScheduler runs such work at once (it is patched rather than BeginInvoke, which Mono may inline).
-        /// </summary>
-        sealed class DispatcherOnMono : IDisposable
-        {
-            readonly Harmony _harmony = new Harmony("Bradatro.Tests.ShellJobs.DispatcherOnMono");
-
-            public DispatcherOnMono()
-            {
-                var schedule = typeof(DispatcherScheduler).GetMethods()
-                    .Single(m => m.Name == "Schedule" && m.GetParameters().Length == 2)
-                    .MakeGenericMethod(typeof(Action));
-                _harmony.Patch(schedule, prefix: new HarmonyMethod(typeof(DispatcherOnMono), nameof(Schedule)));
-            }
-
-            static bool Schedule(IScheduler __instance, Action state, Func<IScheduler, Action, IDisposable> action, ref IDisposable __result)
-            {
-                __result = action(__instance, state);
-                return false;
-            }
-
-            public void Dispose() => _harmony.UnpatchAll(_harmony.Id);
-        }
-
         /// <summary>What a second start of the app does with its command-line paths (App.SendToRunningInstance).</summary>
         static void SendThroughPipe(string line)
         {
@@ -341,18 +317,20 @@ namespace Bradatro.Tests
             AppFixture.Await(user.Container.Resolve<ISettingsService>().GetValue(name, () => default(T)).Take(1));
 
         [SkippableFact]
-        public void Job18_a_path_sent_through_the_pipe_opens_manual_upload_with_it()
+        public void Job18_paths_sent_through_the_pipe_open_manual_upload_with_them()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
             using (var shell = SignedInShell(user))
+            using (new DispatcherOnMono(_app.Schedulers.Dispatcher))
             {
                 var page = ManualUploadPage(shell);
-                var photo = Photo("beach.jpg");
-                SendThroughPipe(photo);
+                var photos = new[] { Photo("a.jpg"), Photo("b.jpg") };
+                // Split at spaces; blank pieces are skipped.
+                SendThroughPipe("  " + photos[0] + "   " + photos[1] + " ");
 
-                Assert.Equal(photo, shell.Frame.WaitFor(v => v.Page == ApplicationPages.ManualUpload).Entity);
-                Assert.Equal(new[] { photo }, page(1));
+                shell.Frame.WaitFor(v => v.Page == ApplicationPages.ManualUpload);
+                Assert.Equal(photos, page(2));
             }
         }
 
@@ -568,8 +546,13 @@ namespace Bradatro.Tests
         public void Job29_an_unhandled_error_is_written_to_the_log()
         {
             var error = new InvalidOperationException("Disk was removed " + Guid.NewGuid().ToString("N"));
-            // As Module.Init's AppDomain.UnhandledException handler logs it.
-            velneNex.Umbrella.Logging.LogManager.GetLogger("Bradatro.App.Module").ErrorFormat("[CRITICAL] UnhandledException {0}", error);
+            // The AppDomain.UnhandledException handler that Module.Init hooks, with the loggers the fixture registered
+            // through Module.RegisterLoggers.
+            var handler = typeof(App.Module).GetNestedTypes(BindingFlags.NonPublic)
+                .SelectMany(type => type.GetMethods(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                .Single(m => m.GetParameters().Select(p => p.ParameterType).SequenceEqual(new[] { typeof(object), typeof(UnhandledExceptionEventArgs) }));
+            var closure = handler.DeclaringType.GetField("<>9", BindingFlags.Public | BindingFlags.Static).GetValue(null);
+            handler.Invoke(closure, new object[] { AppDomain.CurrentDomain, new UnhandledExceptionEventArgs(error, false) });
 
             AppFixture.Eventually(() => File.Exists(_app.LogFile) && File.ReadAllText(_app.LogFile).Contains("ERROR Bradatro.App.Module - [CRITICAL] UnhandledException " + error),
                 "the error is in the log");
@@ -611,23 +594,6 @@ namespace Bradatro.Tests
                 var tracked = Tracked(user.Username).Single();
                 Assert.Equal(("win_dtu_auto_on", 3), ((string)tracked["action"], (int)tracked["increment"]));
                 Assert.Equal(new[] { "increment" }, ((JObject)tracked["parameters"]).Properties().Select(p => p.Name));
-            }
-        }
-
-        [SkippableFact]
-        public void Pipe_message_is_split_into_paths_at_spaces_and_blank_pieces_are_skipped()
-        {
-            _app.RequireDatabase();
-            using (var user = _app.SignInNewUser())
-            using (var shell = SignedInShell(user))
-            using (new DispatcherOnMono())
-            {
-                var page = ManualUploadPage(shell);
-                var photos = new[] { Photo("a.jpg"), Photo("b.jpg") };
-                SendThroughPipe("  " + photos[0] + "   " + photos[1] + " ");
-
-                shell.Frame.WaitFor(v => v.Page == ApplicationPages.ManualUpload);
-                Assert.Equal(photos, page(2));
             }
         }
     }

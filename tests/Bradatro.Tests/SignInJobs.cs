@@ -1,10 +1,15 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Reactive.Linq;
 using ApplicationFramework.Contracts.BackgroundTransfer;
 using ApplicationFramework.DAL;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Contracts.Synchronization;
+using Bradatro.Business.Services;
+using Bradatro.App;
 using Bradatro.Business.Services.Authentication;
 using Bradatro.Client.Contracts;
 using Bradatro.DAL.Entities;
@@ -12,13 +17,14 @@ using Bradatro.Presentation.Account;
 using Bradatro.Presentation.Login;
 using Unity;
 using velneNex.Umbrella.Client.Commands;
+using velneNex.Umbrella.Unity;
 using Xunit;
 
 namespace Bradatro.Tests
 {
     /// <summary>Jobs 1 (sign in), 3 (sign out) and 22 (start with a stored login).</summary>
     [Collection(AppCollection.Name)]
-    public class SignInJobs
+    public class SignInJobs : IDisposable
     {
         readonly AppFixture _app;
 
@@ -27,6 +33,9 @@ namespace Bradatro.Tests
             _app = app;
             app.ClearRecorded();
         }
+
+        /// <summary>What failed on the thread pool, which the product only logs, fails the test.</summary>
+        public void Dispose() => Assert.Empty(_app.Schedulers.Errors);
 
         EncryptedBradatroLogin[] StoredLogins() =>
             AppFixture.Await(_app.Root.Resolve<IUnitOfWorkFactory>("authentication")
@@ -102,6 +111,18 @@ namespace Bradatro.Tests
             }
         }
 
+        /// <summary>
+        /// BradatroDesktopApplication.StartBackgroundServices, which InitializeApp calls once the user's mode starts: after
+        /// its 5 s wait it starts the services in order; disposing stops them. The application object is made without its
+        /// constructor, which builds the WPF shell.
+        /// </summary>
+        static IDisposable StartBackgroundServices(IUnityContainer container)
+        {
+            var application = FormatterServices.GetUninitializedObject(typeof(BradatroDesktopApplication));
+            return (IDisposable)typeof(BradatroDesktopApplication).GetMethod("StartBackgroundServices", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(application, new object[] { container });
+        }
+
         [SkippableFact]
         public void Job22_start_restores_the_login_creates_the_default_album_and_starts_the_services()
         {
@@ -116,28 +137,34 @@ namespace Bradatro.Tests
                 var identity = AppFixture.Await(restarted.Identity.Take(1));
                 Assert.Equal(username, identity.Username);
 
-                // BradatroDesktopApplication.InitializeApp: the user's container, the default album, then StartBackgroundServices
-                // (without its 5 s wait).
+                // BradatroDesktopApplication.InitializeApp: the user's container, the default album, then the background
+                // services, with a folder chosen in the preferences.
                 using (var container = _app.CreateChildContainer(identity.Username))
                 {
-                    AppFixture.Await(container.Resolve<IApplicationStartupService>().CreateDefaultAutoUploadAlbum());
-                    var machineAlbum = username + "/" + container.Resolve<IAlbumServiceWrapper>().AutoUploadTargetAlbum;
-                    Assert.Contains(machineAlbum, _app.Server.Albums(username).Select(a => (string)a["id"]));
+                    _app.UseLocator(new NullableUnityServiceLocator(container));
+                    WindowsDrivesOnMono.Use(container);
+                    var startup = container.Resolve<IApplicationStartupService>();
+                    AppFixture.Await(startup.CreateDefaultAutoUploadAlbum());
+                    var machineAlbum = container.Resolve<IAlbumServiceWrapper>().AutoUploadTargetAlbum;
+                    Assert.Contains(username + "/" + machineAlbum, _app.Server.Albums(username).Select(a => (string)a["id"]));
 
-                    var scheduler = _app.Schedulers.ThreadPool;
-                    var started = AppFixture.Await(new[]
+                    var folder = Directory.CreateDirectory(Path.Combine(_app.AppData, "watched-" + username)).FullName;
+                    AppFixture.Await(container.Resolve<ISynchronizationPathService>().SetSynchronizedFoldersAsync(
+                        new IFolderDescriptor[] { new FolderDescriptor(folder, true, machineAlbum + "/Watched") }, _app.Schedulers));
+                    using (StartBackgroundServices(container))
                     {
-                        container.Resolve<ISynchronizationWatcher>().Start(scheduler).Select(_ => "Synchronization watcher"),
-                        container.Resolve<ISynchronizationService>().Start(scheduler).Select(_ => "Synchronization service"),
-                        container.Resolve<IUploadManagerService>().StartMonitoringUploads().Select(_ => "Upload Manager Service"),
-                        container.Resolve<IBackgroundTransferService>().Start(scheduler).Select(_ => "Background transfer")
-                    }.Concat().ToArray());
-                    Assert.Equal(new[] { "Synchronization watcher", "Synchronization service", "Upload Manager Service", "Background transfer" }, started);
+                        _app.Notifications.WaitForText("Checking for new photos & videos...", 30);
+                        File.WriteAllBytes(Path.Combine(folder, "start.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+                        AppFixture.Eventually(() => _app.Server.Media(username).Any(m => (string)m["name"] == "start.jpg"),
+                            "the watched folder's new photo is uploaded", 40);
+                    }
+                    Assert.Empty(_app.Messages.Items);
                 }
             }
             finally
             {
                 AppFixture.Await(_app.Authentication.SignOut());
+                _app.UseRootLocator();
             }
         }
     }

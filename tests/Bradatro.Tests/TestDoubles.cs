@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows;
 using ApplicationFramework.Contracts.Messaging;
 using Bradatro.Presentation;
+using HarmonyLib;
 using velneNex.Umbrella;
 using velneNex.Umbrella.Concurrency;
 using velneNex.Umbrella.Presentation.Light;
@@ -59,6 +60,35 @@ namespace Bradatro.Tests
         }
 
         public void Dispose() => _dispatcher.Dispose();
+    }
+
+    /// <summary>
+    /// Test-only, while it lives: Mono's WPF Dispatcher leaves BeginInvoke(Delegate, DispatcherPriority, object[])
+    /// unimplemented, which Rx's DispatcherScheduler calls (the manual-upload list raises its change events through it).
+    /// The scheduler itself is patched, as Mono may have inlined that method into it; the work runs on the fixture's
+    /// dispatcher thread instead.
+    /// </summary>
+    public sealed class DispatcherOnMono : IDisposable
+    {
+        static IScheduler _dispatcher;
+        readonly Harmony _harmony = new Harmony("Bradatro.Tests.DispatcherOnMono");
+
+        public DispatcherOnMono(IScheduler dispatcher)
+        {
+            _dispatcher = dispatcher;
+            var schedule = typeof(DispatcherScheduler).GetMethods()
+                .Single(m => m.Name == "Schedule" && m.GetParameters().Length == 2)
+                .MakeGenericMethod(typeof(Action));
+            _harmony.Patch(schedule, prefix: new HarmonyMethod(typeof(DispatcherOnMono), nameof(Schedule)));
+        }
+
+        static bool Schedule(IScheduler __instance, Action state, Func<IScheduler, Action, IDisposable> action, ref IDisposable __result)
+        {
+            __result = _dispatcher.Schedule(() => action(__instance, state));
+            return false;
+        }
+
+        public void Dispose() => _harmony.UnpatchAll(_harmony.Id);
     }
 
     /// <summary>Records what was shown, in order, and lets a test wait for an item.</summary>

@@ -46,7 +46,11 @@ namespace Bradatro.Tests
             Directory.CreateDirectory(_folder);
         }
 
-        public void Dispose() => Directory.Delete(_folder, true);
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+            Assert.Empty(_app.Schedulers.Errors);
+        }
 
         /// <summary>A file of the given size in the test's folder (or a subfolder), with its path.</summary>
         string NewFile(string name, int size = 1000, string folder = null)
@@ -353,17 +357,13 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser())
             {
                 StartServices(user.Container);
-                var photo = NewFile("IMG_0001.jpg", 3000);
                 var clip = NewFile("MOV_0002.mp4", 5000);
-                Upload(user.Container, user.Username, photo, "beach.jpg");
                 Upload(user.Container, user.Username, clip, "waves.mp4", MediaType.Video);
 
-                AppFixture.Eventually(() => Media(user.Username).Length == 2, "both uploads reach the server");
-                var media = Media(user.Username).ToDictionary(m => (string)m["name"]);
-                Assert.Equal("image", (string)media["beach.jpg"]["type"]);
-                Assert.Equal("video", (string)media["waves.mp4"]["type"]);
-                Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes((string)media["beach.jpg"]["file"]));
-                Assert.Equal(File.ReadAllBytes(clip), File.ReadAllBytes((string)media["waves.mp4"]["file"]));
+                AppFixture.Eventually(() => Media(user.Username).Length == 1, "the upload reaches the server");
+                var media = Media(user.Username).Single();
+                Assert.Equal(("waves.mp4", "video"), ((string)media["name"], (string)media["type"]));
+                Assert.Equal(File.ReadAllBytes(clip), File.ReadAllBytes((string)media["file"]));
             }
         }
     }

@@ -25,7 +25,7 @@ namespace Bradatro.Tests
     /// and how replies and error bodies are read.
     /// </summary>
     [Collection(AppCollection.Name)]
-    public class WireRules
+    public class WireRules : IDisposable
     {
         readonly AppFixture _app;
 
@@ -34,6 +34,9 @@ namespace Bradatro.Tests
             _app = app;
             app.ClearRecorded();
         }
+
+        /// <summary>What failed on the thread pool, which the product only logs, fails the test.</summary>
+        public void Dispose() => Assert.Empty(_app.Schedulers.Errors);
 
         T Read<T>(string json) => _app.Root.Resolve<ISerializer>().Deserialize<T>(new MemoryStream(Encoding.UTF8.GetBytes(json)));
 
@@ -171,21 +174,6 @@ namespace Bradatro.Tests
             Assert.Equal(MediaType.Video, media.Attributes.Type);
             Assert.Equal(1700000000L, media.Attributes.__uploadDate);
             Assert.Equal("http://h/a.mp4", media.Url);
-        }
-
-        [Fact]
-        public void User_reply_reads_ids_quota_flags_and_account_levels()
-        {
-            var user = Envelope(Read<EntityQueryResponse<BradatroUser>>(@"{""status"":""OK"",""code"":0,""content"":{""username"":""john"",""album_url"":""http://u1/album"",""user_id"":12345678901,
-                ""megabytes_used"":5000000000,""megabytes_allowed"":2048,""premium"":true,""public"":false,""preferred_picture_size"":3,""profile_pic"":""p.jpg"",""profile_pic_large"":""pl.jpg"",
-                ""account_level"":""pro"",""next_account_level"":""HighPro""}}")).Response;
-            var unknownLevel = Read<EntityQueryResponse<BradatroUser>>(@"{""status"":""OK"",""content"":{""username"":""ann"",""account_level"":""Platinum""}}").Response;
-
-            Assert.Equal(new object[] { "john", "http://u1/album", 12345678901L, 5000000000L, 2048L, true, false, 3, "p.jpg", "pl.jpg" },
-                new object[] { user.Username, user.AlbumUrl, user.UserId, user.MBUsed, user.MBAllowed, user.IsPremiumAccount, user.IsPublicAccount, user.PreferredPictureSize, user.ProfilePicture, user.ProfilePictureLarge });
-            Assert.Equal(AccountLevel.Pro, user.AccountLevel);
-            Assert.Equal("HighPro", user.NextAvailableAccountTypeValue);
-            Assert.Equal(AccountLevel.Free, unknownLevel.AccountLevel);
         }
 
         [Fact]

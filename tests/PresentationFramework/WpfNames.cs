@@ -12,6 +12,21 @@ namespace System.Windows
     public class FrameworkElement
     {
     }
+
+    public class Application
+    {
+    }
+
+    public class Window
+    {
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public class UserControl
+    {
+    }
 }
 
 namespace System.Windows.Navigation

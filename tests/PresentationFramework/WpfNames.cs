@@ -2,6 +2,8 @@
 // name some of its types: the message-box enums (IMessagingService), FrameworkElement (the constraint on
 // IAsyncMessagingService.Register) and the navigation event arguments (INavigationController's events). Without
 // them Mono refuses those classes, or crashes on IAsyncMessagingService, so the tests' doubles could not exist.
+// Application, Window and UserControl are the types of BradatroDesktopApplication's fields (the shell and the tray),
+// so that Mono loads the class whose StartBackgroundServices the start test calls.
 // Only these names are given, with nothing behind them; the rest of WPF stays missing.
 namespace System.Windows
 {

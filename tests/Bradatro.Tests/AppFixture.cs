@@ -41,7 +41,6 @@ using System.Reactive.Subjects;
 using System.Runtime.InteropServices;
 using System.Threading;
 using ApplicationFramework.Contracts;
-using ApplicationFramework.Contracts.Messaging;
 using ApplicationFramework.Presentation.FileSelection;
 using ApplicationFramework.Serialization;
 using ApplicationFramework.Services;

@@ -127,7 +127,8 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser())
             {
                 StartServices(user.Container);
-                var page = ShowQueue(user.Container);
+                // Disposed before the sign-out, as leaving the page on sign-out disposes its model.
+                using var page = ShowQueue(user.Container);
                 var stats = user.Container.Resolve<IBackgroundTransferService>().Stats;
 
                 AppFixture.Eventually(() => page.Pause.CanExecute(null), "Pause is enabled while uploads run");
@@ -164,7 +165,8 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser(("megabytes_allowed", 1)))
             {
                 StartServices(user.Container);
-                var page = ShowQueue(user.Container);
+                // Disposed before the sign-out, as leaving the page on sign-out disposes its model.
+                using var page = ShowQueue(user.Container);
 
                 Upload(user.Container, user.Username, NewFile("big.jpg", 2 << 20));
                 AppFixture.Eventually(() => page.ErrorCount == 1 && page.InQueueCount == 0, "the refused upload counts as failed");
@@ -209,7 +211,8 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser())
             {
                 StartServices(user.Container);
-                var page = ShowQueue(user.Container);
+                // Disposed before the sign-out, as leaving the page on sign-out disposes its model.
+                using var page = ShowQueue(user.Container);
                 AppFixture.Eventually(() => page.Pause.CanExecute(null), "Pause is enabled while uploads run");
                 page.Pause.Execute(null);
                 AppFixture.Eventually(() => page.IsTransferServicePaused, "the page shows the queue paused");

@@ -34,10 +34,10 @@
 // Under Mono, tests/PresentationFramework supplies the few WPF names these doubles' contracts carry (see WpfNames.cs).
 using System;
 using System.IO;
-using System.Reflection;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using ApplicationFramework.Contracts;

@@ -1,13 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Reactive.Linq;
 using ApplicationFramework.DAL;
+using Bradatro.App;
 using Bradatro.Business.Contracts;
 using Bradatro.Business.Services;
-using Bradatro.App;
 using Bradatro.Business.Services.Authentication;
 using Bradatro.Client.Contracts;
 using Bradatro.DAL.Entities;

@@ -127,34 +127,36 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser())
             {
                 StartServices(user.Container);
-                // Disposed before the sign-out, as leaving the page on sign-out disposes its model.
-                using var page = ShowQueue(user.Container);
-                var stats = user.Container.Resolve<IBackgroundTransferService>().Stats;
+                // Signing out leaves the page, which disposes its model.
+                using (var page = ShowQueue(user.Container))
+                {
+                    var stats = user.Container.Resolve<IBackgroundTransferService>().Stats;
 
-                AppFixture.Eventually(() => page.Pause.CanExecute(null), "Pause is enabled while uploads run");
-                page.Pause.Execute(null);
-                AppFixture.Eventually(() => page.IsTransferServicePaused, "the page shows the queue paused");
-                Assert.Equal(ServiceState.Paused, AppFixture.Await(user.Container.Resolve<IBackgroundTransferStateService>().GetServiceState().Take(1)));
+                    AppFixture.Eventually(() => page.Pause.CanExecute(null), "Pause is enabled while uploads run");
+                    page.Pause.Execute(null);
+                    AppFixture.Eventually(() => page.IsTransferServicePaused, "the page shows the queue paused");
+                    Assert.Equal(ServiceState.Paused, AppFixture.Await(user.Container.Resolve<IBackgroundTransferStateService>().GetServiceState().Take(1)));
 
-                Upload(user.Container, user.Username, NewFile("held.jpg"));
-                AppFixture.Eventually(() => page.InQueueCount == 1, "the page counts one queued upload");
-                Thread.Sleep(1500);
-                Assert.Empty(Media(user.Username));
+                    Upload(user.Container, user.Username, NewFile("held.jpg"));
+                    AppFixture.Eventually(() => page.InQueueCount == 1, "the page counts one queued upload");
+                    Thread.Sleep(1500);
+                    Assert.Empty(Media(user.Username));
 
-                AppFixture.Eventually(() => page.Resume.CanExecute(null), "Resume is enabled while paused");
-                page.Resume.Execute(null);
-                AppFixture.Eventually(() => !((IAsyncCommand2)page.Resume).IsExecuting, "the resume is done");
-                AppFixture.Eventually(() => Media(user.Username).Any(m => (string)m["name"] == "held.jpg"), "the held upload reaches the server");
-                Assert.Equal(MachineAlbum(user.Container, user.Username), (string)Media(user.Username).Single()["album"]);
-                AppFixture.Eventually(() => !page.IsTransferServicePaused && page.CompletedCount == 1 && page.InQueueCount == 0, "the page counts it completed");
-                Assert.Equal(ServiceState.Working, AppFixture.Await(user.Container.Resolve<IBackgroundTransferStateService>().GetServiceState().Take(1)));
+                    AppFixture.Eventually(() => page.Resume.CanExecute(null), "Resume is enabled while paused");
+                    page.Resume.Execute(null);
+                    AppFixture.Eventually(() => !((IAsyncCommand2)page.Resume).IsExecuting, "the resume is done");
+                    AppFixture.Eventually(() => Media(user.Username).Any(m => (string)m["name"] == "held.jpg"), "the held upload reaches the server");
+                    Assert.Equal(MachineAlbum(user.Container, user.Username), (string)Media(user.Username).Single()["album"]);
+                    AppFixture.Eventually(() => !page.IsTransferServicePaused && page.CompletedCount == 1 && page.InQueueCount == 0, "the page counts it completed");
+                    Assert.Equal(ServiceState.Working, AppFixture.Await(user.Container.Resolve<IBackgroundTransferStateService>().GetServiceState().Take(1)));
 
-                AppFixture.Eventually(() => page.ClearCompleted.CanExecute(null), "Clear is enabled with a completed upload");
-                page.ClearCompleted.Execute(null);
-                _app.Status.WaitForText("Succesfully transferred items were cleared from the list");
-                AppFixture.Eventually(() => stats.CompletedCount == 0 && page.CompletedCount == 0, "the completed count is 0");
-                Listed(page, items => items.Length == 0, "the list is empty");
-                Assert.Single(Media(user.Username));
+                    AppFixture.Eventually(() => page.ClearCompleted.CanExecute(null), "Clear is enabled with a completed upload");
+                    page.ClearCompleted.Execute(null);
+                    _app.Status.WaitForText("Succesfully transferred items were cleared from the list");
+                    AppFixture.Eventually(() => stats.CompletedCount == 0 && page.CompletedCount == 0, "the completed count is 0");
+                    Listed(page, items => items.Length == 0, "the list is empty");
+                    Assert.Single(Media(user.Username));
+                }
             }
         }
 
@@ -165,19 +167,21 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser(("megabytes_allowed", 1)))
             {
                 StartServices(user.Container);
-                // Disposed before the sign-out, as leaving the page on sign-out disposes its model.
-                using var page = ShowQueue(user.Container);
+                // Signing out leaves the page, which disposes its model.
+                using (var page = ShowQueue(user.Container))
+                {
 
-                Upload(user.Container, user.Username, NewFile("big.jpg", 2 << 20));
-                AppFixture.Eventually(() => page.ErrorCount == 1 && page.InQueueCount == 0, "the refused upload counts as failed");
-                Assert.Empty(Media(user.Username));
+                    Upload(user.Container, user.Username, NewFile("big.jpg", 2 << 20));
+                    AppFixture.Eventually(() => page.ErrorCount == 1 && page.InQueueCount == 0, "the refused upload counts as failed");
+                    Assert.Empty(Media(user.Username));
 
-                _app.Server.SetAccount(user.Username, ("megabytes_allowed", 10));
-                AppFixture.Eventually(() => page.Retry.CanExecute(null), "Retry is enabled with a failed upload");
-                page.Retry.Execute(null);
-                _app.Status.WaitForText("Failed transfers have been restarted");
-                AppFixture.Eventually(() => Media(user.Username).Any(m => (string)m["name"] == "big.jpg" && (long)m["size"] == 2 << 20), "the retried upload reaches the server");
-                AppFixture.Eventually(() => page.ErrorCount == 0 && page.CompletedCount == 1, "the page counts it completed");
+                    _app.Server.SetAccount(user.Username, ("megabytes_allowed", 10));
+                    AppFixture.Eventually(() => page.Retry.CanExecute(null), "Retry is enabled with a failed upload");
+                    page.Retry.Execute(null);
+                    _app.Status.WaitForText("Failed transfers have been restarted");
+                    AppFixture.Eventually(() => Media(user.Username).Any(m => (string)m["name"] == "big.jpg" && (long)m["size"] == 2 << 20), "the retried upload reaches the server");
+                    AppFixture.Eventually(() => page.ErrorCount == 0 && page.CompletedCount == 1, "the page counts it completed");
+                }
             }
         }
 
@@ -211,24 +215,26 @@ namespace Bradatro.Tests
             using (var user = _app.SignInNewUser())
             {
                 StartServices(user.Container);
-                // Disposed before the sign-out, as leaving the page on sign-out disposes its model.
-                using var page = ShowQueue(user.Container);
-                AppFixture.Eventually(() => page.Pause.CanExecute(null), "Pause is enabled while uploads run");
-                page.Pause.Execute(null);
-                AppFixture.Eventually(() => page.IsTransferServicePaused, "the page shows the queue paused");
-                Upload(user.Container, user.Username, NewFile("keep.jpg"));
-                Upload(user.Container, user.Username, NewFile("drop.jpg"));
+                // Signing out leaves the page, which disposes its model.
+                using (var page = ShowQueue(user.Container))
+                {
+                    AppFixture.Eventually(() => page.Pause.CanExecute(null), "Pause is enabled while uploads run");
+                    page.Pause.Execute(null);
+                    AppFixture.Eventually(() => page.IsTransferServicePaused, "the page shows the queue paused");
+                    Upload(user.Container, user.Username, NewFile("keep.jpg"));
+                    Upload(user.Container, user.Username, NewFile("drop.jpg"));
 
-                var drop = Listed(page, items => items.Length == 2 && items.All(i => i.IsWaiting), "both uploads are listed waiting")
-                    .Single(i => i.FileName == "drop.jpg");
-                drop.Remove.Execute(null);
+                    var drop = Listed(page, items => items.Length == 2 && items.All(i => i.IsWaiting), "both uploads are listed waiting")
+                        .Single(i => i.FileName == "drop.jpg");
+                    drop.Remove.Execute(null);
 
-                Listed(page, items => items.Select(i => i.FileName).SequenceEqual(new[] { "keep.jpg" }), "only keep.jpg is listed");
-                AppFixture.Eventually(() => page.InQueueCount == 1, "the page counts one queued upload");
-                page.Resume.Execute(null);
-                AppFixture.Eventually(() => !((IAsyncCommand2)page.Resume).IsExecuting, "the resume is done");
-                AppFixture.Eventually(() => page.CompletedCount == 1 && page.InQueueCount == 0, "the queue is done");
-                Assert.Equal(new[] { "keep.jpg" }, Media(user.Username).Select(m => (string)m["name"]));
+                    Listed(page, items => items.Select(i => i.FileName).SequenceEqual(new[] { "keep.jpg" }), "only keep.jpg is listed");
+                    AppFixture.Eventually(() => page.InQueueCount == 1, "the page counts one queued upload");
+                    page.Resume.Execute(null);
+                    AppFixture.Eventually(() => !((IAsyncCommand2)page.Resume).IsExecuting, "the resume is done");
+                    AppFixture.Eventually(() => page.CompletedCount == 1 && page.InQueueCount == 0, "the queue is done");
+                    Assert.Equal(new[] { "keep.jpg" }, Media(user.Username).Select(m => (string)m["name"]));
+                }
             }
         }
 

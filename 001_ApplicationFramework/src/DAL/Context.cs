@@ -119,7 +119,15 @@ namespace ApplicationFramework.DAL
             {
                 if (saveChanges)
                 {
-                    this.SaveChanges();
+                    try
+                    {
+                        this.SaveChanges();
+                    }
+                    catch
+                    {
+                        this.Close(false, disposeContext);
+                        throw;
+                    }
                 }
 
                 if (_transaction != null)

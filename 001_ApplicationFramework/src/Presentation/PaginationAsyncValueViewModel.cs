@@ -61,10 +61,10 @@ namespace ApplicationFramework.Presentation
                 CurrentPage = items.SelectOrDefault(i => i.Page, 0);
             }).Do(items =>
             {
-                // If the count shrank below the loaded page, reload the last page instead. With
-                // PageCount 3 and CurrentPage 5, this fetches page 2. With PageCount 0 it would
-                // request page -1.
-                if(CurrentPage > PageCount)
+                // If the count shrank to or below the loaded page, reload the last page instead. With
+                // PageCount 3 and CurrentPage 5, this fetches page 2. With PageCount 0 nothing is
+                // fetched.
+                if(PageCount > 0 && CurrentPage >= PageCount)
                 {
                     // otherwise nothing would be downloaded
                     _fetchingPage = (PageCount - 1); // we count pages from 0
@@ -108,7 +108,7 @@ namespace ApplicationFramework.Presentation
                 // Accepts only a page in the range 0 to PageCount-1 that differs from the current
                 // one. Null is refused by CanExecute, but if it reaches Execute it becomes 0.
                 return this.CommandProvider().Get<int?>("FetchPage", b =>
-                    b.CanExecute(this.ObserveProperty("CurrentPage").SelectUnit(), page => page.HasValue && page.Value >= 0 && page.Value < PageCount && page != CurrentPage)
+                    b.CanExecute(this.ObserveProperty("CurrentPage").Merge(this.ObserveProperty("PageCount")).SelectUnit(), page => page.HasValue && page.Value >= 0 && page.Value < PageCount && page != CurrentPage)
                       .Execute(page => _fetchingPage = (page ?? 0))
                       .Execute(Items.Fetch)
                       .Error(e => _log.Warn("Failled to load page {0}".InvariantCultureFormat(_fetchingPage), e))

@@ -1,4 +1,5 @@
 using System;
+using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using velneNex.Umbrella;
@@ -36,7 +37,7 @@ namespace ApplicationFramework.Presentation.SVM
             // write to, so replay subscribers see it like any other value.
             if (initialValueSelector != null)
             {
-                initialValueSelector.Subscribe(_subject).DisposeWith(_subscriptions);
+                initialValueSelector.Subscribe(Observer.Create<TValue>(_subject.OnNext, _subject.OnError)).DisposeWith(_subscriptions);
             }
             _subject.DisposeWith(_subscriptions);
         }

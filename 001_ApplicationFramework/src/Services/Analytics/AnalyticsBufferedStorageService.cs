@@ -38,9 +38,17 @@ namespace ApplicationFramework.Services.Analytics
             // Every two minutes, starting two minutes after construction, sends one batch if the
             // queue holds entries. An error ends the timer for good, after it is logged.
             _monitorDisposable = Observable.Timer(TimeSpan.FromMinutes(2), TimeSpan.FromMinutes(2), _sendScheduler)
-                .SelectMany(_ => _analyticsEntries.Empty() ? AsyncValue.Return(Unit.Default, _sendScheduler) : SendNextAnalyticsEntry())
+                .SelectMany(_ => IsQueueEmpty() ? AsyncValue.Return(Unit.Default, _sendScheduler) : SendNextAnalyticsEntry())
                 .Subscribe(_ => { },
                            e => _log.Error("Error monitoring analytics entries", e));
+        }
+
+        private bool IsQueueEmpty()
+        {
+            lock (_analyticsEntries)
+            {
+                return _analyticsEntries.Empty();
+            }
         }
 
         private IAsyncValue<Unit> SendNextAnalyticsEntry()
@@ -74,8 +82,11 @@ namespace ApplicationFramework.Services.Analytics
             return AsyncValue.DeferredStart(() =>
                 {
                     // Enqueue runs on the storage scheduler and Dequeue runs on the send
-                    // scheduler; the queue itself has no lock.
-                    _analyticsEntries.Enqueue(entry);
+                    // scheduler; every access to the queue takes its lock.
+                    lock (_analyticsEntries)
+                    {
+                        _analyticsEntries.Enqueue(entry);
+                    }
                     return Unit.Default;
                 }, _storageOperationScheduler);
         }
@@ -83,9 +94,23 @@ namespace ApplicationFramework.Services.Analytics
         private IEnumerable<IAnalyticsEntry> Read(int count)
         {
             // Stops early when the queue runs dry, so an empty queue yields nothing.
-            for (int i = 0; i < count && _analyticsEntries.Any(); i++)
+            for (int i = 0; i < count; i++)
             {
-                yield return _analyticsEntries.Dequeue();
+                IAnalyticsEntry entry = null;
+                bool found = false;
+                lock (_analyticsEntries)
+                {
+                    if (_analyticsEntries.Any())
+                    {
+                        entry = _analyticsEntries.Dequeue();
+                        found = true;
+                    }
+                }
+                if (!found)
+                {
+                    yield break;
+                }
+                yield return entry;
             }
         }
 

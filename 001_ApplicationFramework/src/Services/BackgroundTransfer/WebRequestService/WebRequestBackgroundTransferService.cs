@@ -54,12 +54,16 @@ namespace ApplicationFramework.Services.BackgroundTransfer.WebRequestService
 		{
 			// The page index is zero based. For example, page 2 with 10 per page skips 20 items.
 			return AsyncValue.DeferredStart(
-				() => _pendingRequests
-					.Select(s => s.Subject)
-					.Where(i => scope.Equals(i.Item.Scope))
-					.Skip(page * perPage)
-					.Take(perPage)
-					.ToArray(),
+				() =>
+				{
+					lock (_pendingRequests)
+						return _pendingRequests
+							.Select(s => s.Subject)
+							.Where(i => scope.Equals(i.Item.Scope))
+							.Skip(page * perPage)
+							.Take(perPage)
+							.ToArray();
+				},
 				scheduler
 			);
 		}
@@ -70,7 +74,8 @@ namespace ApplicationFramework.Services.BackgroundTransfer.WebRequestService
 				() =>
 				{
 					var compiledComparer = equalityComparer.Compile();
-					return _pendingRequests.Any(s => compiledComparer(s.Subject.Item));
+					lock (_pendingRequests)
+						return _pendingRequests.Any(s => compiledComparer(s.Subject.Item));
 				},
 				scheduler
 			);
@@ -87,7 +92,8 @@ namespace ApplicationFramework.Services.BackgroundTransfer.WebRequestService
 				{
 					var equalityComparer = equalityComparerFactory(i);
 					var compiledComparer = equalityComparer.Compile();
-					return _pendingRequests.Any(s => compiledComparer(s.Subject.Item));
+					lock (_pendingRequests)
+						return _pendingRequests.Any(s => compiledComparer(s.Subject.Item));
 				}).ToArray(),
 				scheduler
 			);

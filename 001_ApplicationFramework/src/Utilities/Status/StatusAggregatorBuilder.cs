@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace ApplicationFramework.Utilities.Status
 {
     /// <summary>
-    /// Starts with empty error actions and exception lists, which AddBehavior then hands to the
-    /// aggregator as they are.
+    /// Starts with empty error actions and exception lists, whose entries AddBehavior then adds to
+    /// the aggregator's lists.
     /// </summary>
     public class StatusAggregatorBuilder : IStatusAggregatorBuilder
     {

@@ -92,8 +92,8 @@ namespace ApplicationFramework.Utilities.Status
             IStatusAggregatorBuilder builder = new StatusAggregatorBuilder();
             // The factory may return a different builder; only the returned one is read.
             builder = vmFactory(builder);
-            ErrorActions = builder.ErrorActions;
-            NoMessageBoxExceptions = builder.NoMessageBoxExceptions;
+            ErrorActions = (ErrorActions ?? new List<Func<Exception, ErrorMessageText>>()).Concat(builder.ErrorActions).ToList();
+            NoMessageBoxExceptions = (NoMessageBoxExceptions ?? new List<Type>()).Concat(builder.NoMessageBoxExceptions).ToList();
             // A null generic message keeps the current text.
             builder.GenericMessage.Maybe(m => GenericErrorText = m);
         }

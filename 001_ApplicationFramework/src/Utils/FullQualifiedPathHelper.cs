@@ -159,7 +159,7 @@ namespace ApplicationFramework.Utils
 
         // The name string pointer comes first in the returned structure, so the text is read from
         // just after it, up to the first null.
-        var universalNameInfo = Marshal.PtrToStringAuto(new IntPtr(bufferAddress.ToInt64() + IntPtr.Size), bufferSize);
+        var universalNameInfo = Marshal.PtrToStringAuto(new IntPtr(bufferAddress.ToInt64() + IntPtr.Size), (bufferSize - IntPtr.Size) / Marshal.SystemDefaultCharSize);
         return universalNameInfo.Substring(0, universalNameInfo.IndexOf('\0'));
       }
       finally

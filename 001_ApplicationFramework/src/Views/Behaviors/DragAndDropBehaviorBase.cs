@@ -71,11 +71,12 @@ namespace ApplicationFramework.Views.Behaviors
                             args.EventArgs.Effects = fileNames != null && DropCommand.CanExecute(fileNames) ? DragDropEffects.Copy : DragDropEffects.None;
                         })
                 // After drag over until dragleave start the observation of the drop event.
-                .SelectMany(
+                .Select(
                     _ => drop
                         // End after first value or when dragleave occures
                         .Take(1, Scheduler.Immediate)
                         .TakeUntil(dragLeave))
+                .Switch()
                 .Select(args => args.EventArgs.Data.GetData(DataFormats.FileDrop, true) as string[])
                 .Where(fileNames => DropCommand.CanExecute(fileNames))
                 .Do(fileNames => DropCommand.Execute(fileNames))

@@ -105,11 +105,11 @@ namespace ApplicationFramework.Views.Behaviors.KeyboardBehaviors
 
         /// <summary>
         /// The value should be a bool or a string Parse accepts, such as "True". Anything else
-        /// throws in OnSetUpperCallback.
+        /// throws when set.
         /// </summary>
         public static void SetUpperCase(TextBox textbox, object parameter)
         {
-            textbox.SetValue(UpperCaseProperty, parameter);
+            textbox.SetValue(UpperCaseProperty, parameter is string ? (object)Boolean.Parse((string)parameter) : parameter);
         }
 
         public static object GetUpperCase(TextBox textbox)

@@ -63,6 +63,7 @@ namespace velneNex.Umbrella.Logging
 
         private readonly System.Reactive.Subjects.Subject<LoggingEvent> _events = new System.Reactive.Subjects.Subject<LoggingEvent>();
         private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new System.Reactive.Disposables.CompositeDisposable();
+        private readonly SerialDisposable _writeSubscription = new SerialDisposable();
         
         public FileLogger(ISchedulers schedulers)
         {
@@ -70,6 +71,7 @@ namespace velneNex.Umbrella.Logging
 
             _configuration = new Configuration();
             _events.DisposeWith(_subscriptions);
+            _writeSubscription.DisposeWith(_subscriptions);
 
             LogLevel = LogLevel.All;
 
@@ -111,6 +113,7 @@ namespace velneNex.Umbrella.Logging
 
         void Stop()
         {
+            _writeSubscription.Disposable = null;
             if (_stream != null)
             {
                 _stream.Dispose();
@@ -129,12 +132,11 @@ namespace velneNex.Umbrella.Logging
 
             LogLevel = LogLevel.Error;
 
-            _events
+            _writeSubscription.Disposable = _events
                 .ObserveOn(_schedulers.CreateEventLoop())
                 .Subscribe(
                     m => WriteEvent(m),
-                    e => { })
-                .DisposeWith(_subscriptions);
+                    e => { });
         }
 
         ~FileLogger()

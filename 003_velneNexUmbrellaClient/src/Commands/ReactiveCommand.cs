@@ -379,19 +379,28 @@ namespace velneNex.Umbrella.Client.Commands
 
         private void OnNext(TResult value)
         {
-            if (_subscriber != null)
+            try
             {
-                _subscriber(value);
+                if (_subscriber != null)
+                {
+                    _subscriber(value);
+                }
+
+                // Dependencies receive the result value, not the command parameter.
+                _dependencies.ForEach(d => d.Execute(value));
             }
-
-            // Dependencies receive the result value, not the command parameter.
-            _dependencies.ForEach(d => d.Execute(value));
-
-            // Each value ends the execution. With several values, state is reset after each one.
-            lock (_gate)
+            catch (Exception ex)
             {
-                _currentSubscription = null;
-                IsExecuting = false;
+                _onError(ex);
+            }
+            finally
+            {
+                // Each value ends the execution. With several values, state is reset after each one.
+                lock (_gate)
+                {
+                    _currentSubscription = null;
+                    IsExecuting = false;
+                }
             }
         }
 

@@ -29,11 +29,10 @@ namespace velneNex.Umbrella.Client.Data.Mapping
         public IEnumerable<TEntity> ToEntity<TEntity, TData>(Guid id, string key, IEnumerable<EntityData<TData>> data)
             where TEntity : Entity
         {
-            // Select is lazy, so the cache stores a deferred query; each enumeration converts the
-            // data again and yields new entity instances.
-            var items = data.Select(x => EntityDataConverter.ToEntity<TEntity, TData>(x));
-            // The cache snapshots the sequence with ToArray, which runs the conversion once here,
-            // so converted items are registered in the unit-of-work cache before the caller sees
+            // ToArray runs the conversion once, so the cache and the caller share the same entity
+            // instances.
+            var items = data.Select(x => EntityDataConverter.ToEntity<TEntity, TData>(x)).ToArray();
+            // Converted items are registered in the unit-of-work cache before the caller sees
             // them.
             Cache.Add(id, key, items);
             return items;

@@ -18,8 +18,9 @@ namespace velneNex.Umbrella.Client
         #region IModule Members
         public void Initialize()
         {
-            // Registered without a lifetime manager, so each Resolve builds a new instance.
-            Container.RegisterType<IEventAggregator, EventAggregator>();
+            // The event aggregator is shared per container; the model factory is registered without
+            // a lifetime manager, so each Resolve builds a new instance.
+            Container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IModelFactory, ModelFactory>();
             // The remaining registrations are container-controlled, so one instance is shared per
             // container.

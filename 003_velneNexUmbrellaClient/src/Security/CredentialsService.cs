@@ -18,12 +18,12 @@ namespace velneNex.Umbrella.Client.Security
 
         #region ICredentialProvider Members
         /// <summary>
-        /// Starts with built-in values so a service call can be made before any login sets them.
+        /// Starts with no values; a login must set them before a service call can be made.
         /// </summary>
         public CredentialsService()
         {
-            UserName = "admin";
-            Password = "password";
+            UserName = null;
+            Password = null;
         }
 
         public virtual String UserName

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace velneNex.Umbrella.Data.Contract
@@ -26,9 +27,22 @@ namespace velneNex.Umbrella.Data.Contract
         public override int GetHashCode()
         {
             var idHash = Id.GetHashCode();
-            var versionHash = Version == null ? 0 : Version.GetHashCode();
+            var versionHash = Version == null ? 0 : GetVersionHash(Version);
             
             return idHash ^ versionHash;
+        }
+        
+        private static int GetVersionHash(byte[] version)
+        {
+            unchecked
+            {
+                var hash = 17;
+                foreach (var b in version)
+                {
+                    hash = hash * 31 + b;
+                }
+                return hash;
+            }
         }
         
         public override bool Equals(object obj)
@@ -42,7 +56,10 @@ namespace velneNex.Umbrella.Data.Contract
             
             // Type is not part of identity: two keys with the same Id and Version are equal
             // whatever their Type.
-            return Equals(Id, other.Id) && Equals(Version, other.Version);
+            return Equals(Id, other.Id)
+                && (Version == null
+                    ? other.Version == null
+                    : other.Version != null && Version.SequenceEqual(other.Version));
         }
     }
 }

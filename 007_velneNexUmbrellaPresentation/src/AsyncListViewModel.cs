@@ -19,6 +19,7 @@ namespace velneNex.Umbrella.Presentation
 	{
 		private ObservableCollection<TModel> items =
 			new ObservableCollection<TModel>();
+		private bool isLoaded;
 		
 		public AsyncListViewModel(
 			Func<TData, TModel> to)
@@ -36,6 +37,8 @@ namespace velneNex.Umbrella.Presentation
 			{
 				items.AddRange(
 						((TData[])data).Select(To));
+				isLoaded = true;
+				OnPropertyChanged(() => IsLoaded);
 			},
 			_ =>
 			{
@@ -44,7 +47,7 @@ namespace velneNex.Umbrella.Presentation
 			});
 		}
 
-		public bool IsLoaded { get { return items != null; } }
+		public bool IsLoaded { get { return isLoaded; } }
 		public ObservableCollection<TModel> Items { get { return items; } }
 	}
 }

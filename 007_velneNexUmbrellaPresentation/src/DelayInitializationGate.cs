@@ -33,12 +33,11 @@ namespace velneNex.Umbrella.Presentation
 			this.delay = delay;
 			Status = startStatus;
 
-			// The start status is Destroyed here, so the scheduled Open would throw.
 			if (autoOpen && !this.IsOpened())
 			{
-				// The scheduled open is never cancelled; a Destroy before it fires makes Open
-				// throw on the scheduler.
-				scheduler.Schedule(delay, Open);
+				// The scheduled open is never cancelled; a Destroy before it fires makes it
+				// do nothing.
+				scheduler.Schedule(delay, OpenUnlessDestroyed);
 			}
 		}
 
@@ -63,13 +62,21 @@ namespace velneNex.Umbrella.Presentation
 			// Every Close schedules its own reopen, so closing twice queues two opens.
 			if (IsAutoReopenEnabled)
 			{
-				scheduler.Schedule(delay, Open);
+				scheduler.Schedule(delay, OpenUnlessDestroyed);
 			}
 		}
 
 		public void Destroy()
 		{
 			Status = GateStatus.Destroyed;
+		}
+
+		private void OpenUnlessDestroyed()
+		{
+			if (Status != GateStatus.Destroyed)
+			{
+				Open();
+			}
 		}
 
 		public event EventHandler GateStatusChanged;

@@ -236,9 +236,11 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 			builder.RefreshTrigger = 
 				builder.Owner.ObservePropertyWithInitialValue("View")
 					.Where(_ => builder.Owner.View != null)
-					.SelectMany(_ => source())
-					.Buffer(
-						builder.Owner.View.Unloaded, _ => builder.Owner.View.Loaded
+					.Select(_ => builder.Owner.View)
+					.SelectMany(view => source()
+						.Buffer(
+							view.Unloaded, _ => view.Loaded
+						)
 					).Where(
 						b => b.Count != 0
 					).SelectUnit();

@@ -243,7 +243,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 								// With a ttl, a completed state means the cached value is final
 								// and no network refresh follows; otherwise a dependency-free
 								// value refreshes now, since no dependency will prompt it.
-								if (ttl != null && CurrentState.IsCompleted())
+								if (_disposed || (ttl != null && CurrentState.IsCompleted()))
 								{
 									return;
 								}
@@ -254,6 +254,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 									{
 										_fetch(CachePolicy.NoCache);
 									}
+									return;
 								}
 
 								//// A cache only async value didn't push anything and we didn't subscribe to anything

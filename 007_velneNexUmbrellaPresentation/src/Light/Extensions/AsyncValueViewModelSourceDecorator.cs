@@ -52,7 +52,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 			_source = source;
 			_toResult = toResult;
 			_emptyPredicate = emptyPredicate;
-			_state = new Subject<AsyncValueDataState>();
+			_state = new ReplaySubject<AsyncValueDataState>(1);
 
 			// Caches the inner state so the Value pipeline can re-emit a translated state once the
 			// combined result exists.
@@ -85,7 +85,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 		{
 			get
 			{
-				return _innerAvvm.State.Select(TranslateState);
+				return _state;
 			}
 		}
 
@@ -131,7 +131,7 @@ namespace velneNex.Umbrella.Presentation.Light.Extensions
 		{
 			// Without a predicate, or in any state other than ValuePresent, the inner state passes
 			// through unchanged.
-			if (_emptyPredicate != null && state == AsyncValueDataState.ValuePresent)
+			if (_emptyPredicate != null && state == AsyncValueDataState.ValuePresent && _lastValue != null)
 			{
 				// Reads the last combined value, so this depends on Value having produced one
 				// first.

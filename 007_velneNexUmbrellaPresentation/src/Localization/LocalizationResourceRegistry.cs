@@ -65,9 +65,9 @@ namespace velneNex.Umbrella.Presentation.Localization
 
             if(managers != null)
             {
-                // Select is lazy and FirstOrDefault stops at the first element, so only the first
-                // manager registered for the prefix is queried.
-                var result = managers.Select(manager => manager.GetString(cultureInfo.CultureInfo, resourceName)).FirstOrDefault();
+                // Select is lazy and FirstOrDefault stops at the first non-null value, so managers
+                // are queried in registration order until one has the string.
+                var result = managers.Select(manager => manager.GetString(cultureInfo.CultureInfo, resourceName)).FirstOrDefault(value => value != null);
 
                 if(result != null)
                 {

@@ -33,7 +33,11 @@ namespace velneNex.Umbrella.Presentation
             if (info == null)
                 return null;
 
-            return new BitmapImage { StreamSource = info.Stream };
+            var image = new BitmapImage();
+            image.BeginInit();
+            image.StreamSource = info.Stream;
+            image.EndInit();
+            return image;
         }
     }
 }

@@ -275,10 +275,17 @@ namespace velneNex.Umbrella.Presentation
         }
 
         /// <summary>
-        /// This overload leaves currentPage and pageSize at 0 and skips the dependency registration
-        /// the parameterless constructor does.
+        /// This overload sets the same paging defaults and dependency registration as the
+        /// parameterless constructor.
         /// </summary>
-        public SearchPaginatedViewModel(Func<TModel, TViewModel> to, Func<TViewModel, TModel> from) : base(to, from) { }
+        public SearchPaginatedViewModel(Func<TModel, TViewModel> to, Func<TViewModel, TModel> from) : base(to, from)
+        {
+            currentPage = 1;
+            pageSize = 10;
+
+            Dependencies.Register(() => NumberOfPages, () => TotalItemsCount);
+            Dependencies.Register(() => CurrentPage, () => TotalItemsCount);
+        }
 
         public ICommand NextPage
         {
@@ -351,7 +358,7 @@ namespace velneNex.Umbrella.Presentation
 
         protected virtual void PrepareCriteria()
         {
-            Criteria.Page = CurrentPage;
+            Criteria.Page = currentPage;
             Criteria.PageSize = PageSize;
         }
     }

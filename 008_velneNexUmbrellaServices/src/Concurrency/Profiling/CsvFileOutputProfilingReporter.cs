@@ -103,13 +103,16 @@ namespace velneNex.Umbrella.Services.Concurrency.Profiling
         private const string OriginContextField = "Origin";
 
         /// <summary>
-        /// The stream is disposed before the writer; rows still queued on the output scheduler are
-        /// written after the file is closed.
+        /// The writer is disposed before the stream; both are disposed on the output scheduler, after
+        /// rows already queued there.
         /// </summary>
         public void Dispose()
         {
-            _stream.Dispose();
-            _writer.Dispose();
+            _outputScheduler.Schedule(() =>
+            {
+                _writer.Dispose();
+                _stream.Dispose();
+            });
         }
     }
 }

@@ -217,8 +217,8 @@ namespace velneNex.Umbrella.Services
 
         protected virtual IUnitOfWork CreateUnitOfWork()
         {
-            // Without an explicit mode, units of work are read-only.
-            return CreateUnitOfWork(WorkMode.ReadOnly);
+            // Without an explicit mode, units of work can write.
+            return CreateUnitOfWork(WorkMode.ReadWrite);
         }
 
         protected virtual IUnitOfWork CreateUnitOfWork( WorkMode mode )

@@ -55,12 +55,12 @@ namespace velneNex.Umbrella.Web.Cache
         public IAsyncValue<CacheItem<TResult>> GetItem<TResult>(string key) where TResult : class
         {
             // The stream is disposed once deserialized, and the returned item is stamped with the
-            // read time, not the time the entry was stored.
+            // time the entry was stored.
             return GetItemObservable(key, s =>
             {
                 using (s.Value)
                 {
-                    return new CacheItem<TResult>(DateTimeOffset.UtcNow, _serializer.Deserialize<TResult>(s.Value));
+                    return new CacheItem<TResult>(s.CreationDate, _serializer.Deserialize<TResult>(s.Value));
                 }
             }).AsAsyncValue();
         }

@@ -58,7 +58,8 @@ namespace velneNex.Umbrella.Views.Extensions
         {
             // handledEventsToo uses AddHandler so Loaded is still seen when another handler marked
             // it handled; removal happens at once on the calling thread.
-            return Observable.FromEventPattern<RoutedEventArgs>(h => element.AddHandler(FrameworkElement.LoadedEvent, h, handledEventsToo), 
+            return Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(h => h.Invoke,
+                                                                h => element.AddHandler(FrameworkElement.LoadedEvent, h, handledEventsToo), 
                                                                 h => element.RemoveHandler(FrameworkElement.LoadedEvent, h));
         }
 

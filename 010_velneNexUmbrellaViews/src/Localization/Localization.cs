@@ -192,7 +192,7 @@ namespace velneNex.Umbrella.Views.Localization
 		/// Main/Title_ToolTip.
 		/// </summary>
 		static readonly Regex resourceCodeRegex = new Regex( 
-            @"^(?<prefix>[^/]+)/((?<firstProperty>[^:]+):)?(?<firstName>[^;]+);?(?<properties>.*)$"
+            @"^(?<prefix>[^/]+)/((?<firstProperty>[^:;]+):)?(?<firstName>[^;]+);?(?<properties>.*)$"
             , RegexOptions.Compiled | RegexOptions.Singleline);
 
 		static readonly Regex subResourceCodeRegex = new Regex( @"^(?<property>[^:]+)(:(?<name>.*))?$", RegexOptions.Compiled | RegexOptions.Singleline);

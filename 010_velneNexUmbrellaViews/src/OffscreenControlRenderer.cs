@@ -72,6 +72,7 @@ namespace velneNex.Umbrella.Views
                                                                                   // WPF objects need an STA thread, and the apartment
                                                                                   // state can only be set before Start.
                                                                                   thread.SetApartmentState(ApartmentState.STA);
+                                                                                  thread.IsBackground = true;
                                                                                   thread.Start();
 
                                                                                   // Before returning, we must make sure the thread has initialized

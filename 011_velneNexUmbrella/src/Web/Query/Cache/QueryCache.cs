@@ -64,10 +64,10 @@ namespace velneNex.Umbrella.Web.Query.Cache
 					if( _ignoredQueryParameters.Any() )
 					{
 						var q = SourceQuery.Uri.Query.Split( new char[] { '?', '&' }, StringSplitOptions.RemoveEmptyEntries );
-						// Kept entries hold the whole unescaped name=value pair, and the pair is
+						// Kept entries hold the whole name=value pair as written, and the pair is
 						// kept only when its name is not ignored; a parameter written without '='
 						// keeps an empty string.
-						var parameters = q.Select( p => { var t = p.Split( new char[] { '=' } ); return new { Param = Uri.UnescapeDataString( t[0] ), Value = t.Length > 1 ? Uri.UnescapeDataString( p ) : string.Empty }; } )
+						var parameters = q.Select( p => { var t = p.Split( new char[] { '=' } ); return new { Param = Uri.UnescapeDataString( t[0] ), Value = t.Length > 1 ? p : string.Empty }; } )
 								.Where( k => !_ignoredQueryParameters.Contains( k.Param ) )
 								.Select( k => k.Value )
 								.ToArray();

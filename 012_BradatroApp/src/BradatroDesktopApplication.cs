@@ -51,6 +51,7 @@ namespace Bradatro.App
         private readonly Func<string, IUnityContainer> _childContainerFactory;
         private readonly SerialDisposable _currentModeSubscriptions = new SerialDisposable();
         private ApplicationMode.AppMode _previousAppMode;
+        private CompositeDisposable _servicesStartedFor;
 
         public BradatroDesktopApplication(Application application, Action<IUnityContainer> registerViewServices, IUnityContainer rootContainer, Func<string, IUnityContainer> childContainerFactory)
         {
@@ -318,8 +319,8 @@ namespace Bradatro.App
                                     _ => this.Log().Error("Could not monitor network availability.")).
                         DisposeWith(currentModeSubscriptions);
             // Returns the flag as it is when the method exits. The callback sets it later, so the
-            // caller's copy stays false. A second start is still prevented only because the
-            // original error path runs once.
+            // caller's copy stays false. A second start is prevented by TryStartBackgroundServices,
+            // which remembers the identity's subscriptions it started the services for.
             return servicesStarted;
         }
 
@@ -329,9 +330,10 @@ namespace Bradatro.App
         /// </summary>
         private bool TryStartBackgroundServices(ApplicationMode mode, bool servicesStarted, IAsyncMessagingService notificationService, CompositeDisposable currentModeSubscriptions, IUnityContainer childContainer)
         {
-            if (!servicesStarted && mode.Mode == ApplicationMode.AppMode.LoggedIn)
+            if (!servicesStarted && _servicesStartedFor != currentModeSubscriptions && mode.Mode == ApplicationMode.AppMode.LoggedIn)
             {
                 servicesStarted = true;
+                _servicesStartedFor = currentModeSubscriptions;
 
                 StartBackgroundServices(childContainer).DisposeWith(currentModeSubscriptions);
 
@@ -356,7 +358,7 @@ namespace Bradatro.App
                         })
                         .Subscribe(_ => { },
                                     _ => this.Log().Error("Error monitoring network connection after application start up"))
-                        .DisposeWith(_applicationSubscriptions);
+                        .DisposeWith(currentModeSubscriptions);
             }
             return servicesStarted;
         }

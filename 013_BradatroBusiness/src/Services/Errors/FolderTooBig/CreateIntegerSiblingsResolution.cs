@@ -67,9 +67,9 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
             }).ToArray();
             var allItems2 = childrenWithoutFolders2.Concat(newChildren2);
 
-            // The parent's whole child list is replaced by the result, so the parent's other
-            // children are not kept by this call.
-            synchronization.Parent.SetChildren(allItems2);
+            // The original folder is taken out of the parent's children, the parent's other
+            // children are kept, and the new items are added at the end.
+            synchronization.Parent.SetChildren(synchronization.Parent.Children.Except(new[]{synchronization}).Concat(allItems2));
         }
 
         private static FolderSynchronization BuildNewFolder(FolderSynchronization original, int index, IEnumerable<FileSynchronization> g)

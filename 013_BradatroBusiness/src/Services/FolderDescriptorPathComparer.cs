@@ -37,11 +37,10 @@ namespace Bradatro.Business.Services
 
         public int GetHashCode(IFolderDescriptor[] obj)
         {
-            // The hash starts from the array's reference hash, so equal arrays held in different
-            // instances usually hash differently.
-            var hash = obj.GetHashCode();
+            // The hash combines the distinct descriptors' hashes only, so it ignores order and duplicates.
+            var hash = 0;
 
-            return obj.Aggregate(hash, (current, folderDescriptor) => current ^ folderDescriptor.GetHashCode());
+            return obj.Distinct().Aggregate(hash, (current, folderDescriptor) => current ^ folderDescriptor.GetHashCode());
         }
     }
 

@@ -12,11 +12,12 @@ namespace Bradatro.Business.Services
         public ItemSynchronization(TItem source)
         {
             Source = source;
+            base.Source = source;
         }
 
         /// <summary>
-        /// This hides the base Source. It is assigned through the base setter, so code that reads
-        /// the typed property and code that reads the base property get different values.
+        /// This hides the base Source. The constructor assigns both, so code that reads
+        /// the typed property and code that reads the base property get the same value.
         /// </summary>
         public new TItem Source { get; private set; }
     }

@@ -30,11 +30,12 @@ namespace Bradatro.Business.Services
         {
             // The server counts as reachable only if the root album id can be resolved and a
             // one-item page of that album loads. A failed album fetch becomes false instead of an
-            // error; a failure to get the root id is not caught here.
+            // error; a failure to get the root id also becomes false.
             return _albumService.GetRootAlbumIdentifier()
                                 .SelectMany(rootAlbum => _albumService.GetAlbum(rootAlbum, first: 0, resultsPerPage: 1)
                                                                         .Select(_ => true)
                                                                         .Catch(AsyncValue.Return(false, _schedulers.ThreadPool)))
+                                .Catch(AsyncValue.Return(false, _schedulers.ThreadPool))
                                 .AsAsyncValue();
         }
 

@@ -75,7 +75,7 @@ namespace Bradatro.Business.Services.Settings
                     }),
                 _updates
                     .Where(u => u.Name == name)
-                    .Select(u => u.Value.Conversion().To<T>()),
+                    .Select(u => u.Value.Conversion().To<T>(CultureInfo.InvariantCulture)),
             _schedulers.ThreadPool);
         }
 

@@ -43,7 +43,7 @@ namespace Bradatro.Business.Services.Synchronization.Errors.FolderHasTooManyFold
             if (index == 0)
             {
                 // We keep the base folder concerned by the error as is (without moving its content).
-                original.SetChildren(g);
+                original.SetChildren(original.Children.OfType<FileSynchronization>().Cast<ItemSynchronization>().Concat(g).ToArray());
 
                 return new[] { original };
             }

@@ -63,7 +63,7 @@ namespace Bradatro.Business.Services.Synchronization
 							// A gap of exactly one second passes here, while IsSynchronized needs
 							// strictly less than one second to count as synchronized.
 							return t.Item2 == null
-								|| Math.Abs(t.Item1.Item.DateModified.Ticks - t.Item2.DateModified.Ticks) > _timeEpsilon
+								|| Math.Abs(t.Item1.Item.DateModified.UtcDateTime.Ticks - t.Item2.DateModified.Ticks) > _timeEpsilon
 								|| t.Item1.Item.Size != t.Item2.Size;
 						})
 					.Select(t => t.Item1)

@@ -135,7 +135,7 @@ namespace Bradatro.Business.Services
         {
             //Check for duplicates
             if (!folders.Where(f => f.Path.HasValue()).Select(f => f.Path).AreDistinct())
-                return false;
+                return true;
 
             // Two folders overlap when one path with a trailing separator starts with the other's,
             // ignoring case. The separator keeps "C:\Photos2" from matching "C:\Photos". The

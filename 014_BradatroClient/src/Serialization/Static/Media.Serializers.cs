@@ -226,7 +226,16 @@ namespace Bradatro.Client.Serialization.Static {
 
 			var type_token = @object.Value<JToken>("type");
 			if(type_token != null)
-				entity_.Type = (MediaType)Enum.Parse(typeof(MediaType), type_token.Value<string>(), true);
+			{
+				try
+				{
+					entity_.Type = (MediaType)Enum.Parse(typeof(MediaType), type_token.Value<string>(), true);
+				}
+				catch(ArgumentException)
+				{
+					// A null or unknown type name leaves Type at its default value.
+				}
+			}
 
 			var uploaddate_token = @object.Value<JToken>("uploaddate");
 			if(uploaddate_token != null)

@@ -64,11 +64,10 @@ namespace Bradatro.Presentation.ManualUpload
             object entity = this.Services().Navigation.CurrentRequest.RetrieveEntity();
 
             // The navigation entity is a space-separated list of paths; empty pieces are dropped,
-            // so a path that itself contains a space is split into separate, likely missing,
-            // paths.
+            // and pieces are rejoined while they do not yet name an existing file or folder.
             if (entity != null && entity is string)
             {
-                string[] files = ((string)entity).Split(' ');
+                string[] files = SplitPaths((string)entity);
                 string[] paths = files.Where(s => !string.IsNullOrWhiteSpace(s)).ToArray();
 
                 this.Services().StorageService.GetItems(paths, null)
@@ -630,6 +629,26 @@ namespace Bradatro.Presentation.ManualUpload
             }, ThreadPoolScheduler);
         }
         
+        private static string[] SplitPaths(string entity)
+        {
+            var paths = new List<string>();
+            string current = null;
+            foreach (string piece in entity.Split(' '))
+            {
+                if (current == null && string.IsNullOrWhiteSpace(piece))
+                    continue;
+                current = current == null ? piece : current + " " + piece;
+                if (File.Exists(current) || Directory.Exists(current))
+                {
+                    paths.Add(current);
+                    current = null;
+                }
+            }
+            if (current != null)
+                paths.AddRange(current.Split(' '));
+            return paths.ToArray();
+        }
+
         private IDisposable Status(string text, TimeSpan delay)
         {
             // SerialStatus with the given delay shows the text for roughly that duration; each

@@ -91,9 +91,9 @@ namespace Bradatro.Presentation.ManualUpload
               _privacySubscriptions.Disposable = _filePrivacyChanges
                     .Do(privacy =>{
                         Privacy = privacy;
-                        // IsPrivateFile is true only for a file whose privacy is Default; folders
+                        // IsPrivateFile is true only for a file whose privacy is Private; folders
                         // and every other setting clear it.
-                        if (privacy == PrivacySetting.Default && IsFile)
+                        if (privacy == PrivacySetting.Private && IsFile)
                         {
                             IsPrivateFile = true;
                         }

@@ -17,8 +17,8 @@ namespace Bradatro.Presentation.Preferences
     public class AutoUploadViewModel : ViewModelBase
     {
         /// <summary>
-        /// Holds the value read from settings on the first read of AutoBackup. It is compared on
-        /// each set and on save to decide whether anything changed.
+        /// Holds the value read from settings on the first read of AutoBackup, and the saved value
+        /// after each save. It is compared on each set and on save to decide whether anything changed.
         /// </summary>
         private bool _autoUploadInitialValue;
         private ReplaySubject<bool> _autoUploadSettingChanged;
@@ -64,17 +64,18 @@ namespace Bradatro.Presentation.Preferences
         {
             return this.Services().Settings.SetValue("SynchronizationService.AutoSyncState", AutoBackup)
                                                         .Do(_ => { 
-                                                                        // After saving there is no pending change, but the
-                                                                        // initial value is not updated. Toggling again is
-                                                                        // therefore still compared with the value from first
-                                                                        // load.
+                                                                        // After saving there is no pending change, and the
+                                                                        // initial value becomes the saved value. Toggling
+                                                                        // again is therefore compared with the value last
+                                                                        // saved.
                                                                         _autoUploadSettingChanged.OnNext(false); 
                                                                         if (_autoUploadInitialValue != AutoBackup)
                                                                         {
                                                                             // Analytics are logged only when the saved value
-                                                                            // differs from the value first loaded.
+                                                                            // differs from the previously stored value.
                                                                             this.Services().Analytics.LogAutoUploadSetting(AutoBackup);
                                                                         }
+                                                                        _autoUploadInitialValue = AutoBackup;
                                                                     })
                                                         .AsAsyncValue();
         }

@@ -40,6 +40,7 @@ namespace Bradatro.Presentation.Shell
 	{
 		private readonly IObservable<ApplicationMode> _applicationModes;
 		private readonly SerialDisposable _UpdateCheckSubscriptions;
+		private int _autoUpdateChannelGeneration;
 		private IServiceLocator _currentModeServiceLocator;
 		private UploadProgressState _uploadProgress;
 		private ReplaySubject<bool> _canPause;
@@ -291,7 +292,8 @@ namespace Bradatro.Presentation.Shell
 		{
 			// When the setting is missing, auto update is treated as on. Turning it off clears the
 			// pending check. Finally also clears it when this channel is disposed on a mode
-			// change.
+			// change, unless a newer auto update channel has been created since.
+			var generation = ++this._autoUpdateChannelGeneration;
 			return this.Services().Settings.GetValue("UpgradeService.AutoUpdateState", () => true)
 				.Do(updateState =>
 				{
@@ -304,7 +306,13 @@ namespace Bradatro.Presentation.Shell
 						this._UpdateCheckSubscriptions.Disposable = null;
 					}
 				})
-				.Finally(() => { this._UpdateCheckSubscriptions.Disposable = null; })
+				.Finally(() =>
+				{
+					if (generation == this._autoUpdateChannelGeneration)
+					{
+						this._UpdateCheckSubscriptions.Disposable = null;
+					}
+				})
 				.Subscribe(_ => { }, e => _log.Error("Version Update could not be checked", e));
 		}
 

@@ -39,7 +39,8 @@ namespace Bradatro.Presentation.Shell
 			// recomputes the summary once per batch rather than once per change.
 			var changeTimes = stats
 				.ObservePropertiesWithInitialValue("InQueueCount", "ErrorCount")
-				.Buffer(TimeSpan.FromMilliseconds(1000), _scheduler);
+				.Buffer(TimeSpan.FromMilliseconds(1000), _scheduler)
+				.Where(batch => batch.Count > 0);
 
 			var subscription = changeTimes
 				.Do(_ => UpdateProgress())
@@ -102,6 +103,7 @@ namespace Bradatro.Presentation.Shell
 
 
 			OnPropertyChanged("State");
+			OnPropertyChanged("TaskCount");
 		}
 
 		public int TaskCount

@@ -248,7 +248,7 @@ namespace Bradatro.Presentation.UploadProgress
                             )
                             .Execute(_ =>
                                 {
-                                    // Set before the removal starts and reset in the callback;
+                                    // Set before the removal starts and reset in the callback or on error;
                                     // OnPropertyChanged is needed because IsNotBatchEditing is
                                     // computed, not stored.
                                     _clearing = true;
@@ -274,6 +274,8 @@ namespace Bradatro.Presentation.UploadProgress
                                 })
                             .Error(e =>
                                        {
+                                           _clearing = false;
+                                           OnPropertyChanged("IsNotBatchEditing");
                                            _log.Error("Failed to clear completed transfers", e);
                                            Status("Failed to clear completed transfers", TimeSpan.FromSeconds(5));
                                        })
@@ -306,8 +308,8 @@ namespace Bradatro.Presentation.UploadProgress
                             })
                             .Callback(operationResult =>
                                       {
-                                          // Only the Callback resets _retrying; after an error the
-                                          // flag stays true and IsNotBatchEditing stays false.
+                                          // The Callback resets _retrying on success; the Error
+                                          // handler resets it after an error.
                                           _retrying = false;
                                           OnPropertyChanged("IsNotBatchEditing");
                                           Status(operationResult ? "Failed transfers have been restarted" : "Could not retry failed transfers", TimeSpan.FromSeconds(5));
@@ -315,6 +317,8 @@ namespace Bradatro.Presentation.UploadProgress
                             .Callback(PendingTransfers.Items.Fetch)
                             .Error(e =>
                                       {
+                                          _retrying = false;
+                                          OnPropertyChanged("IsNotBatchEditing");
                                           _log.Error("Failed to retry failed transfers", e);
                                           this.Services().Messaging.Show("Failed to retry failed transfers", "Error", MessageBoxButton.OK);
                                       })

@@ -325,12 +325,12 @@ namespace Bradatro.Tests
             using (new DispatcherOnMono(_app.Schedulers.Dispatcher))
             {
                 var page = ManualUploadPage(shell);
-                var photos = new[] { Photo("a.jpg"), Photo("b.jpg") };
-                // Split at spaces; blank pieces are skipped.
-                SendThroughPipe("  " + photos[0] + "   " + photos[1] + " ");
+                var photos = new[] { Photo("a.jpg"), Photo("b.jpg"), Photo("summer trip.jpg") };
+                // Split at spaces, rejoined where a path has one; blank pieces are skipped.
+                SendThroughPipe("  " + photos[0] + "   " + photos[1] + " " + photos[2] + " ");
 
                 shell.Frame.WaitFor(v => v.Page == ApplicationPages.ManualUpload);
-                Assert.Equal(photos, page(2));
+                Assert.Equal(photos, page(3));
             }
         }
 

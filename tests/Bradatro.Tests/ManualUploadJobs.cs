@@ -266,10 +266,29 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
+        public void Job12_folder_of_more_than_2500_files_inside_another_keeps_its_siblings()
+        {
+            _app.RequireDatabase();
+            var disk = Disk(Files("Outer/Big", 2501).Append(("Outer/a.jpg", Jpg)).Append(("Outer/Other/b.jpg", Jpg)).ToArray());
+            using (var user = _app.SignInNewUser())
+            {
+                var job = BuildJob(user, "Uploads", Path.Combine(disk, "Outer"));
+                Assert.Equal(new[] { "FolderIsTooBigError" }, ErrorNames(job));
+
+                var split = AppFixture.Await(user.Container.Resolve<ISynchronizationService>().AutoResolve(job));
+
+                Assert.Empty(split.Errors);
+                var albums = split.SynchronizableItems.OfType<FolderSynchronization>().SelectMany(Flatten)
+                    .Select(f => f.BuildRelativeAlbumPath("u") + " " + f.Children.OfType<FileSynchronization>().Count()).OrderBy(a => a, StringComparer.Ordinal).ToArray();
+                Assert.Equal(new[] { "u/Uploads/Outer 1", "u/Uploads/Outer/Big 2500", "u/Uploads/Outer/Big_1 1", "u/Uploads/Outer/Other 1" }, albums);
+            }
+        }
+
+        [SkippableFact]
         public void Job12_folder_of_more_than_200_folders_moves_the_rest_beside_it()
         {
             _app.RequireDatabase();
-            var disk = Disk(Enumerable.Range(0, 201).Select(i => ("Trip/s" + i.ToString("D3") + "/x.jpg", new byte[0])).ToArray());
+            var disk = Disk(Enumerable.Range(0, 201).Select(i => ("Trip/s" + i.ToString("D3") + "/x.jpg", new byte[0])).Append(("Trip/top.jpg", Jpg)).ToArray());
             using (var user = _app.SignInNewUser())
             {
                 var job = BuildJob(user, "Uploads", Path.Combine(disk, "Trip"));
@@ -281,6 +300,7 @@ namespace Bradatro.Tests
                 var albums = Albums(moved, "u");
                 Assert.Equal(202, albums.Length);
                 Assert.Equal(200, albums.Count(a => a.StartsWith("u/Uploads/Trip/s")));
+                Assert.Contains("u/Uploads/Trip: top.jpg", albums);
                 Assert.Equal("u/Uploads/Trip_s200: x.jpg", albums.Last());
             }
         }

@@ -28,11 +28,11 @@ namespace ApplicationFramework.Utils
     #region members
 
     #region Lazy
-    private static bool _isValidOs;
+    private static bool _isInvalidOs;
     /// <summary>
     /// True below major 5.1; on those systems paths pass through unchanged.
     /// </summary>
-    private static bool IsInvalidOs => Lazy.Get(ref _isValidOs, () =>
+    private static bool IsInvalidOs => Lazy.Get(ref _isInvalidOs, () =>
     {
       var major = Environment.OSVersion.Version.Major;
       var minor = Environment.OSVersion.Version.Minor;

@@ -55,10 +55,10 @@ namespace ApplicationFramework.Services.BackgroundTransfer.PersistentService
         public static IQueryable<PersistentBackgroundTransferItem> Where(this IQueryable<PersistentBackgroundTransferItem> query, ItemTransferState state)
         {
             //Convert the ItemTransferState into int as it's the actual database column type.
-            var stateName = (int)state;
+            var stateValue = (int)state;
             // The enum is cast to a local int outside the lambda, so the store compares against
             // the int column.
-            return query.Where(i => i.StateValue == stateName);
+            return query.Where(i => i.StateValue == stateValue);
         }
 
         /// <summary>

@@ -216,11 +216,11 @@ namespace ApplicationFramework.Services.BackgroundTransfer.PersistentService {
         /// page is zero-based. Page 2 with perPage 20 skips 40 items. Items are ordered oldest
         /// enqueued first and limited to the given Scope.
         /// </summary>
-        internal IAsyncValue<PersistentBackgroundTransferItem[]> GetQueue(string type, int page, int perPage, IScheduler scheduler)
+        internal IAsyncValue<PersistentBackgroundTransferItem[]> GetQueue(string scope, int page, int perPage, IScheduler scheduler)
         {
             return _unitOfWorkFactory.ExecuteQuery<PersistentBackgroundTransferItem, PersistentBackgroundTransferItem[]>(q => {
                                                        var query = q.IncludeReferences()
-                                                                    .Where(i => type.Equals(i.Scope))
+                                                                    .Where(i => scope.Equals(i.Scope))
                                                                     .OrderBy(i => i.EnqueuedDate)
                                                                     .Skip(page * perPage)
                                                                     .Take(perPage)

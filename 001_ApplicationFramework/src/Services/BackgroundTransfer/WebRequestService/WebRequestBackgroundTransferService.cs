@@ -270,7 +270,7 @@ namespace ApplicationFramework.Services.BackgroundTransfer.WebRequestService
 		private PendingRequest FindPendingRequest(WebRequestBackgroundTransferItem item)
 		{
 			lock (_pendingRequests)
-				return _pendingRequests.FirstOrDefault(tuple => tuple.Subject.Item.Id.Equals(item.Id));
+				return _pendingRequests.FirstOrDefault(pendingRequest => pendingRequest.Subject.Item.Id.Equals(item.Id));
 		}
 
 		private void RemovePendingRequest(PendingRequest request)

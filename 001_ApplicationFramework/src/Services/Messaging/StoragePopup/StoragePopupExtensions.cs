@@ -24,10 +24,9 @@ namespace ApplicationFramework.Services.Messaging.StoragePopup
     }
 
     /// <summary>
-    /// The gb values are stored in the MbAllowed and MbUsed properties as given, with no unit
-    /// conversion.
+    /// The values, in megabytes, are stored in the MbAllowed and MbUsed properties as given.
     /// </summary>
-    public static IAsyncValue<Unit> ShowStoragePopup(this IAsyncMessagingService service, IServiceLocator serviceLocator, string popupTitle, string popupText, long gbAllowed, long gbUsed, string popupIcon, params NamedAction[] actions)
+    public static IAsyncValue<Unit> ShowStoragePopup(this IAsyncMessagingService service, IServiceLocator serviceLocator, string popupTitle, string popupText, long mbAllowed, long mbUsed, string popupIcon, params NamedAction[] actions)
     {
       var schedulers = serviceLocator.GetInstance<ISchedulers>();
 
@@ -44,8 +43,8 @@ namespace ApplicationFramework.Services.Messaging.StoragePopup
                          TitleIcon = new System.Windows.Media.Imaging.BitmapImage(new Uri(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "Assets/Icons/privevio_logo.png"), UriKind.Absolute)),
                          PopupTitle = popupTitle,
                          PopupText = popupText,
-                         MbAllowed = gbAllowed,
-                         MbUsed = gbUsed,
+                         MbAllowed = mbAllowed,
+                         MbUsed = mbUsed,
                          PopupIconSource = new System.Windows.Media.Imaging.BitmapImage(new Uri(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), popupIcon), UriKind.Absolute)),
                        };
             return vm;

@@ -101,9 +101,9 @@ namespace ApplicationFramework.Services.Messaging.StoragePopup
     /// Worked example: 3 used of 8 allowed gives 37.5, rounded to 38. Zero allowed gives Infinity
     /// or NaN, not an exception.
     /// </summary>
-    public double GeneratePercentage(long gbUsed, long gbAllowed)
+    public double GeneratePercentage(long mbUsed, long mbAllowed)
     {
-      return System.Math.Round(100d * gbUsed / gbAllowed);
+      return System.Math.Round(100d * mbUsed / mbAllowed);
     }
   }
 

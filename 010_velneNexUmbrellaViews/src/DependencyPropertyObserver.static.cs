@@ -16,7 +16,7 @@ namespace velneNex.Umbrella.Views
         /// </summary>
         public static IObservable<DependencyPropertyChanged<TValue>> Observe(TType instance, string propertyName)
         {
-			// Item T is the hidden dependency property and item U the shared change stream for
+			// First is the hidden dependency property and Second the shared change stream for
 			// this property name.
 			Tuple<DependencyProperty, IObservable<DependencyPropertyChanged<TValue>>> info;
 
@@ -26,8 +26,8 @@ namespace velneNex.Umbrella.Views
         		info = _buildPropertyObserver(propertyName);
 				// Binds the hidden property to the instance's own property by name, so each change
 				// of that property raises a change on the hidden one.
-				instance.SetBinding(info.T, new System.Windows.Data.Binding(propertyName) { Source = instance, });
-				return info.U;
+				instance.SetBinding(info.First, new System.Windows.Data.Binding(propertyName) { Source = instance, });
+				return info.Second;
         	}
         }
 
@@ -66,7 +66,7 @@ namespace velneNex.Umbrella.Views
 			// registration and all later subscribers share that one callback.
 			var observable = newObservable.Publish();
 			observable.Connect();
-			return new Tuple<DependencyProperty, IObservable<DependencyPropertyChanged<TValue>>>{T = property, U = observable};
+			return new Tuple<DependencyProperty, IObservable<DependencyPropertyChanged<TValue>>>{First = property, Second = observable};
 		}
     }
 }

@@ -5,7 +5,7 @@ namespace velneNex.Umbrella
     /// </summary>
     public class Tuple<TFirst, TSecond>
     {
-        public TFirst T { get; set; }
-        public TSecond U { get; set; }
+        public TFirst First { get; set; }
+        public TSecond Second { get; set; }
     }
 }

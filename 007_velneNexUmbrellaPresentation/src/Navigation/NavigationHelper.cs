@@ -47,8 +47,8 @@ namespace velneNex.Umbrella.Presentation.Navigation
 			                    	                string.Join("&",
 			                    	                            paramList.Select(
 			                    	                            	navParam =>
-			                    	                            	string.Format(URI_PARAMETERS, navParam.T,
-			                    	                            	              Uri.EscapeDataString(navParam.U))).ToArray()))
+			                    	                            	string.Format(URI_PARAMETERS, navParam.First,
+			                    	                            	              Uri.EscapeDataString(navParam.Second))).ToArray()))
 			                    	: string.Format(URI_WITHOUTPARAMETERS, target);
 
 			// Both a null and an empty fragment mean no "#" part is added.

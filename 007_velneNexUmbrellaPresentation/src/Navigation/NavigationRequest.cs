@@ -46,7 +46,7 @@ namespace velneNex.Umbrella.Presentation.Navigation
 
 		public Uri AsUri()
 		{
-			var parameters = this.Parameters.Select(v => new Tuple<string, string> { T = v.Key, U = v.Value }).ToArray();
+			var parameters = this.Parameters.Select(v => new Tuple<string, string> { First = v.Key, Second = v.Value }).ToArray();
 
 			return NavigationHelper
 					.GetNavigationUri(

@@ -56,8 +56,8 @@ namespace velneNex.Umbrella.Services.Settings
             // this key, so a subscriber sees each change. Updates are matched with Equals on the
             // key, while storage uses key.ToString().
             return asyncValue.Merge(_settingsUpdate
-                    .Where(u => u.T.Equals(key))
-                    .Select(u => (TValue)u.U), _scheduler);
+                    .Where(u => u.First.Equals(key))
+                    .Select(u => (TValue)u.Second), _scheduler);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace velneNex.Umbrella.Services.Settings
             // update notification.
             return
                 _provider.SetValue(key.ToString(), value)
-                         .Do(_ => _settingsUpdate.OnNext(new Umbrella.Tuple<TKey, Object> { T = key, U = value })).AsAsyncValue();
+                         .Do(_ => _settingsUpdate.OnNext(new Umbrella.Tuple<TKey, Object> { First = key, Second = value })).AsAsyncValue();
         }
 
         /// <summary>

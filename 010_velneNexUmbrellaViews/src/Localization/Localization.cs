@@ -71,7 +71,7 @@ namespace velneNex.Umbrella.Views.Localization
 			IDisposable initSubscription = KeyObservable
 				.Subscribe(evt =>
 				{
-					InitEvents.Add(new Tuple<DependencyObject, string> {T = evt.Sender as DependencyObject, U = evt.NewValue});
+					InitEvents.Add(new Tuple<DependencyObject, string> {First = evt.Sender as DependencyObject, Second = evt.NewValue});
 				},
 				err => Log.Error(err));
 
@@ -107,7 +107,7 @@ namespace velneNex.Umbrella.Views.Localization
 					// processed.
 					try
 					{
-						OnKeyChanged(tuple.T, tuple.U);
+						OnKeyChanged(tuple.First, tuple.Second);
 					}
 					catch (Exception e)
 					{

@@ -107,8 +107,8 @@ namespace velneNex.Umbrella.Presentation.Navigation
         {
             return new Tuple<XElement, object>
             {
-                T = new XElement("navigationHistory", _navigationStack.Select(request => new XElement("navigationRequest", request.AsUri()))),
-                U = _navigationStack.FirstOrDefault().SelectOrDefault(nr => (object)nr.GetEntity()),
+                First = new XElement("navigationHistory", _navigationStack.Select(request => new XElement("navigationRequest", request.AsUri()))),
+                Second = _navigationStack.FirstOrDefault().SelectOrDefault(nr => (object)nr.GetEntity()),
             };
         }
 
@@ -121,14 +121,14 @@ namespace velneNex.Umbrella.Presentation.Navigation
                 // leaves the stack as it was.
                 _navigationStack.Clear();
 
-                var requests = history.T.Elements("navigationRequest")
+                var requests = history.First.Elements("navigationRequest")
                     .Select(el => NavigationRequest.FromUri(new Uri(el.Value, UriKind.Relative)));
 
                 requests.ForEach(req => _navigationStack.Add(req));
 
                 // The entity goes back onto the first request, which mirrors how SaveState stored
                 // it.
-                history.U.Maybe(entity => _navigationStack.First().SetEntity(entity));
+                history.Second.Maybe(entity => _navigationStack.First().SetEntity(entity));
             }
         }
 

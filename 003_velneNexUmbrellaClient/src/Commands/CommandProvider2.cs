@@ -133,12 +133,12 @@ namespace velneNex.Umbrella.Client.Commands
 		{
 			if (Debugger.IsAttached)
 			{
-				var needed = new StackTrace().GetFrames()
+				var isInvalidName = new StackTrace().GetFrames()
 					.Select(frame => new {frame, method = frame.GetMethod() as MethodInfo})
 					.Where(c => c.method != null && "get_" + propertyName != c.method.Name)
 					.Select(c => c.frame).None();
 
-				if (needed) throw new InvalidOperationException(propertyName + " is not a valid command name for this context");
+				if (isInvalidName) throw new InvalidOperationException(propertyName + " is not a valid command name for this context");
 			}
 		}
 

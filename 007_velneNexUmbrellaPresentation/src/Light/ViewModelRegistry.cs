@@ -114,8 +114,8 @@ namespace velneNex.Umbrella.Presentation.Light
                 builder.AppendLineInvariant("Navigation report :");
                 builder.AppendLineInvariant("Visited pages : {0}", string.Join(", ", _history.Keys));
                 // Pages registered with the navigation controller that have not been visited yet.
-                var not = _navigationController.Registrations.Select(r => r.Page).Except(_history.Keys).Select(b => b.ToString());
-                builder.AppendLineInvariant("Missing pages : {0}", string.Join(", ", not));
+                var missingPages = _navigationController.Registrations.Select(r => r.Page).Except(_history.Keys).Select(b => b.ToString());
+                builder.AppendLineInvariant("Missing pages : {0}", string.Join(", ", missingPages));
             }
 
             return builder.ToString();

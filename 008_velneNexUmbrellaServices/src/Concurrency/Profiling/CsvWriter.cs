@@ -28,14 +28,14 @@ namespace velneNex.Umbrella.Services.Concurrency.Profiling
 
         private void WriteHeaders()
         {
-            // Despite its name, the flag is true after the first column has been written, which
+            // The flag is true after the first column has been written, which
             // puts a tab before each later column.
-            bool first = false;
+            bool needsSeparator = false;
             foreach (string header in _headers)
             {
-                if (first) _output.Write('\t');
+                if (needsSeparator) _output.Write('\t');
                 _output.Write(header);
-                first = true;
+                needsSeparator = true;
             }
             _output.WriteLine();
             _output.Flush();
@@ -45,12 +45,12 @@ namespace velneNex.Umbrella.Services.Concurrency.Profiling
         {
             Scheduler.Schedule(_outputScheduler, () =>
             {
-                bool first = false;
+                bool needsSeparator = false;
                 foreach (string header in _headers)
                 {
-                    if (first) _output.Write('\t');
+                    if (needsSeparator) _output.Write('\t');
                     _output.Write(GetValue(values, header));
-                    first = true;
+                    needsSeparator = true;
                 }
                 _output.WriteLine();
                 _output.Flush();

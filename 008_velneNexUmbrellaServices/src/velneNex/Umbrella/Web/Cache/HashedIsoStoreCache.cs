@@ -125,13 +125,13 @@ namespace velneNex.Umbrella.Web.Cache
                     {
                         if (cacheEntry != null)
                         {
-                            var @stream = _isoStore.OpenFile(directory + "\\" + cacheEntry.UniqueId.ToString(), FileMode.Open, FileAccess.Read, FileShare.Read);
-                            using (@stream)
+                            var stream = _isoStore.OpenFile(directory + "\\" + cacheEntry.UniqueId.ToString(), FileMode.Open, FileAccess.Read, FileShare.Read);
+                            using (stream)
                             {
-                                var memoryData = new byte[@stream.Length];
+                                var memoryData = new byte[stream.Length];
                                 // A single Read is assumed to fill the buffer; files over 2 GB do
                                 // not fit the int cast.
-                                @stream.Read(memoryData, 0, (int)@stream.Length);
+                                stream.Read(memoryData, 0, (int)stream.Length);
                                 return new CacheItem<Stream>(cacheEntry.CreationTime, new MemoryStream(memoryData));
                             }
                         }

@@ -44,7 +44,7 @@ namespace velneNex.Umbrella.Web.Cache
         /// </summary>
         public IAsyncValue<CacheItem<TResult>> GetItem<TResult>(string key) where TResult : class
         {
-            return Observable.Create<CacheItem<TResult>>(observable =>
+            return Observable.Create<CacheItem<TResult>>(observer =>
             {
                 var reference = _cache.GetValueOrDefault(key);
 
@@ -54,7 +54,7 @@ namespace velneNex.Umbrella.Web.Cache
 
                 if (target != null)
                 {
-                    observable.OnNext(new CacheItem<TResult>(DateTimeOffset.MinValue, target));
+                    observer.OnNext(new CacheItem<TResult>(DateTimeOffset.MinValue, target));
                 }
                 else if (reference != null)
                 {
@@ -62,7 +62,7 @@ namespace velneNex.Umbrella.Web.Cache
                     // entry whose target is gone is purged under the write lock.
                     _cache.Lock.Write(d => d.RemoveKeys(d.Where(p => !p.Value.IsAlive).Select(p => p.Key).ToList()));
                 }
-                observable.OnCompleted();
+                observer.OnCompleted();
 
                 return Actions.Null.ToDisposable();
             }).AsAsyncValue();

@@ -32,10 +32,10 @@ namespace Bradatro.Presentation.ManualUpload
         /// </summary>
         private readonly Action _folderPrivacyChanged;
 
-        public UploadItemViewModel(IStorageItem fullPath, Action folderPrivacyChanged)
+        public UploadItemViewModel(IStorageItem item, Action folderPrivacyChanged)
         {
             _folderPrivacyChanged = folderPrivacyChanged;
-            OriginalItem = fullPath;
+            OriginalItem = item;
         }
 
         public string Password

@@ -88,18 +88,18 @@ namespace Bradatro.Presentation.Preferences
                 .ObserveOn(ThreadPoolScheduler)
                 .CombineLatest(synchronizedFolders, (localFolders, storedFolders) =>
                 {
-                    return AreCollectionsEqual(storedFolders, localFolders);
+                    return HaveFoldersChanged(storedFolders, localFolders);
                 }).Subscribe(_folderlistModified).DisposeWith(Subscriptions);
 
             this.AutoAddMyPicturesFolder();
         }
 
         /// <summary>
-        /// Despite the name, this returns true when the lists differ. It compares paths only, so
+        /// Returns true when the lists differ. It compares paths only, so
         /// order and the watched and album fields are ignored. For example, with local [A, B] and
         /// stored [A, C], the counts match but only one path is shared, so it returns true.
         /// </summary>
-        private static bool AreCollectionsEqual(IEnumerable<IFolderDescriptor> storedFolders, IEnumerable<FolderDescriptorViewModel> localFolders)
+        private static bool HaveFoldersChanged(IEnumerable<IFolderDescriptor> storedFolders, IEnumerable<FolderDescriptorViewModel> localFolders)
         {
             var localFolderPaths = localFolders.Select(folder => folder.Path).ToArray();
             var storedFolderPaths = storedFolders.Select(folder => folder.Path).ToArray();
@@ -441,12 +441,12 @@ namespace Bradatro.Presentation.Preferences
         private void TrackAutoBackupFolderAdded(string[] folderPaths)
         {
             // The folder-added event is logged only before the intro flow is done, and it is
-            // passed the suppression flag.
-            var suppressFlurryEvent = !this.Services().Settings.HasGoneThroughIntroFlow();
+            // passed the first-use flag.
+            var isFirstUx = !this.Services().Settings.HasGoneThroughIntroFlow();
 
-            if (suppressFlurryEvent)
+            if (isFirstUx)
             {
-                this.Services().Analytics.LogAutoUploadFolderAdded(suppressFlurryEvent);
+                this.Services().Analytics.LogAutoUploadFolderAdded(isFirstUx);
             }
 
             var hasSingleMyPicsFoldersBeenAdded = folderPaths.Any(path => path.IsMyPicsFolder());
@@ -463,17 +463,17 @@ namespace Bradatro.Presentation.Preferences
         {
             // Same rule as for adding: the removal event is logged only before the intro flow is
             // done.
-            var suppressFlurryEvent = !this.Services().Settings.HasGoneThroughIntroFlow();
+            var isFirstUx = !this.Services().Settings.HasGoneThroughIntroFlow();
 
-            if (suppressFlurryEvent)
+            if (isFirstUx)
             {
-            this.Services().Analytics.LogAutoUploadFolderRemoved(suppressFlurryEvent);
+            this.Services().Analytics.LogAutoUploadFolderRemoved(isFirstUx);
             }
 
             // Unlike adding, the Pictures-removed event is logged on every removal.
             if (folderPaths.Any(path => path.IsMyPicsFolder()))
             {
-                this.Services().Analytics.LogAutoUploadMyPicturesFolderRemoved(suppressFlurryEvent);
+                this.Services().Analytics.LogAutoUploadMyPicturesFolderRemoved(isFirstUx);
             }
         }
 

@@ -434,7 +434,7 @@ namespace Bradatro.Presentation.Shell
 
 			// Activity Panel State Update
 			return activityFeedUpdated
-				.CombineLatest(uploadProgressUpdated, (_upload, _activity) =>
+				.CombineLatest(uploadProgressUpdated, (_activity, _upload) =>
 					_activity == Unit.Default && this.ActivityFeedCount > 0 && this.UploadProgress.State == UploadProgressStateEnum.Idle
 						? ActivityStateEnum.Community
 					: this.UploadProgress.State == UploadProgressStateEnum.InError

@@ -125,17 +125,14 @@ namespace Bradatro.Business.Services.Settings
         {
             var myPicturesBackupOptOutObservable = GetValue("SynchronizationService.AutoPopulateMyPicturesOptOut", () => false);
             // Blocks until the first value arrives; a missing setting yields false and stores it.
-            var isMyPicturesBackupOptedOut = myPicturesBackupOptOutObservable.FirstOrDefault();
-            return isMyPicturesBackupOptedOut;
+            return myPicturesBackupOptOutObservable.FirstOrDefault();
         }
 
         public bool HasGoneThroughIntroFlow()
         {
             var introFlowObservable = GetValue("FirstUx.HasGoneThroughIntroFlow", () => false);
 
-            var isFirstTimeUse = introFlowObservable.FirstOrDefault();
-
-            return isFirstTimeUse;
+            return introFlowObservable.FirstOrDefault();
         }
 
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

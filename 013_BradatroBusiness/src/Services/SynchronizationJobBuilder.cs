@@ -153,7 +153,7 @@ namespace Bradatro.Business.Services
                         // and only the files placed directly at this album path are returned.
                         var maxDepth = innerfolders.Any() ? innerfolders.Max(p => p.Parts.Length) : 0;
                         var children = items
-                            .Where(i => i.Source.Path.Length < 260)
+                            .Where(i => i.Source.Path.Length < Constants.MaxFilePathLength)
                             .Where(i => GetAlbumPath(baseFolders, Path.GetDirectoryName(i.Source.Path)) == sourcePath)
                             .Select(i => i.SetParent(parent))
                             .Cast<ItemSynchronization>()

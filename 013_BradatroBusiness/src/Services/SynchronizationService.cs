@@ -497,19 +497,19 @@ namespace Bradatro.Business.Services
                 return "There was an error auto backing up files. Please check your network connection.";
             }
 
-            if (errorResponse.Code == 115)
+            if (errorResponse.Code == Constants.BradatroErrorCode.InvalidAlbumName)
             {
-                return "One or more of your albums have an invalid name.\nAlbum name must be between 2 and 50 alphanumeric characters.";
+                return Constants.BradatroErrorMessages.InvalidAlbumNameErrorMessage;
             }
 
-            if (errorResponse.Code == 166)
+            if (errorResponse.Code == Constants.BradatroErrorCode.AlbumTooDeep)
             {
-                return "One or more album(s) are being uploaded to a level too deep.\nPlease make sure all albums and sub albums are not more than 5 levels deep.";
+                return Constants.BradatroErrorMessages.AlbumTooDeepErrorMessage;
             }
 
-            if (errorResponse.Code == 107)
+            if (errorResponse.Code == Constants.BradatroErrorCode.InvalidAlbum)
             {
-                return "Failed to create an album on the Bradatro server.";
+                return Constants.BradatroErrorMessages.InvalidAlbumErrorMessage;
             }
 
             return "There was an error auto backing up files. Please check your network connection.";

@@ -22,7 +22,7 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
                 var childrenWithoutFolders = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
                 // GroupBy(2500) here is the Umbrella extension that cuts the file list into blocks
                 // of at most 2500, so 6000 files give blocks of 2500, 2500 and 1000.
-                var blocks = synchronization.Children.OfType<FileSynchronization>().GroupBy(2500);
+                var blocks = synchronization.Children.OfType<FileSynchronization>().GroupBy(Constants.MaxMediaItemsInFolder);
                 // Index starts at 1 here, so every new album gets a numeric suffix, e.g. "Trip_1",
                 // "Trip_2", "Trip_3".
                 var newFolderSynchronizations = blocks.Select((g, index) =>
@@ -42,7 +42,7 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
             if (synchronization.Parent == null)
             {
                 var childrenWithoutFolders = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
-                var blocks = synchronization.Children.OfType<FileSynchronization>().GroupBy(2500);
+                var blocks = synchronization.Children.OfType<FileSynchronization>().GroupBy(Constants.MaxMediaItemsInFolder);
                 // The first block keeps the original album name and source folder; later blocks
                 // get "_1", "_2" and so on, and no source.
                 var addedUploadFolders = blocks.Select((files, index) => MoveFolder(files.ToArray(), synchronization, index)).ToArray();
@@ -58,7 +58,7 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
             // Like a scanning folder but not the top parent: we simply increment the folder id of
             // get a new sibling folder.
             var childrenWithoutFolders2 = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
-            var blocks2 = synchronization.Children.OfType<FileSynchronization>().GroupBy(2500);
+            var blocks2 = synchronization.Children.OfType<FileSynchronization>().GroupBy(Constants.MaxMediaItemsInFolder);
             var newChildren2 = blocks2.Select((g, index) =>
             {
                 // Index starts at 0 here, so the first block keeps the plain name and later blocks

@@ -26,8 +26,7 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
         {
             // More than 2500 direct files counts as too big; files in subfolders are not counted,
             // so exactly 2500 passes.
-            bool isTooBig = folderSynchronization.Children.OfType<FileSynchronization>().Count() > 2500;
-            return isTooBig;
+            return folderSynchronization.Children.OfType<FileSynchronization>().Count() > Constants.MaxMediaItemsInFolder;
         }
 
         public string Name

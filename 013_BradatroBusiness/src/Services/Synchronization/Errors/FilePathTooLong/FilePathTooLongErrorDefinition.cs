@@ -25,7 +25,7 @@ namespace Bradatro.Business.Services.Synchronization.Errors.FilePathTooLong
         {
             // Paths of 260 characters or more are flagged, for example a 259-character path passes
             // and a 260-character path fails.
-            return fileSynchronization.Source.Path.Length >= 260; //  The max path length allowed by Windows
+            return fileSynchronization.Source.Path.Length >= Constants.MaxFilePathLength; //  The max path length allowed by Windows
         }
 
         public IFileErrorResolution[] Resolutions { get; private set; }

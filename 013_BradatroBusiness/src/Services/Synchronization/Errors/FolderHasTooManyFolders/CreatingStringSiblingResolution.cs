@@ -30,7 +30,7 @@ namespace Bradatro.Business.Services.Synchronization.Errors.FolderHasTooManyFold
         {
             // Splits subfolders into batches of 200; the first batch stays under the original
             // folder and every later one is relocated.
-            return synchronization.Children.OfType<FolderSynchronization>().GroupBy(200).Select((g, index) => BuildNewFolder(synchronization, index, g, rootTargetAlbum)).SelectMany(x => x).ToArray();
+            return synchronization.Children.OfType<FolderSynchronization>().GroupBy(Constants.MaxSubFoldersAllowed).Select((g, index) => BuildNewFolder(synchronization, index, g, rootTargetAlbum)).SelectMany(x => x).ToArray();
         }
 
         public void Apply(FileSynchronization synchronization, SynchronizationJob job)

@@ -21,7 +21,7 @@ namespace Bradatro.Business.Services.Synchronization.Errors.FolderHasTooManyFold
         {
             // Only direct subfolders are counted; files do not count toward the limit of 200, so
             // exactly 200 subfolders is not an error.
-            return folderSynchronization.Children.OfType<FolderSynchronization>().Count() > 200;
+            return folderSynchronization.Children.OfType<FolderSynchronization>().Count() > Constants.MaxSubFoldersAllowed;
         }
 
         public string Name { get { return "FolderHasTooManyFoldersError"; } }

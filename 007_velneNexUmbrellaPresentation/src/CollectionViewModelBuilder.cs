@@ -48,8 +48,7 @@ namespace velneNex.Umbrella.Presentation
 				{
 					// Conversion goes through SafeTo so that the fallback and the To action both
 					// apply.
-					TTo to = SafeTo(from);
-					return to;
+					return SafeTo(from);
 				},
 				SafeFrom));
 			// The parent must implement IContextProvider or this cast throws.

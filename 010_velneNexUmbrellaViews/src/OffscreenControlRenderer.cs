@@ -90,8 +90,7 @@ namespace velneNex.Umbrella.Views
             {
                 // CompositionThread only returns once the thread has created its dispatcher, so
                 // FromThread finds one here instead of returning null.
-                var result = Dispatcher.FromThread(CompositionThread);
-                return result;
+                return Dispatcher.FromThread(CompositionThread);
             }
         }
 

@@ -28,9 +28,7 @@ namespace Bradatro.DAL
             }
 
             // The same entropy must be used when decrypting.
-            byte[] encryptedData = ProtectedData.Protect( data, Constants.AdditionalEntropy, DataProtectionScope.CurrentUser );
-
-            return encryptedData;
+            return ProtectedData.Protect( data, Constants.AdditionalEntropy, DataProtectionScope.CurrentUser );
         }
 
         public static T Decrypt<T>( byte[] encryptedData )

@@ -44,8 +44,7 @@ namespace Bradatro.DAL
                     container.RegisterInstance( _context );
                     container.RegisterType( typeof( IRepository<> ), typeof( Repository<> ), new HierarchicalLifetimeManager() );
 
-                    var serviceLocator = new NullableUnityServiceLocator( container );
-                    return serviceLocator;
+                    return new NullableUnityServiceLocator( container );
                 } );
             }
         }

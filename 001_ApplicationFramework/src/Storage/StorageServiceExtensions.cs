@@ -12,8 +12,7 @@ namespace ApplicationFramework.Storage
         /// </summary>
         public static IAsyncValue<IStorageFolder> GetParent(this IStorageService service, IStorageFile file, IScheduler scheduler = null)
         {
-            var storageFolder = service.GetFolder(Path.GetDirectoryName(file.Path), scheduler);
-            return storageFolder;
+            return service.GetFolder(Path.GetDirectoryName(file.Path), scheduler);
         }
     }
 }

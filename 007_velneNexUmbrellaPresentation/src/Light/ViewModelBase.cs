@@ -289,8 +289,7 @@ namespace velneNex.Umbrella.Presentation.Light
 
 			IsValidProperty(propertyName);
 
-			object l;
-			lock (l = _itemsLock)
+			lock (_itemsLock)
 			{
 				// A missing key reads as default(T). So SetValue("Count", 0) on an empty store
 				// stores nothing and raises no notice.
@@ -321,8 +320,7 @@ namespace velneNex.Umbrella.Presentation.Light
 
 		protected virtual T GetValue<T>([CallerMemberName] string propertyName = null)
 		{
-			object l;
-			lock (l = _itemsLock)
+			lock (_itemsLock)
 			{
 				return (T)_items.GetValueOrDefault(propertyName, default(T));
 			}
@@ -335,8 +333,7 @@ namespace velneNex.Umbrella.Presentation.Light
 
 		protected virtual T GetValue<T>(string propertyName, Func<T> factory)
 		{
-			object l;
-			lock (l = _itemsLock)
+			lock (_itemsLock)
 			{
 				// The factory runs under the lock and only while the key is absent.
 				return (T)_items.FindOrCreate(propertyName, () => factory());

@@ -158,9 +158,7 @@ namespace velneNex.Umbrella.Presentation.Light
             var target = Type.GetType(type);
             var newExp = Expression.New(target.GetConstructor(Type.EmptyTypes));
             var constructorDelegate = Expression.Lambda(typeof(Func<ViewModelBase>), newExp);
-            var createObject = (Func<ViewModelBase>)constructorDelegate.Compile();
-
-            return createObject;
+            return (Func<ViewModelBase>)constructorDelegate.Compile();
         }
 
 		private class Registration

@@ -140,7 +140,7 @@ namespace Bradatro.Business.Services
             // Two folders overlap when one path with a trailing separator starts with the other's,
             // ignoring case. The separator keeps "C:\Photos2" from matching "C:\Photos". The
             // result is true if any folder has such an overlap.
-            var r=folders.Select(folder =>
+            return folders.Select(folder =>
                  folders
                     .Where(f => f.Path.HasValue())
                     .Where(f => f.Path != folder.Path)
@@ -151,7 +151,6 @@ namespace Bradatro.Business.Services
                                                                               Path.DirectorySeparatorChar,
                                                                               StringComparison.OrdinalIgnoreCase)))
                 .Any(isOrphan => !isOrphan);
-            return r;
         }
 
         #endregion
@@ -171,8 +170,7 @@ namespace Bradatro.Business.Services
         public Boolean HasSynchronizedFolders()
         {
             var descriptors = GetStoredFolderDescriptors();
-            var b = descriptors.Count() > 0;
-            return b;
+            return descriptors.Count() > 0;
         }
     }
 }

@@ -9,8 +9,7 @@ namespace Bradatro.DAL.Entities
     {
         public static EncryptedBradatroLogin Encrypt( this BradatroLogin login )
         {
-            var encrypted = new EncryptedBradatroLogin { Data = SecurityHelper.Encrypt( login ) };
-            return encrypted;
+            return new EncryptedBradatroLogin { Data = SecurityHelper.Encrypt( login ) };
         }
 
         public static BradatroLogin Decrypt( this EncryptedBradatroLogin loginData )

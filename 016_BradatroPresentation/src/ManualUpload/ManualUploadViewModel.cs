@@ -564,7 +564,7 @@ namespace Bradatro.Presentation.ManualUpload
                                                             .Where(item => !item.IsFile)
                                                             .Select(item =>
                                                             {
-                                                                var folderSynchronization = new FolderSynchronization((FolderSynchronization)null, targetAlbum.TargetAlbum, item.OriginalItem as IStorageFolder);
+                                                                var folderSynchronization = new FolderSynchronization(null, targetAlbum.TargetAlbum, item.OriginalItem as IStorageFolder);
                                                                 folderSynchronization.SetPrivacy(new Bradatro.Business.Services.Privacy(item.Privacy, item.Password));
                                                                 return folderSynchronization;
                                                             })

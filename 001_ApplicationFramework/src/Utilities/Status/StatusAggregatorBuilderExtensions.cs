@@ -15,12 +15,11 @@ namespace ApplicationFramework.Utilities.Status
                    {
                        // A new text object is built for every matching error, so no two results
                        // share one instance.
-                       var errorMsg = new ErrorMessageText
+                       return new ErrorMessageText
                            {
                                Title = title,
                                Message = message,
                            };
-                       return errorMsg;
                    }
                    return  null;
                });

@@ -63,7 +63,7 @@ namespace Bradatro.Business.Services.Settings
                     {
                         if (v.Item1)
                         {
-                            return (IAsyncValue<T>)v.Item2;
+                            return v.Item2;
                         }
                         // A missing setting is persisted with its default before being emitted, so
                         // later reads find a stored row instead of recomputing the default.

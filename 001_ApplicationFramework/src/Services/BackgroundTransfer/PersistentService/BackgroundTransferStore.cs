@@ -219,14 +219,12 @@ namespace ApplicationFramework.Services.BackgroundTransfer.PersistentService {
         internal IAsyncValue<PersistentBackgroundTransferItem[]> GetQueue(string scope, int page, int perPage, IScheduler scheduler)
         {
             return _unitOfWorkFactory.ExecuteQuery<PersistentBackgroundTransferItem, PersistentBackgroundTransferItem[]>(q => {
-                                                       var query = q.IncludeReferences()
+                                                       return q.IncludeReferences()
                                                                     .Where(i => scope.Equals(i.Scope))
                                                                     .OrderBy(i => i.EnqueuedDate)
                                                                     .Skip(page * perPage)
                                                                     .Take(perPage)
                                                                     .ToArray();
-
-                                                       return query;
                                                    },
                                                    _dbAccess)
                                      .Do(SetService)
@@ -258,9 +256,8 @@ namespace ApplicationFramework.Services.BackgroundTransfer.PersistentService {
             var comparers = items.Select(i => new {Item = i, Comparer = equalityComparerFactory(i).Compile()})
                                  .ToArray();
             return _unitOfWorkFactory.ExecuteQuery<PersistentBackgroundTransferItem, PersistentBackgroundTransferItem[]>(q => {
-                                                       var query = q.IncludeReferences()
+                                                       return q.IncludeReferences()
                                                                     .ToArray();
-                                                       return query;
                                                    },
                                                    _dbAccess)
                                      .ObserveOn(scheduler)

@@ -36,7 +36,7 @@ namespace ApplicationFramework.Services.Messaging.StoragePopup
           {
             // Both icon paths are resolved against the folder of the executing assembly, so
             // popupIcon must be a path relative to that folder.
-            var vm = new StoragePopupViewModel(actions)
+            return new StoragePopupViewModel(actions)
                        {
                          ServiceLocator = serviceLocator,
                          Title = "Bradatro Backup",
@@ -47,7 +47,6 @@ namespace ApplicationFramework.Services.Messaging.StoragePopup
                          MbUsed = mbUsed,
                          PopupIconSource = new System.Windows.Media.Imaging.BitmapImage(new Uri(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), popupIcon), UriKind.Absolute)),
                        };
-            return vm;
           }, schedulers.Dispatcher)
           .SelectValue(vm => service.ShowAsync(schedulers, vm))
           .SelectUnit()

@@ -14,7 +14,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
 			{
 				// The transaction is pushed only for the duration of the Subscribe call, so only
 				// policy reads made synchronously inside that call see this policy.
-				using( var tran = new QueryCacheTransaction( policy ) )
+				using( new QueryCacheTransaction( policy ) )
 				{
 					return source.Subscribe( observer );
 				}

@@ -73,8 +73,7 @@ namespace velneNex.Umbrella.Web.Query.Cache
 								.ToArray();
 
 						var main = SourceQuery.Uri.AbsoluteUri.Split(new char[] { '?' }).FirstOrDefault();
-						var final = main + "?" + string.Join( "&", parameters );
-						uri = final;
+						uri = main + "?" + string.Join( "&", parameters );
 					}
 
 					// Selectors are applied in the order they were added, each receiving the

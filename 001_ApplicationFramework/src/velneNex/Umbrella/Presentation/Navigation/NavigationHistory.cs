@@ -108,7 +108,7 @@ namespace velneNex.Umbrella.Presentation.Navigation
             return new Tuple<XElement, object>
             {
                 First = new XElement("navigationHistory", _navigationStack.Select(request => new XElement("navigationRequest", request.AsUri()))),
-                Second = _navigationStack.FirstOrDefault().SelectOrDefault(nr => (object)nr.GetEntity()),
+                Second = _navigationStack.FirstOrDefault().SelectOrDefault(nr => nr.GetEntity()),
             };
         }
 

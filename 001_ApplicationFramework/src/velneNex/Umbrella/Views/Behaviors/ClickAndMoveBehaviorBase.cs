@@ -47,8 +47,8 @@ namespace velneNex.Umbrella.Views.Behaviors
                     h => AssociatedObject.MouseUp -= h);
 
             var move = Observable.FromEventPattern<MouseEventHandler, MouseEventArgs>(
-                h => Root.AddHandler(System.Windows.UIElement.MouseMoveEvent, (MouseEventHandler)h, true),
-                h => Root.RemoveHandler(System.Windows.UIElement.MouseMoveEvent, (MouseEventHandler)h));
+                h => Root.AddHandler(System.Windows.UIElement.MouseMoveEvent, h, true),
+                h => Root.RemoveHandler(System.Windows.UIElement.MouseMoveEvent, h));
 
             var moves =
                 from args in left.Where(args => !args.EventArgs.Handled).Do(args => AssociatedObject.CaptureMouse())

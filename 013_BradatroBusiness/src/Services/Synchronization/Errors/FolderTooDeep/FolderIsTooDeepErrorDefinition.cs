@@ -30,8 +30,7 @@ namespace Bradatro.Business.Services.Synchronization.Errors.FolderTooDeep
             // Starts from the depth of the folder's own album path, and each subfolder level adds
             // one.
             var currentDepth = GetTargetAlbumDepth(folderSynchronization.TargetAlbum);
-            bool isTooDeep = IsFolderTooDeep(folderSynchronization, currentDepth);
-            return isTooDeep;
+            return IsFolderTooDeep(folderSynchronization, currentDepth);
         }
 
         public string Name

@@ -34,8 +34,8 @@ namespace velneNex.Umbrella.Services.Encoding
                 context.GetBindingAssertions();
             foreach (XmlElement assertion in assertions)
             {
-                if (assertion.NamespaceURI == "http://schemas.microsoft.com/ws/06/2004/mspolicy/netgzip1" &&
-                    assertion.LocalName == "GZipEncoding")
+                if (assertion.NamespaceURI == GZipMessageEncodingPolicyConstants.GZipEncodingNamespace &&
+                    assertion.LocalName == GZipMessageEncodingPolicyConstants.GZipEncodingName)
                 {
                     assertions.Remove(assertion);
                     context.BindingElements.Add(new GZipMessageEncodingBindingElement());

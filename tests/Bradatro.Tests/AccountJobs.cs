@@ -29,8 +29,8 @@ using Xunit;
 namespace Bradatro.Tests
 {
     /// <summary>
-    /// Jobs 14 (account page: storage and plan), 15 (storage state from the quota), 16 (update check), 17 (about: version)
-    /// and 26 (account polling), and the rules they rest on.
+    /// The account page (storage and plan), the storage state from the quota, the update check, the about page (version)
+    /// and account polling, and the rules they rest on.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class AccountJobs : IDisposable
@@ -122,7 +122,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job14_account_page_shows_the_pro_account_and_offers_no_more_storage()
+        public void Account_page_shows_the_pro_account_and_offers_no_more_storage()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser(("megabytes_allowed", 750), ("account_level", "MediumPro"), ("premium", true)))
@@ -137,7 +137,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job14_free_account_gets_more_storage_and_views_plans_through_the_signed_site_login()
+        public void Free_account_gets_more_storage_and_views_plans_through_the_signed_site_login()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -162,7 +162,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job15_a_full_quota_pauses_the_uploads_tray_popups_need_WPF()
+        public void A_full_quota_pauses_the_uploads_tray_popups_need_WPF()
         {
             // TrayViewModel.MonitorAccountStorage reaches its popups, but they build BitmapImages (PresentationCore), which
             // Mono lacks: the storage state they are shown from and the uploads' pause are checked here.
@@ -192,7 +192,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job16_a_newer_server_version_prompts_and_yes_opens_the_download()
+        public void A_newer_server_version_prompts_and_yes_opens_the_download()
         {
             _app.RequireDatabase();
             var current = AppFixture.Await(_app.Root.Resolve<IVersionService>().GetCurrentApplicationVersionNumber());
@@ -216,7 +216,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job16_the_same_server_version_says_up_to_date()
+        public void The_same_server_version_says_up_to_date()
         {
             _app.RequireDatabase();
             var current = AppFixture.Await(_app.Root.Resolve<IVersionService>().GetCurrentApplicationVersionNumber());
@@ -247,7 +247,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job16_a_non_numeric_server_version_fails_the_check()
+        public void A_non_numeric_server_version_fails_the_check()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -261,7 +261,7 @@ namespace Bradatro.Tests
         }
 
         [Fact]
-        public void Job17_about_shows_the_assembly_version()
+        public void About_shows_the_assembly_version()
         {
             var about = _app.Show(new AboutViewModel(), _app.Root);
             var assembly = typeof(VersionService).Assembly.GetName().Version;
@@ -269,7 +269,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job26_each_read_of_the_account_polls_the_server()
+        public void Each_read_of_the_account_polls_the_server()
         {
             // The 30 s repeat runs on the fixture's real thread-pool scheduler: only the poll each read starts with is checked.
             _app.RequireDatabase();

@@ -2,7 +2,7 @@
 // run one at a time: the app keeps process-wide statics such as ServiceLocator.Current and the log manager).
 // The stand-in web service runs for the whole run; the databases live in a temporary application-data folder.
 //
-// A test file for a group of jobs:
+// A test file for a group of the program's jobs:
 //
 //   [Collection(AppCollection.Name)]
 //   public class PreferencesJobs
@@ -11,7 +11,7 @@
 //       public PreferencesJobs(AppFixture app) { _app = app; app.ClearRecorded(); }   // each test starts unrecorded
 //
 //       [SkippableFact]
-//       public void Job6_chosen_folder_is_stored()
+//       public void Chosen_folder_is_stored()
 //       {
 //           _app.RequireDatabase();                                   // skipped where there is no native SQLite (arm64)
 //           using (var user = _app.SignInNewUser())                   // its own stand-in account, signed in, with the

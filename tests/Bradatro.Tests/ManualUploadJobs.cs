@@ -25,7 +25,7 @@ using Xunit;
 
 namespace Bradatro.Tests
 {
-    /// <summary>Jobs 10 (manual upload), 11 (create an album) and 12 (folder errors and their resolutions).</summary>
+    /// <summary>Manual upload, creating an album, and folder errors and their resolutions.</summary>
     [Collection(AppCollection.Name)]
     public class ManualUploadJobs : IDisposable
     {
@@ -118,7 +118,7 @@ namespace Bradatro.Tests
         static string[] ErrorNames(SynchronizationJob job) => job.Errors.Select(e => e.Definition.Name).ToArray();
 
         [SkippableFact]
-        public void Job10_manual_upload_puts_the_files_in_the_chosen_server_album()
+        public void Manual_upload_puts_the_files_in_the_chosen_server_album()
         {
             _app.RequireDatabase();
             var disk = Disk(("Trip/a.jpg", Jpg), ("Trip/b.png", Png), ("c.png", Png), ("notes.txt", new byte[] { 1 }));
@@ -146,7 +146,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job11_created_album_is_on_the_server_with_the_chosen_privacy_and_becomes_the_target()
+        public void Created_album_is_on_the_server_with_the_chosen_privacy_and_becomes_the_target()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -178,7 +178,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job11_one_character_name_is_refused_and_a_taken_name_gets_the_servers_suggestion()
+        public void One_character_name_is_refused_and_a_taken_name_gets_the_servers_suggestion()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -202,7 +202,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job12_too_deep_folder_is_retained_as_siblings_when_the_user_says_yes_and_uploaded()
+        public void Too_deep_folder_is_retained_as_siblings_when_the_user_says_yes_and_uploaded()
         {
             _app.RequireDatabase();
             // Album "Trip" sits at depth 1 under the root, so Day1 (depth 5) is fine and Morning (depth 6) is too deep.
@@ -227,7 +227,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job12_too_deep_folder_flattened_gets_its_files_renamed_into_the_deepest_allowed_album()
+        public void Too_deep_folder_flattened_gets_its_files_renamed_into_the_deepest_allowed_album()
         {
             _app.RequireDatabase();
             // Under the album "Uploads", Trip is at depth 2 and Day1 at 6.
@@ -247,7 +247,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job12_folder_of_more_than_2500_files_is_split_into_albums_of_2500()
+        public void Folder_of_more_than_2500_files_is_split_into_albums_of_2500()
         {
             _app.RequireDatabase();
             var disk = Disk(Files("Trip", 2501));
@@ -266,7 +266,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job12_folder_of_more_than_2500_files_inside_another_keeps_its_siblings()
+        public void Folder_of_more_than_2500_files_inside_another_keeps_its_siblings()
         {
             _app.RequireDatabase();
             var disk = Disk(Files("Outer/Big", 2501).Append(("Outer/a.jpg", Jpg)).Append(("Outer/Other/b.jpg", Jpg)).ToArray());
@@ -285,7 +285,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job12_folder_of_more_than_200_folders_moves_the_rest_beside_it()
+        public void Folder_of_more_than_200_folders_moves_the_rest_beside_it()
         {
             _app.RequireDatabase();
             var disk = Disk(Enumerable.Range(0, 201).Select(i => ("Trip/s" + i.ToString("D3") + "/x.jpg", new byte[0])).Append(("Trip/top.jpg", Jpg)).ToArray());
@@ -306,7 +306,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job12_illegal_characters_in_folder_names_become_underscores()
+        public void Illegal_characters_in_folder_names_become_underscores()
         {
             _app.RequireDatabase();
             var disk = Disk(("Trip!/Day#1/x.jpg", Jpg));
@@ -328,7 +328,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job12_file_whose_path_reaches_260_characters_is_left_out()
+        public void File_whose_path_reaches_260_characters_is_left_out()
         {
             _app.RequireDatabase();
             var root = Disk(("Trip/x.jpg", Jpg));

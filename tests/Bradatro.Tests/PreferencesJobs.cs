@@ -30,8 +30,8 @@ using Resolution = Bradatro.Business.Constants.ResolutionItem;
 namespace Bradatro.Tests
 {
     /// <summary>
-    /// Jobs 4 (first-run intro), 5 (setup wizard), 6 (folders to back up), 7 (folder privacy), 8 (auto backup on/off)
-    /// and 9 (upload quality), with the rules they rest on.
+    /// The first-run intro, the setup wizard, the folders to back up, folder privacy, auto backup on/off and upload
+    /// quality, with the rules they rest on.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class PreferencesJobs : IDisposable
@@ -172,7 +172,7 @@ namespace Bradatro.Tests
             AppFixture.Await(user.Container.Resolve<ISynchronizationPathService>().SetSynchronizedFoldersAsync(paths.Select(p => Row(user, p)).ToArray(), _app.Schedulers));
 
         [SkippableFact]
-        public void Job4_first_run_intro_stores_its_flag_and_the_chosen_folders()
+        public void First_run_intro_stores_its_flag_and_the_chosen_folders()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -198,7 +198,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job5_wizard_next_saves_the_preferences_and_moves_to_the_next_page()
+        public void Wizard_next_saves_the_preferences_and_moves_to_the_next_page()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -214,7 +214,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job5_wizard_last_and_complete_store_their_settings()
+        public void Wizard_last_and_complete_store_their_settings()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -233,7 +233,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job6_chosen_folders_are_stored_on_save_and_removing_my_pictures_opts_out()
+        public void Chosen_folders_are_stored_on_save_and_removing_my_pictures_opts_out()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -264,7 +264,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job6_folder_names_must_be_2_to_50_characters()
+        public void Folder_names_must_be_2_to_50_characters()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -281,7 +281,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job6_a_folder_inside_or_around_a_chosen_one_is_refused()
+        public void A_folder_inside_or_around_a_chosen_one_is_refused()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -299,7 +299,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job6_save_refuses_nested_folders_added_together_and_stores_nothing()
+        public void Save_refuses_nested_folders_added_together_and_stores_nothing()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -319,7 +319,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job7_folder_privacy_reaches_the_server()
+        public void Folder_privacy_reaches_the_server()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -338,7 +338,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job7_protecting_a_folder_asks_for_a_password_of_valid_format()
+        public void Protecting_a_folder_asks_for_a_password_of_valid_format()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -368,7 +368,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job8_auto_backup_off_stops_watching_the_folders()
+        public void Auto_backup_off_stops_watching_the_folders()
         {
             _app.RequireDatabase();
             using (var user = SignIn())
@@ -397,7 +397,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job9_chosen_quality_is_stored_and_original_is_offered_to_a_premium_account_only()
+        public void Chosen_quality_is_stored_and_original_is_offered_to_a_premium_account_only()
         {
             _app.RequireDatabase();
             using (var user = SignIn())

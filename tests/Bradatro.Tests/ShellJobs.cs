@@ -38,9 +38,9 @@ using UploadMode = Bradatro.Business.Constants.UploadMode;
 namespace Bradatro.Tests
 {
     /// <summary>
-    /// Jobs 18 (paths handed over the pipe open manual upload), 19 (shell window commands), 20 (upload session
-    /// balloons), 21 (tray commands), 23 (network monitoring), 27 (community feed balloon), 28 (analytics reach the
-    /// tracking service) and 29 (errors reach the log), and the rules they rest on.
+    /// Paths handed over the pipe open manual upload, the shell window commands, upload session balloons, tray
+    /// commands, network monitoring, the community feed balloon, analytics reaching the tracking service and errors
+    /// reaching the log, and the rules they rest on.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class ShellJobs : IDisposable
@@ -317,7 +317,7 @@ namespace Bradatro.Tests
             AppFixture.Await(user.Container.Resolve<ISettingsService>().GetValue(name, () => default(T)).Take(1));
 
         [SkippableFact]
-        public void Job18_paths_sent_through_the_pipe_open_manual_upload_with_them()
+        public void Paths_sent_through_the_pipe_open_manual_upload_with_them()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -335,7 +335,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job19_close_hides_the_window_to_the_tray_and_explains_it_the_first_time()
+        public void Close_hides_the_window_to_the_tray_and_explains_it_the_first_time()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -361,7 +361,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job20_an_upload_session_shows_its_start_and_completion_in_the_tray()
+        public void An_upload_session_shows_its_start_and_completion_in_the_tray()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -386,7 +386,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job21_tray_commands_reach_their_services()
+        public void Tray_commands_reach_their_services()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -430,7 +430,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job21_signed_out_tray_and_shell_offer_only_the_login()
+        public void Signed_out_tray_and_shell_offer_only_the_login()
         {
             _app.RequireDatabase();
             using (var shell = SignedOutShell())
@@ -445,7 +445,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job21_go_pro_is_offered_below_the_pro_levels_and_opens_the_signed_pricing_page()
+        public void Go_pro_is_offered_below_the_pro_levels_and_opens_the_signed_pricing_page()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser(("account_level", "Free")))
@@ -471,7 +471,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job23_network_monitor_finds_the_server_reachable()
+        public void Network_monitor_finds_the_server_reachable()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -484,7 +484,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job27_activity_after_an_upload_shows_a_recent_activity_balloon_that_opens_the_activity_page()
+        public void Activity_after_an_upload_shows_a_recent_activity_balloon_that_opens_the_activity_page()
         {
             _app.RequireDatabase();
             string followed;
@@ -519,7 +519,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job28_an_upload_is_counted_at_the_tracking_service_after_the_two_minute_buffer()
+        public void An_upload_is_counted_at_the_tracking_service_after_the_two_minute_buffer()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -543,7 +543,7 @@ namespace Bradatro.Tests
         }
 
         [Fact]
-        public void Job29_an_unhandled_error_is_written_to_the_log()
+        public void An_unhandled_error_is_written_to_the_log()
         {
             var error = new InvalidOperationException("Disk was removed " + Guid.NewGuid().ToString("N"));
             // The AppDomain.UnhandledException handler that Module.Init hooks, with the loggers the fixture registered

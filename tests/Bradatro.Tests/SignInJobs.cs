@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Bradatro.Tests
 {
-    /// <summary>Jobs 1 (sign in), 3 (sign out) and 22 (start with a stored login).</summary>
+    /// <summary>Sign in, sign out and a start with a stored login.</summary>
     [Collection(AppCollection.Name)]
     public class SignInJobs : IDisposable
     {
@@ -48,7 +48,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job1_sign_in_stores_the_login_and_signs_the_user_in()
+        public void Sign_in_stores_the_login_and_signs_the_user_in()
         {
             _app.RequireDatabase();
             var (username, password) = _app.Server.CreateAccount();
@@ -70,7 +70,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job1_wrong_password_is_refused_and_cleared()
+        public void Wrong_password_is_refused_and_cleared()
         {
             _app.RequireDatabase();
             var (username, _) = _app.Server.CreateAccount();
@@ -84,7 +84,7 @@ namespace Bradatro.Tests
         }
 
         [Fact]
-        public void Job1_login_needs_both_fields()
+        public void Login_needs_both_fields()
         {
             var page = LoginPage("someone", null);
             AppFixture.Eventually(() => !page.Login.CanExecute(null), "Login is disabled without a password");
@@ -95,7 +95,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job3_sign_out_forgets_the_stored_login()
+        public void Sign_out_forgets_the_stored_login()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -122,7 +122,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job22_start_restores_the_login_creates_the_default_album_and_starts_the_services()
+        public void Start_restores_the_login_creates_the_default_album_and_starts_the_services()
         {
             _app.RequireDatabase();
             var (username, password) = _app.Server.CreateAccount();

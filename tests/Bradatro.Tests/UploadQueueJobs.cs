@@ -30,8 +30,8 @@ using Xunit;
 namespace Bradatro.Tests
 {
     /// <summary>
-    /// Jobs 13 (the upload queue: pause, resume, retry, clear, remove), 24 (auto backup of a watched folder) and
-    /// 25 (uploaded files are recorded and not sent again), and the rules they rest on.
+    /// The upload queue (pause, resume, retry, clear, remove), auto backup of a watched folder and uploaded files being
+    /// recorded and not sent again, and the rules they rest on.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class UploadQueueJobs : IDisposable
@@ -121,7 +121,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job13_pause_holds_the_queue_resume_sends_it_and_clear_removes_the_completed_rows()
+        public void Pause_holds_the_queue_resume_sends_it_and_clear_removes_the_completed_rows()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -161,7 +161,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job13_retry_restarts_an_upload_the_server_refused_once_the_quota_allows_it()
+        public void Retry_restarts_an_upload_the_server_refused_once_the_quota_allows_it()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser(("megabytes_allowed", 1)))
@@ -186,7 +186,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job13_resume_ends_with_its_storage_check_and_leaves_nothing_polling_after_sign_out()
+        public void Resume_ends_with_its_storage_check_and_leaves_nothing_polling_after_sign_out()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -209,7 +209,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job13_remove_takes_a_waiting_upload_out_of_the_queue()
+        public void Remove_takes_a_waiting_upload_out_of_the_queue()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -248,7 +248,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job24_a_photo_dropped_in_a_watched_folder_is_uploaded_to_its_album()
+        public void A_photo_dropped_in_a_watched_folder_is_uploaded_to_its_album()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())
@@ -266,7 +266,7 @@ namespace Bradatro.Tests
         }
 
         [SkippableFact]
-        public void Job25_an_uploaded_file_is_recorded_and_not_sent_again_after_a_restart()
+        public void An_uploaded_file_is_recorded_and_not_sent_again_after_a_restart()
         {
             _app.RequireDatabase();
             using (var user = _app.SignInNewUser())

@@ -272,19 +272,19 @@ namespace Bradatro.Business.Services
         /// </summary>
         private Func<FolderSynchronization, IAsyncValue<Unit>> FolderBuilder(string rootAlbumIdentifier)
         {
-            var processedFiles = new HashSet<string>();
+            var createdAlbumPaths = new HashSet<string>();
 
             Func<FolderSynchronization, IAsyncValue<Unit>> builder = null;
 
-            builder = file =>
+            builder = folder =>
             {
-                var albumPath = file.BuildRelativeAlbumPath(rootAlbumIdentifier);
+                var albumPath = folder.BuildRelativeAlbumPath(rootAlbumIdentifier);
 
-                var albumPathRelativeToRoot = file.BuildRelativeAlbumPath("");
+                var albumPathRelativeToRoot = folder.BuildRelativeAlbumPath("");
 
                 // If this album path was already created during this job, return at once. This
                 // also stops the climb up the parent chain.
-                if (processedFiles.Contains(albumPath))
+                if (createdAlbumPaths.Contains(albumPath))
                 {
                     return AsyncValue.Return(Unit.Default, _schedulers.ThreadPool);
                 }
@@ -293,9 +293,9 @@ namespace Bradatro.Business.Services
 
                 // Parents are built first, recursing up to the root. A child album is never
                 // requested before its parent album exists.
-                if (file.Parent != null)
+                if (folder.Parent != null)
                 {
-                    parent = builder(file.Parent);
+                    parent = builder(folder.Parent);
                 }
 
                 // The cache is checked again here because this factory only runs after the parent
@@ -303,12 +303,12 @@ namespace Bradatro.Business.Services
                 // it.
                 Func<IObservable<Unit>> asyncValueFactory = () =>
                 {
-                    if (processedFiles.Contains(albumPath))
+                    if (createdAlbumPaths.Contains(albumPath))
                     {
                         return AsyncValue.Return(Unit.Default, _schedulers.ThreadPool);
                     }
 
-                    return _albumService.CreateAlbumIfNotFound(rootAlbumIdentifier, albumPathRelativeToRoot, file.Privacy.PrivacySetting, file.Privacy.Password);
+                    return _albumService.CreateAlbumIfNotFound(rootAlbumIdentifier, albumPathRelativeToRoot, folder.Privacy.PrivacySetting, folder.Privacy.Password);
                 };
 
                 // A TimeoutException gets two retries, each after 100 ms, so there are at most
@@ -318,7 +318,7 @@ namespace Bradatro.Business.Services
                 return parent.SelectValue(ac => asyncValueFactory()
                     .Catch<Unit, TimeoutException>(_ => Observable.Timer(TimeSpan.FromMilliseconds(100)).SelectMany(__ => asyncValueFactory()))
                     .Catch<Unit, TimeoutException>(_ => Observable.Timer(TimeSpan.FromMilliseconds(100)).SelectMany(__ => asyncValueFactory()))
-                    .Do(_ => processedFiles.Add(albumPath))
+                    .Do(_ => createdAlbumPaths.Add(albumPath))
                     .AsAsyncValue());
             };
             return builder;

@@ -64,7 +64,7 @@ namespace Bradatro.Presentation.UploadProgress
 
 			if (!isCanceled)
 			{
-				GetErrorMessage(error);
+				SetErrorMessage(error);
 			}
 
 			IsWaiting = false;
@@ -73,7 +73,7 @@ namespace Bradatro.Presentation.UploadProgress
 			IsCancelled = isCanceled;
 		}
 
-		private void GetErrorMessage(Exception error)
+		private void SetErrorMessage(Exception error)
 		{
 			var result = this.Services().ExceptionResponse.GetUserReadableErroMessage(error);
 			// Falls back to a generic message when no readable message can be produced for the

@@ -20,7 +20,7 @@ namespace ApplicationFramework.Views.Behaviors
         /// <summary>
         /// Defines the dependency property to set the handler which gets called after a group of files was dropped.
         /// </summary>
-        public static readonly DependencyProperty DropFilesCommandProperty =
+        public static readonly DependencyProperty DropCommandProperty =
             DependencyProperty.Register("DropCommand",
                                         typeof(ICommand),
                                         typeof(DragAndDropBehaviorBase),
@@ -34,11 +34,11 @@ namespace ApplicationFramework.Views.Behaviors
         {
             get
             {
-                return (ICommand)GetValue(DropFilesCommandProperty);
+                return (ICommand)GetValue(DropCommandProperty);
             }
             set
             {
-                SetValue(DropFilesCommandProperty, value);
+                SetValue(DropCommandProperty, value);
             }
         }
 

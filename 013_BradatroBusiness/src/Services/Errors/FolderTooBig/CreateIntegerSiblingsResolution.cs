@@ -19,7 +19,7 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
             // A scanning folder is the parent of the FolderSynchronization entity
             if (synchronization.Parent == null && synchronization.Source == null)
             {
-                var childrenWithoutFolders = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
+                var nonFileChildren = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
                 // GroupBy(2500) here is the Umbrella extension that cuts the file list into blocks
                 // of at most 2500, so 6000 files give blocks of 2500, 2500 and 1000.
                 var blocks = synchronization.Children.OfType<FileSynchronization>().GroupBy(Constants.MaxMediaItemsInFolder);
@@ -31,7 +31,7 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
                 }).ToArray();
                 // Non-file children such as subfolders stay in place, and the new folders follow
                 // them.
-                var allItems = childrenWithoutFolders.Concat(newFolderSynchronizations);
+                var allItems = nonFileChildren.Concat(newFolderSynchronizations);
 
                 synchronization.SetChildren(allItems);
                 return;
@@ -41,12 +41,12 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
             // move its files into sibling folders (with the same name)
             if (synchronization.Parent == null)
             {
-                var childrenWithoutFolders = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
+                var nonFileChildren = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
                 var blocks = synchronization.Children.OfType<FileSynchronization>().GroupBy(Constants.MaxMediaItemsInFolder);
                 // The first block keeps the original album name and source folder; later blocks
                 // get "_1", "_2" and so on, and no source.
                 var addedUploadFolders = blocks.Select((files, index) => MoveFolder(files.ToArray(), synchronization, index)).ToArray();
-                var newUploadFolders = childrenWithoutFolders.Concat(addedUploadFolders);
+                var newUploadFolders = nonFileChildren.Concat(addedUploadFolders);
                 // The original upload folder is taken out of the job's root items, and the new
                 // folders are added at the end.
                 var rootChildren = job.SynchronizableItems.ToList().Except(new[]{synchronization}).Concat(newUploadFolders);
@@ -57,7 +57,7 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
 
             // Like a scanning folder but not the top parent: we simply increment the folder id of
             // get a new sibling folder.
-            var childrenWithoutFolders2 = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
+            var nonFileChildren2 = synchronization.Children.Except(synchronization.Children.OfType<FileSynchronization>());
             var blocks2 = synchronization.Children.OfType<FileSynchronization>().GroupBy(Constants.MaxMediaItemsInFolder);
             var newChildren2 = blocks2.Select((g, index) =>
             {
@@ -65,7 +65,7 @@ namespace Bradatro.Business.Services.Errors.FolderTooBig
                 // become "Name_1", "Name_2".
                 return BuildNewFolder(synchronization, index, g);
             }).ToArray();
-            var allItems2 = childrenWithoutFolders2.Concat(newChildren2);
+            var allItems2 = nonFileChildren2.Concat(newChildren2);
 
             // The original folder is taken out of the parent's children, the parent's other
             // children are kept, and the new items are added at the end.

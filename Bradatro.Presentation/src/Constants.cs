@@ -26,7 +26,7 @@ namespace Bradatro.Presentation
         public static readonly ApplicationPages[] SignedOutPages = new ApplicationPages[] { };
         public static readonly ApplicationPages[] SignedInPages = new[] { ApplicationPages.Preferences, ApplicationPages.ManualUpload, ApplicationPages.UploadProgress };
         public static readonly ApplicationPages[] FirstUxPages = new[] { ApplicationPages.FirstUxShell, ApplicationPages.FirstUxStep1, ApplicationPages.FirstUxStep2, ApplicationPages.FirstUxStep3 };
-        public static readonly ApplicationPages[] WizardPages = new[] { ApplicationPages.WizardPreferences, ApplicationPages.WizardQuality, ApplicationPages.WizardEducation };
+        public static readonly ApplicationPages[] WizardPages = new[] { ApplicationPages.WizardPreferences, ApplicationPages.WizardPrivacy, ApplicationPages.WizardQuality, ApplicationPages.WizardEducation };
         /// <summary>
         /// Any level listed here disables GetMoreStorage. A new pro tier must be added here or
         /// those users will see the storage offer.

@@ -208,8 +208,14 @@ namespace Bradatro.Tests
                 AppFixture.Eventually(() => page.WizardNavigation.Next.CanExecute(null), "Next is enabled");
                 page.WizardNavigation.Next.Execute(null);
 
-                _app.Navigation.WaitFor(p => p == ApplicationPages.WizardQuality);
+                _app.Navigation.WaitFor(p => p == ApplicationPages.WizardPrivacy);
                 Assert.Equal(new[] { _pictures }, Rows<SynchronizedPath>(user).Select(r => r.Path));
+
+                // The privacy step, as WizardPrivacyViewModel builds its navigation, goes on to quality.
+                var privacy = _app.Show(new WizardNavigationViewModel(ApplicationPages.WizardPrivacy), user.Container);
+                AppFixture.Eventually(() => privacy.Next.CanExecute(null), "Next is enabled on the privacy step");
+                privacy.Next.Execute(null);
+                _app.Navigation.WaitFor(p => p == ApplicationPages.WizardQuality);
             }
         }
 

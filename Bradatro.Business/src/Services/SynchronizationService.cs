@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -267,12 +268,13 @@ namespace Bradatro.Business.Services
 
         /// <summary>
         /// Returns a per-call album builder whose cache of finished album paths lives only as long
-        /// as one Synchronize call. Every file in that call shares the cache, so each album is
-        /// created at most once per job, and a new job starts with an empty cache.
+        /// as one Synchronize call. Every file in that call shares the cache, from thread-pool
+        /// threads, so each album is created at most once per job, and a new job starts with an
+        /// empty cache.
         /// </summary>
         private Func<FolderSynchronization, IAsyncValue<Unit>> FolderBuilder(string rootAlbumIdentifier)
         {
-            var createdAlbumPaths = new HashSet<string>();
+            var createdAlbumPaths = new ConcurrentDictionary<string, bool>();
 
             Func<FolderSynchronization, IAsyncValue<Unit>> builder = null;
 
@@ -284,7 +286,7 @@ namespace Bradatro.Business.Services
 
                 // If this album path was already created during this job, return at once. This
                 // also stops the climb up the parent chain.
-                if (createdAlbumPaths.Contains(albumPath))
+                if (createdAlbumPaths.ContainsKey(albumPath))
                 {
                     return AsyncValue.Return(Unit.Default, _schedulers.ThreadPool);
                 }
@@ -303,7 +305,7 @@ namespace Bradatro.Business.Services
                 // it.
                 Func<IObservable<Unit>> asyncValueFactory = () =>
                 {
-                    if (createdAlbumPaths.Contains(albumPath))
+                    if (createdAlbumPaths.ContainsKey(albumPath))
                     {
                         return AsyncValue.Return(Unit.Default, _schedulers.ThreadPool);
                     }
@@ -318,7 +320,7 @@ namespace Bradatro.Business.Services
                 return parent.SelectValue(ac => asyncValueFactory()
                     .Catch<Unit, TimeoutException>(_ => Observable.Timer(TimeSpan.FromMilliseconds(100)).SelectMany(__ => asyncValueFactory()))
                     .Catch<Unit, TimeoutException>(_ => Observable.Timer(TimeSpan.FromMilliseconds(100)).SelectMany(__ => asyncValueFactory()))
-                    .Do(_ => createdAlbumPaths.Add(albumPath))
+                    .Do(_ => createdAlbumPaths[albumPath] = true)
                     .AsAsyncValue());
             };
             return builder;

@@ -100,11 +100,11 @@ namespace Bradatro.Business.Services.Errors
                 .ToArray();
 
             // A final folder error stops descent, so files and subfolders under that folder are
-            // not checked. Otherwise the folder's own non-final errors are dropped and only the
-            // children's errors are returned.
+            // not checked. Otherwise the folder's own non-final errors come first, then the
+            // children's errors.
             if (errors.None(d => d.Definition.IsFinal))
             {
-                foreach (var child in FindErrors(folderSynchronization.Children))
+                foreach (var child in errors.Concat(FindErrors(folderSynchronization.Children)))
                 {
                     yield return child;
                 }

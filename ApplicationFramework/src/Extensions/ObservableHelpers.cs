@@ -117,7 +117,7 @@ namespace ApplicationFramework.Extensions
         {
             // Attempts are numbered from 1. Attempt 1 is created as soon as this runs, not at
             // subscription; later attempts are created inside Defer after the timer fires.
-            return InnerRetry(sourceFactory, (i, e) => e is TException, (i, e) => Observable.Throw<T>(e, scheduler), 1, @try, interval, scheduler);
+            return InnerRetry(sourceFactory, (i, e) => !(e is TException), (i, e) => Observable.Throw<T>(e, scheduler), 1, @try, interval, scheduler);
         }
 
         private static IObservable<T> InnerRetry<T>(this Func<int, IObservable<T>> sourceFactory, Func<int, Exception, bool> exceptionFilter, Func<int, Exception, IObservable<T>> exceptionHandler, int currentTry, int remaingTries, TimeSpan interval, IScheduler scheduler)
@@ -150,7 +150,8 @@ namespace ApplicationFramework.Extensions
                     source.Subscribe(
                         observer.OnNext,
                         e => onError(e).Subscribe(_ => observer.OnError(e), observer.OnError).DisposeWith(disposables),
-                        () => onComplete().Subscribe(_ => { }, observer.OnError, observer.OnCompleted).DisposeWith(disposables));
+                        () => onComplete().Subscribe(_ => { }, observer.OnError, observer.OnCompleted).DisposeWith(disposables))
+                        .DisposeWith(disposables);
                     
                     return disposables;
                 });

@@ -25,14 +25,16 @@ namespace ApplicationFramework.Presentation.OVM
 
         private void Subscribe()
         {
-            // Only OnNext notifications pass, so an error or completion from the source never
-            // reaches _value. Subscribers simply stop receiving values rather than failing.
+            // Values and errors pass, each through the state selector, so subscribers get the
+            // source's error. A completion of the source never reaches _value; subscribers simply
+            // stop receiving values.
             Observable.Create<IValueContext<TValue>>(observer => _parameters.SubscribeBehavior(_parameters.SourceSelector, observer))
                                 .Materialize()
-                                .Where(n => n.Kind == NotificationKind.OnNext)
+                                .Where(n => n.Kind != NotificationKind.OnCompleted)
                                 .Select(value => Notification.CreateOnNext(new { State = _parameters.StateSelector(value), Notification = value }))
                                 .Do(_ => {  })
-                                .Select(n => n.Value.Notification.Value)
+                                .Select(n => n.Value.Notification)
+                                .Dematerialize()
                                 .Subscribe(_value)
                                 .DisposeWith(_subscriptions); 
         }

@@ -43,11 +43,11 @@ namespace velneNex.Umbrella.Views.Localization
 			}
 			else
 			{
-				var convertedValue = ConvertToPropertyType(PropertyInfo.PropertyType, value);
 				try
 				{
-					// Exceptions from setting the value are swallowed, so a bad conversion leaves
-					// the old value in place.
+					// Exceptions from converting or setting the value are swallowed, so a bad
+					// conversion leaves the old value in place.
+					var convertedValue = ConvertToPropertyType(PropertyInfo.PropertyType, value);
 					Target.Reflection().Set(PropertyInfo.Name, convertedValue);
 				}
 				catch ( Exception )

@@ -104,9 +104,9 @@ namespace Bradatro.Business.Services.Errors
             // children's errors.
             if (errors.None(d => d.Definition.IsFinal))
             {
-                foreach (var child in errors.Concat(FindErrors(folderSynchronization.Children)))
+                foreach (var conflict in errors.Concat(FindErrors(folderSynchronization.Children)))
                 {
-                    yield return child;
+                    yield return conflict;
                 }
             }
             else
